@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Text.RegularExpressions;
+using CYROTRO.Additional;
+using CYROTRO.SQLite;
+using CYROTRO.Drawing;
+using CYROTRO.Properties;
+using Microsoft.Office.Interop.Visio;
+using System.Runtime.InteropServices;
+
+namespace AddSpace
+{
+    /// <summary>
+    /// Для добавления коннекторов
+    /// </summary>
+    public partial class AddSpaceWpf : System.Windows.Window
+    {
+        //Все коннекторы
+        private List<string> _lsc = new List<string>();
+        private List<string> _rsc = new List<string>();
+
+        private string _leftConnector;
+        private string _rightConnector;
+        private readonly List<string> _typeOfSignal = new List<string>();
+        private  static int height;
+        private readonly Regex _connectorsRegex =
+            new Regex(@"((.[^:]+)(:)(\d+)(_)((^$)|([^(]*))?([(])(.[^\\]*)?([\\])?)");//connectorsmatchesX
+        private CYROTRO.Additional.Device _dv = new CYROTRO.Additional.Device();//new device
+        private const string VisioAppID = "visio.application";//appid
+        private double _formConstant;//formconstant = 0
+        private  static double length = 16;//length = 16
+        private Shape _shape; //thisshape
+        private List<string> _hos;//hos for sensor
+        private List<string> _sos;//sos for sensor
+        public AddSpaceWpf(CYROTRO.Additional.Device dv, 
+            List<string> lsc, List<string> rsc, 
+            List<string> hos, List<string> sos, 
+            string data2, Shape shape)
+        {
+            this._dv = dv;
+            this._leftConnector = _dv.INs;
+            this._rightConnector = _dv.OUTs;
+            this._lsc = lsc;
+            this._rsc = rsc;
+            this._shape = shape;
+            this._hos = hos;
+            this._sos = sos;
+            InitializeComponent();
+
+            //рисуем блок
+            CanvasClass.CanvasDrawAddSpace(_dv, BlockCanvas_AddSpace, _typeOfSignal);
+
+
+            for (int i = 0; i <= _lsc.Count(); i++)
+            {
+                UC_AddS_BTN uc = new UC_AddS_BTN(_dv, _lsc, i, _rsc);
+                BlockCanvas_AddSpace_Left.Children.Add(uc);
+                Canvas.SetTop(uc, i * 15);
+            }
+
+            for (int i = 0; i <= _rsc.Count(); i++)
+            {
+                UcAddsBtnRight uc = new UcAddsBtnRight(_dv, _rsc, i, _lsc);
+                BlockCanvasAddSpaceRight.Children.Add(uc);
+                Canvas.SetTop(uc, i * 15);
+            }
+        }
+        /// <summary>
+        /// Обновляем блок
+        /// </summary>
+        public void RefreshBlock(string sss, List<string> ls, string ii)//flags - AddSpaceWpf
+        {
+            if (ii == "IN")
+            {
+                _dv.INs = sss;
+            }
+            else
+            {
+                _dv.OUTs = sss;
+            }
+           
+            //рисуем блок
+            CanvasClass.CanvasDrawAddSpace(_dv, BlockCanvas_AddSpace, _typeOfSignal);
+            if (ii == "IN")
+            {
+                BlockCanvas_AddSpace_Left.Children.Clear();
+                for (int i = 0; i <= ls.Count(); i++)
+                {
+                    UC_AddS_BTN uc = new UC_AddS_BTN(_dv, _lsc, i, _rsc);
+                    BlockCanvas_AddSpace_Left.Children.Add(uc);
+                    Canvas.SetTop(uc, i * 15);
+                }
+            }
+            else
+            {
+                BlockCanvasAddSpaceRight.Children.Clear();
+
+                for (int i = 0; i <= ls.Count(); i++)
+                {
+                    UcAddsBtnRight uc = new UcAddsBtnRight(_dv, _rsc, i, _lsc);
+                    BlockCanvasAddSpaceRight.Children.Add(uc);
+                    Canvas.SetTop(uc, i * 15);
+                }
+            }
+            
+        }
+        private List<Connector> GetConnectors(string connectors, string filterType)//convertationtocount
+        {
+            List<Connector> getconnectors = new List<Connector>();
+
+            if (_connectorsRegex.IsMatch(connectors))
+            {
+                var test = _connectorsRegex.Matches(connectors);
+
+                foreach (Match t in test)
+                {
+                    var cons = _connectorsRegex.Match(t.Value);
+                    Connector connector = new Connector();
+
+                    connector.Layer = cons.Groups[2].Value;
+                    connector.Quantity = cons.Groups[4].Value;
+                    connector.ConnectorInfo = cons.Groups[6].Value;
+                    connector.Description = cons.Groups[10].Value;
+
+                    if (filterType == "Full")
+                    {
+                        getconnectors.Add(connector);
+                    }
+                    else
+                    {
+                        //в выходнкой коллекции только те не пустые коннекторы,
+                        //которые есть в выше созданном списке(так удаляются пустые коннекторы
+                        if (_typeOfSignal.Contains(connector.Layer))
+                            getconnectors.Add(connector);
+                    }
+                }
+            }
+
+            return getconnectors;
+        }
+        private void BlockHeight(List<Connector> listIns, List<Connector> listOuts)
+        {
+            int dataIns = listIns.Sum(x => Convert.ToInt32(x.Quantity));
+            int dataOut = listOuts.Sum(x => Convert.ToInt32(x.Quantity));
+
+            height = dataIns < dataOut ? dataOut * 4 + 8 : dataIns * 4 + 8;
+        }
+        private void AddSpaceRotate_Click(object sender, RoutedEventArgs e)
+        {
+            string mm = _dv.INs;
+            string nn = _dv.OUTs;
+
+            _dv.INs = nn;
+            _dv.OUTs = mm;
+
+            List<string> mmm = _lsc;
+            List<string> nnn = _rsc;
+
+            _lsc = nnn;
+            _rsc = mmm;
+
+            CanvasClass.CanvasDrawAddSpace(_dv, BlockCanvas_AddSpace, _typeOfSignal);
+
+            BlockCanvas_AddSpace_Left.Children.Clear();
+            for (int i = 0; i <= _lsc.Count(); i++)
+            {
+                UC_AddS_BTN uc = new UC_AddS_BTN(_dv, _lsc, i, _rsc);
+                BlockCanvas_AddSpace_Left.Children.Add(uc);
+                Canvas.SetTop(uc, i * 15);
+            }
+
+            BlockCanvasAddSpaceRight.Children.Clear();
+            for (int i = 0; i <= _rsc.Count(); i++)
+            {
+                UcAddsBtnRight uc = new UcAddsBtnRight(_dv, _rsc, i, _lsc);
+                BlockCanvasAddSpaceRight.Children.Add(uc);
+                Canvas.SetTop(uc, i * 15);
+            }
+
+        }
+
+        private void AddSpaceClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private Microsoft.Office.Interop.Visio.Application m_getVisio()
+        {
+
+            Microsoft.Office.Interop.Visio.Application t_Visio;
+            object t_visioAppGetActive;
+            t_visioAppGetActive = Marshal.GetActiveObject(VisioAppID);
+            t_Visio = (Microsoft.Office.Interop.Visio.Application)t_visioAppGetActive;
+            return t_Visio;
+        }
+
+        private double InchesToMM(double value)
+        {
+            return value / 25.4;
+        }
+
+
+        private void AddSpaceOK_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Microsoft.Office.Interop.Visio.Application app = m_getVisio();
+                Document vDoc = app.ActiveDocument;
+
+                Selection currentSelection = app.ActiveWindow.Selection;
+                double origX, origY, destX, destY;
+
+                currentSelection.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out origX, out origY,
+                    out destX, out destY);
+
+                Shape frame = currentSelection.PrimaryItem;
+
+                if (frame.Data1.Contains("Device"))
+                {
+                    string sysname = frame.Data2;
+
+                    Shapes frameShapes = frame.Shapes;
+
+                    double maxWidth = 0;
+                    Shape mainShape = null;
+
+                    int count = 0;
+
+                    foreach (Shape s in frameShapes)
+                    {
+                        double sbw1x, sbw1y, sbw2x, sbw2y;
+
+                        s.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out sbw1x, out sbw1y,
+                            out sbw2x, out sbw2y);
+
+                        double width = sbw2x - sbw1x;
+                        double frameWidth = InchesToMM(Settings.Default.BlockWidth);
+
+                        if (Math.Round(width, 5) == Math.Round(frameWidth, 5))
+                        {
+                            mainShape = s;
+                        }
+                    }
+
+                    double asbw1x, asbw1y, asbw2x, asbw2y;
+
+                    mainShape.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out asbw1x, out asbw1y,
+                        out asbw2x, out asbw2y);
+
+                    frame.Delete();
+
+                    DrawDevice device = new DrawDevice(_dv, new List<string>(), true, _hos, _sos,
+                        origX + asbw1x, origY + asbw2y, sysname);
+                }
+            }
+            catch (Exception es)
+            {
+
+            }
+        }
+    }
+}

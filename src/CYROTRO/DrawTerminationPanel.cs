@@ -1,0 +1,240 @@
+using System.Collections.Generic;
+using Visio = Microsoft.Office.Interop.Visio;
+using CYROTRO.Additional;
+using CYROTRO.Additional.AvicadItemsViewModel;
+using System.Linq;
+
+namespace CYROTRO
+{
+    class DrawTerminationPanel
+    {
+
+        const double _inchToMm = 25.4;
+
+        const double _footToMm = _inchToMm * 12;
+
+        // Ширина стандартного блока
+        const double _blockWidth = 32;
+
+        // Длина коннектора
+        const double _connectorLength = 6;
+
+        const double _rackUnit = 4.4;
+
+        // Длина обозначения юнита
+        const double _unitSign = 2;
+
+        // Длина обозначения коннектора
+        const double _connLine = 2;
+
+        // Расстояние между коннекторами
+        const double _betweenConnectors = 4;
+
+        public class GalririoPoint
+        {
+            public double X { get; set; }
+            public double Y { get; set; }
+            public GalririoPoint(double Point_X, double Point_Y)
+            {
+                X = Point_X;
+                Y = Point_Y;
+            }
+        }
+        Visio.Application _app;
+
+
+
+        private Visio.Shape CreateLine(GalririoPoint P1, GalririoPoint P2, bool point, bool start)
+        {
+            Visio.Shape line = _app.ActivePage.DrawLine(P1.X, P1.Y, P2.X, P2.Y);
+
+            line.Cells["Linecolor"].FormulaU = "RGB(0,0,0)";
+            line.Cells["LineWeight"].Formula = "0.25 pt";
+
+            if (point)
+            {
+                if (start)
+                {
+                    var row = (short)line.AddRow((short)Visio.VisSectionIndices.visSectionConnectionPts, -2, (short)Visio.VisRowTags.visTagDefault);
+                    line.CellsSRC[(short)Visio.VisSectionIndices.visSectionConnectionPts, row, 0].Formula = 0.ToString();
+                }
+                else
+                {
+                    var row = (short)line.AddRow((short)Visio.VisSectionIndices.visSectionConnectionPts, -2, (short)Visio.VisRowTags.visTagDefault);
+                    line.CellsSRC[(short)Visio.VisSectionIndices.visSectionConnectionPts, row, 0].Formula = "Width";
+                }
+            }
+            line.BringToFront();
+            return line;
+        }
+
+
+        private double InchesToMM(double value)
+        {
+            return value / _inchToMm;
+        }
+
+        private Visio.Shape CreateText(GalririoPoint P, string text)
+        {
+            Visio.Shape shape = _app.ActivePage.DrawRectangle(P.X - InchesToMM(3.5), P.Y - InchesToMM(0.3), P.X + InchesToMM(3.5), P.Y + InchesToMM(1.7));
+            shape.CellsSRC[(short)(Visio.VisSectionIndices.visSectionCharacter), 0, (short)(Visio.VisCellIndices.visCharacterColor)].FormulaU = "RGB(0,0,0)";
+            shape.Cells["Fillforegnd"].FormulaU = "RGB(255, 255, 255)";
+            shape.Cells["Geometry1.NoLine"].FormulaU = "TRUE";
+            shape.Cells["Char.Size"].FormulaU = "5 pt";
+            shape.Cells["Linecolor"].FormulaU = "RGB(255,255,255)";
+            shape.FillStyle = "None";
+            shape.Text = text;
+            shape.SendToBack();
+            return shape;
+        }
+
+        private Visio.Shape CreateNumber(GalririoPoint P, string text)
+        {
+            Visio.Shape shape = _app.ActivePage.DrawRectangle(P.X - InchesToMM(2.5), P.Y - InchesToMM(2), P.X + InchesToMM(2.5), P.Y + InchesToMM(2));
+            shape.CellsSRC[(short)(Visio.VisSectionIndices.visSectionCharacter), 0, (short)(Visio.VisCellIndices.visCharacterColor)].FormulaU = "RGB(0,0,0)";
+            shape.Cells["Fillforegnd"].FormulaU = "RGB(255, 255, 255)";
+            shape.Cells["Geometry1.NoLine"].FormulaU = "TRUE";
+            shape.Cells["Char.Size"].FormulaU = "4 pt";
+            shape.Cells["Linecolor"].FormulaU = "RGB(255,255,255)";
+            shape.FillStyle = "None";
+            shape.Text = text;
+            shape.SendToBack();
+            return shape;
+        }
+
+        private Visio.Shape CreateConnector(GalririoPoint P, string text)
+        {
+            Visio.Shape shape = _app.ActivePage.DrawRectangle(P.X - InchesToMM(9), P.Y - InchesToMM(1), P.X + InchesToMM(0), P.Y + InchesToMM(1));
+            shape.CellsSRC[(short)(Visio.VisSectionIndices.visSectionCharacter), 0, (short)(Visio.VisCellIndices.visCharacterColor)].FormulaU = "RGB(0,0,0)";
+            shape.Cells["Fillforegnd"].FormulaU = "RGB(255, 255, 255)";
+            shape.Cells["Geometry1.NoLine"].FormulaU = "TRUE";
+            shape.Cells["Char.Size"].FormulaU = "4 pt";
+            shape.Cells["Linecolor"].FormulaU = "RGB(255,255,255)";
+            shape.FillStyle = "None";
+            shape.Text = text;
+            shape.CellsSRC[(short)(Visio.VisSectionIndices.visSectionParagraph), 0, (short)(Visio.VisCellIndices.visHorzAlign)].FormulaU = "2";
+            shape.SendToBack();
+            return shape;
+        }
+
+        public DrawTerminationPanel(TerminationPanel panel , Visio.Application app)
+        {
+            _app = app;
+
+            Visio.Selection sel = app.ActiveWindow.Selection;
+
+            // Привязываем свойства панелек коммутации
+            double _blockSize = Properties.Settings.Default.TerminationPanelWidth;
+
+            // Получили точки всего собранного юнита
+            double P1_X, P1_Y, P1_X2, P1_Y2;
+            sel.BoundingBox((short)Visio.VisBoundingBoxArgs.visBBoxUprightWH, out P1_X, out P1_Y, out P1_X2, out P1_Y2);
+
+            //Delete Device
+            Visio.Shape devise = sel.PrimaryItem;
+            devise.Delete();
+
+            // Середина для рисования устройства
+            GalririoPoint MidDrawPointForRack = new GalririoPoint((P1_X + P1_X2) / 2, (P1_Y + P1_Y2) / 2);
+
+            // Формирование списка всех фигур на рисовании
+            List<Visio.Shape> regroup_list = new List<Visio.Shape>();
+
+            // Перебор каунтом
+            for (int i = 0; i < panel.Connectors.Count; i++)
+            {
+                // Точки стандартного блока
+                GalririoPoint DTL_1 = new GalririoPoint(MidDrawPointForRack.X, MidDrawPointForRack.Y - i * InchesToMM(4));
+                GalririoPoint DTL_2 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(_blockWidth / 16), MidDrawPointForRack.Y - i * InchesToMM(4));
+                GalririoPoint DTL_3 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(_blockWidth / 16), MidDrawPointForRack.Y + InchesToMM(1.5) - i * InchesToMM(4));
+                GalririoPoint DTL_4 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5), MidDrawPointForRack.Y + InchesToMM(1.5) - i * InchesToMM(4));
+                GalririoPoint DTL_5 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5), MidDrawPointForRack.Y - InchesToMM(1.5) - i * InchesToMM(4));
+                GalririoPoint DTL_6 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(_blockWidth / 16), MidDrawPointForRack.Y - InchesToMM(1.5) - i * InchesToMM(4));
+
+
+                // Точки блока с юнитом
+                GalririoPoint C1 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5), MidDrawPointForRack.Y - i * InchesToMM(4));
+                GalririoPoint C2 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5 + _blockSize), MidDrawPointForRack.Y - i * InchesToMM(4));
+                GalririoPoint C3 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5 + _blockSize), MidDrawPointForRack.Y + InchesToMM(1.5) - i * InchesToMM(4));
+                GalririoPoint C4 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5 + _blockSize + 3), MidDrawPointForRack.Y + InchesToMM(1.5) - i * InchesToMM(4));
+                GalririoPoint C5 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5 + _blockSize + 3), MidDrawPointForRack.Y - InchesToMM(1.5) - i * InchesToMM(4));
+                GalririoPoint C6 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5 + _blockSize), MidDrawPointForRack.Y - InchesToMM(1.5) - i * InchesToMM(4));
+
+
+
+                // Точки подключения коннектора
+                GalririoPoint CON1 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5 + _blockSize + 3), MidDrawPointForRack.Y - i * InchesToMM(4));
+                GalririoPoint CON2 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(5 + _blockSize + 3 + 2), MidDrawPointForRack.Y - i * InchesToMM(4));
+
+
+                // Рисую первый блок у рамы из стандарта, но с учетом юнита
+                regroup_list.Add(CreateLine(DTL_1, DTL_2, true, true));
+                regroup_list.Add(CreateLine(DTL_2, DTL_3, false, false));
+                regroup_list.Add(CreateLine(DTL_3, DTL_4, false, false));
+                regroup_list.Add(CreateLine(DTL_4, DTL_5, false, false));
+                regroup_list.Add(CreateLine(DTL_5, DTL_6, false, false));
+                regroup_list.Add(CreateLine(DTL_6, DTL_2, false, false));
+
+
+                // Рисую второй блок
+                regroup_list.Add(CreateLine(C1, C2, false, false));
+                regroup_list.Add(CreateLine(C2, C3, false, false));
+                regroup_list.Add(CreateLine(C3, C4, false, false));
+                regroup_list.Add(CreateLine(C4, C5, false, false));
+                regroup_list.Add(CreateLine(C5, C6, false, false));
+                regroup_list.Add(CreateLine(C6, C2, false, false));
+
+
+
+                // Рисую обозначение коннектора
+                regroup_list.Add(CreateLine(CON1, CON2, true, false));
+
+
+                // Тут произвожу самый любимый расчет в моей жизни в 5 утра в Визио. Блок текста Визио только по правой грани выравнивает дурак.
+                GalririoPoint PText = new GalririoPoint((C1.X + C2.X) / 2, MidDrawPointForRack.Y + InchesToMM(1) - i * InchesToMM(4));
+
+                regroup_list.Add(CreateText(PText, panel.Sysname));
+
+
+                // Рисую номер на первом блоке
+                GalririoPoint PUnit1 = new GalririoPoint((DTL_2.X + C1.X) / 2, MidDrawPointForRack.Y - i * InchesToMM(4));
+                regroup_list.Add(CreateNumber(PUnit1, $"{(i + 1).ToString("D2")}"));
+
+                // Рисую номер на втором блоке
+                GalririoPoint PUnit2 = new GalririoPoint((C2.X + CON1.X) / 2, MidDrawPointForRack.Y - i * InchesToMM(4));
+                regroup_list.Add(CreateNumber(PUnit2, $"{(i + 1).ToString("D2")}"));
+
+
+                GalririoPoint PCon = new GalririoPoint((DTL_1.X + DTL_2.X) / 2 + InchesToMM(0.5), MidDrawPointForRack.Y - InchesToMM(1.2) - i * InchesToMM(4));
+                regroup_list.Add(CreateConnector(PCon, panel.Connectors.ElementAt(i)));
+
+
+                GalririoItem item = new GalririoItem()
+                {
+                    Type = "Termination Panel",
+                    Sysname = panel.Sysname,
+                    Power = "",
+                    Location = "",
+                    Manufacturer = "",
+                    Description = $"Connectors: {string.Join(", ", panel.Connectors)}",
+                    Model = $"Width {panel.Width}, Depth {panel.Depth}, Height {panel.Height}",
+                    IP = "",
+                    Note = "",
+                    Quantity = "1"
+                };
+
+                // Дальше страшный мутный жуткий код регруппировки (Меня этому BaseRack научил!!!!!!!!!!!!!!)
+                Visio.Selection selected_list = app.ActiveWindow.Selection;
+                selected_list.DeselectAll();
+                foreach (var AddSelect in regroup_list)
+                {
+                    selected_list.Select(AddSelect, (short)Visio.VisSelectArgs.visSelect);
+                }
+
+                Visio.Shape NewGruop = selected_list.Group();
+
+                GalririoItemsMethods.SetDeviceInfoPanel(NewGruop, item, "Termination Panel", "Not Rack");
+            }
+        }
+    }
+}

@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Media;
+using CYROTRO.Additional;
+using CYROTRO.Visio;
+using Microsoft.Office.Interop.Visio;
+using Application = Microsoft.Office.Interop.Visio.Application;
+
+namespace CYROTRO.GUI
+{
+    /// <summary>
+    /// Interaction logic for SelectConnectorsAlign.xaml
+    /// </summary>
+    public partial class SelectConnectorsAlign
+    {
+        private bool _finished = false;
+        private const string VisioAppID = "visio.application";
+        private readonly List<Shape> listIns = new List<Shape>();
+        private readonly List<Shape> listOuts = new List<Shape>();
+        private GalririoItem _avi = new GalririoItem();
+        private readonly List<Shape> _selectedShapes = new List<Shape>();
+        private Application _app;
+        private string _options = "";
+
+        public SelectConnectorsAlign()
+        {
+            InitializeComponent();
+        }
+
+        private Application m_getVisio()
+        {
+            Application rApp;
+            var tempApp = Marshal.GetActiveObject(VisioAppID);
+            rApp = (Application) tempApp;
+            return rApp;
+        }
+
+        private void SubmitBTR_Click(object sender, RoutedEventArgs e)
+        {
+        }
+
+        public bool Finished()
+        {
+            return _finished;
+        }
+
+        private void SubmitInsBTN_Click(object sender, RoutedEventArgs e)
+        {
+            listIns.Clear();
+
+            var app = m_getVisio();
+
+            var selection = app.ActiveWindow.Selection;
+            selection.IterationMode = (int) VisSelectionIteratorMode.visSelModeSkipSuper;
+
+            var avi = new GalririoItem();
+
+            var list = new List<Shape>();
+
+            foreach (Shape shape in selection)
+            {
+                listIns.Add(shape);
+                shape.Cells["Linecolor"].FormulaU = "RGB(0, 255, 40)";
+                _selectedShapes.Add(shape);
+            }
+
+            app.ActiveWindow.DeselectAll();
+            InsLabel.Background = (Brush) Brushes.GreenYellow;
+        }
+
+        private void SubmitOutsBTN_Click(object sender, RoutedEventArgs e)
+        {
+            listOuts.Clear();
+            var app = m_getVisio();
+
+            var selection = app.ActiveWindow.Selection;
+            selection.IterationMode = (int) VisSelectionIteratorMode.visSelModeSkipSuper;
+
+            var avi = new GalririoItem();
+            var list = new List<Shape>();
+
+            foreach (Shape shape in selection)
+            {
+                listOuts.Add(shape);
+                shape.Cells["Linecolor"].FormulaU = "RGB(255, 20, 255)";
+                _selectedShapes.Add(shape);
+            }
+
+            app.ActiveWindow.DeselectAll();
+            OutsLabel.Background = (Brush) Brushes.GreenYellow;
+        }
+
+        private void ClearBTN_Click(object sender, RoutedEventArgs e)
+        {
+            listIns.Clear();
+            listOuts.Clear();
+
+            InsLabel.Background = (Brush) Brushes.Yellow;
+            OutsLabel.Background = (Brush) Brushes.Yellow;
+
+
+            foreach (var shape in _selectedShapes)
+            {
+                shape.Cells["Linecolor"].FormulaU = "RGB(0, 0, 0)";
+            }
+
+            _selectedShapes.Clear();
+        }
+
+        private void AlignBTN_Click(object sender, RoutedEventArgs e)
+        {
+            if (listIns.Count > 0 && listOuts.Count > 0)
+            {
+                var selectedIn = listIns.ElementAt(0);
+                selectedIn.BoundingBox(1, out var x3, out var y3, out var x4, out var y4);
+
+
+                var selectedBlockSecond = selectedIn.ContainingShape;
+                selectedBlockSecond.BoundingBox(1, out var blockx1, out var blocky1, out var blockx2, out var blocky2);
+
+                var selectedOut = listOuts.ElementAt(0);
+                selectedOut.BoundingBox(1, out var x7, out var y7, out var x8, out var y8);
+
+                var selectedBlockFirst = selectedOut.ContainingShape;
+                selectedBlockFirst.BoundingBox(1, out var blockx3, out var blocky3, out var blockx4, out var blocky4);
+
+
+                var app = m_getVisio();
+                var distanceY =  y4 + blocky2 - (y7 + blocky4);
+                var pinY = selectedBlockFirst.Cells["PinY"].ResultIU;
+                selectedBlockFirst.Cells["PinY"].ResultIUForce = distanceY + pinY;
+
+                listIns.Clear();
+                listOuts.Clear();
+
+                InsLabel.Background = (Brush) Brushes.Yellow;
+                OutsLabel.Background = (Brush) Brushes.Yellow;
+
+
+                foreach (var shape in _selectedShapes)
+                {
+                    shape.Cells["Linecolor"].FormulaU = "RGB(0, 0, 0)";
+                }
+
+                _selectedShapes.Clear();
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace wyDay.TurboActivate
+{
+    public class StatusArgs : EventArgs
+    {
+        public TA_TrialStatus Status { get; set; }
+    }
+}
