@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Microsoft.Office.Interop.Visio;
-using GALRIRIO_Revit.DrawChassis;
+using static GALRIRIO_Revit.DrawChassis;
 using CYROTRO.Additional;
 
 namespace CYROTRO {

@@ -19,7 +19,6 @@ using System.Data.SQLite;
 using System.IO;
 using CheckBox = System.Windows.Controls.CheckBox;
 using DataGrid = System.Windows.Controls.DataGrid;
-using Microsoft.Office.Interop.Visio.Internal;
 using CYROTRO.Additional;
 using System.Windows.Media;
 

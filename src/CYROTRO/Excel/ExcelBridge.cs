@@ -9,6 +9,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using Color = System.Drawing.Color;
 
 namespace CYROTRO.Excel
 {

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Media;
 using CYROTRO.Additional;
-using CYROTRO.Visio;
 using Microsoft.Office.Interop.Visio;
 using Application = Microsoft.Office.Interop.Visio.Application;
 
@@ -53,7 +52,7 @@ namespace CYROTRO.GUI
             var app = m_getVisio();
 
             var selection = app.ActiveWindow.Selection;
-            selection.IterationMode = (int) VisSelectionIteratorMode.visSelModeSkipSuper;
+            selection.IterationMode = (int) VisSelectMode.visSelModeSkipSuper;
 
             var avi = new GalririoItem();
 
@@ -76,7 +75,7 @@ namespace CYROTRO.GUI
             var app = m_getVisio();
 
             var selection = app.ActiveWindow.Selection;
-            selection.IterationMode = (int) VisSelectionIteratorMode.visSelModeSkipSuper;
+            selection.IterationMode = (int) VisSelectMode.visSelModeSkipSuper;
 
             var avi = new GalririoItem();
             var list = new List<Shape>();

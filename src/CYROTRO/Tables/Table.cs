@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using CYROTRO.Geometry.StaticGeometry;
+using static CYROTRO.Geometry.StaticGeometry;
 
 namespace CYROTRO.Tables{
     public static class Table {

@@ -6,7 +6,6 @@
  */
 using CYROTRO.Additional;
 using CYROTRO.Attributes.Classes;
-using CYROTRO.Equipment;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;

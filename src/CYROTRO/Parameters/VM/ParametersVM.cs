@@ -5,7 +5,6 @@
  * in a whole new collection rather than editing the old one.
  */
 using CYROTRO.Additional;
-using CYROTRO.Validation.VM;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
