@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Visio = Microsoft.Office.Interop.Visio;
 using CYROTRO.Additional;
-using CYROTRO.Additional.AvicadItemsViewModel;
+using static CYROTRO.Additional.AvicadItemsViewModel;
 using System.Linq;
 using System;
 

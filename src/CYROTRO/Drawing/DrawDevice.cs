@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Office.Interop.Visio;
 using System.Runtime.InteropServices;
-using CYROTRO.Additional.AvicadItemsViewModel;
+using static CYROTRO.Additional.AvicadItemsViewModel;
 using CYROTRO.Additional;
 using CYROTRO.Properties;
 using CYROTRO.GUI;

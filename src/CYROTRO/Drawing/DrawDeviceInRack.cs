@@ -1,5 +1,5 @@
 using CYROTRO.Additional;
-using CYROTRO.Additional.AvicadItemsViewModel;
+using static CYROTRO.Additional.AvicadItemsViewModel;
 using Microsoft.Office.Interop.Visio;
 using System;
 using System.Runtime.InteropServices;

@@ -1,5 +1,5 @@
 using CYROTRO.Additional;
-using CYROTRO.Additional.AvicadItemsViewModel;
+using static CYROTRO.Additional.AvicadItemsViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

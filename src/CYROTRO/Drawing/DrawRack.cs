@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using CYROTRO.Additional;
-using CYROTRO.Additional.AvicadItemsViewModel;
+using static CYROTRO.Additional.AvicadItemsViewModel;
 
 
 namespace CYROTRO.Drawing

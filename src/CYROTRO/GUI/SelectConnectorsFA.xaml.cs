@@ -12,8 +12,8 @@ using CYROTRO.SQLite;
 using Rectangle = CYROTRO.Geometry.Rectangle;
 using Application = Microsoft.Office.Interop.Visio.Application;
 using GalririoPoint = CYROTRO.Geometry.StaticGeometry.GalririoPoint;
-using CYROTRO.Additional.RalvazoItemsViewModel;
-using CYROTRO.Additional.GalririoCablesViewModel;
+using static CYROTRO.Additional.AvicadItemsViewModel;
+using static CYROTRO.Additional.GalririoCablesViewModel;
 
 namespace CYROTRO.GUI
 {
