@@ -203,7 +203,7 @@ namespace CYROTRO {
                             string field3 = shape.Data2.Split('|').ElementAt(3);
                             string locationField = newLocation;
                             string field5 = shape.Data2.Split('|').ElementAt(5);
-                            string header = $"{field0}|{field1}|{field2}||{field3}|{locationField}|{field5}";
+                            string header = $"{field0}|{field1}|{field2}|{field3}|{locationField}|{field5}";
                             shape.Data2 = header;
                         }
                         if (shape.Data3.Split('|').ElementAt(0) == cardName) {
@@ -213,7 +213,7 @@ namespace CYROTRO {
                             string field3 = shape.Data3.Split('|').ElementAt(3);
                             string locationField = newLocation;
                             string field5 = shape.Data3.Split('|').ElementAt(5);
-                            string header2 = $"{field0}|{field1}|{field2}||{field3}|{locationField}|{field5}";
+                            string header2 = $"{field0}|{field1}|{field2}|{field3}|{locationField}|{field5}";
                             shape.Data3 = header2;
                         }
                     }

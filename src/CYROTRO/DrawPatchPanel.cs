@@ -137,12 +137,11 @@ namespace CYROTRO
             // Середина для рисования устройства
             GalririoPoint SRack = new GalririoPoint((P1_X + P1_X2) / 2,(P1_Y + P1_Y2) / 2);
 
-            // Формирование списка всех фигур на рисовании
-            List<Visio.Shape> regroup_list = new List<Visio.Shape>();
-
             // Перебор каунтом
             for (int i = 0; i < Convert.ToInt32(panel.Quantity); i++)
             {
+                // Формирование списка фигур юнита
+                List<Visio.Shape> regroup_list = new List<Visio.Shape>();
                 // Точки стандартного блока
                 GalririoPoint DTL_1 = new GalririoPoint(SRack.X, SRack.Y - i * InchesToMM(4));
                 GalririoPoint DTL_2 = new GalririoPoint(SRack.X + InchesToMM(_blockWidth / 16), SRack.Y - i * InchesToMM(4));

@@ -137,12 +137,11 @@ namespace CYROTRO
             // Середина для рисования устройства
             GalririoPoint MidDrawPointForRack = new GalririoPoint((P1_X + P1_X2) / 2, (P1_Y + P1_Y2) / 2);
 
-            // Формирование списка всех фигур на рисовании
-            List<Visio.Shape> regroup_list = new List<Visio.Shape>();
-
             // Перебор каунтом
             for (int i = 0; i < panel.Connectors.Count; i++)
             {
+                // Формирование списка фигур юнита
+                List<Visio.Shape> regroup_list = new List<Visio.Shape>();
                 // Точки стандартного блока
                 GalririoPoint DTL_1 = new GalririoPoint(MidDrawPointForRack.X, MidDrawPointForRack.Y - i * InchesToMM(4));
                 GalririoPoint DTL_2 = new GalririoPoint(MidDrawPointForRack.X + InchesToMM(_blockWidth / 16), MidDrawPointForRack.Y - i * InchesToMM(4));

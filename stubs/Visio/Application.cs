@@ -144,6 +144,7 @@ namespace Microsoft.Office.Interop.Visio
         internal readonly Application App;
         internal Page(Application app) { App = app; }
 
+        public Application Application => App;
         public Shapes Shapes { get; } = new Shapes();
         public Layers Layers { get; } = new Layers();
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using CYROTRO.SQLite;
 using Xunit;
 
@@ -20,6 +21,23 @@ namespace CYROTRO.Tests
             Assert.Equal(25.5, device.Power);
             Assert.Equal("Yes", device.SoftOptions);
             Assert.Equal("PTZ camera", device.Comment);
+        }
+
+        [Fact]
+        public void TheModelsHardAndSoftOptionsAreListed()
+        {
+            Library(Shared + "Sony.xml",
+                "INSERT INTO Options_Hard (Manufacturer, Model, INs, OUTs, Power, OptName) VALUES ('Sony', 'BRC-X400', 'No', 'Fibre:1_LC(Fibre out\\', '5', 'HFO')",
+                "INSERT INTO Options_Hard (Manufacturer, Model, OptName) VALUES ('Sony', 'BRC-H800', 'Other')",
+                "INSERT INTO Options (Manufacturer, Model, Comment, OptName) VALUES ('Sony', 'BRC-X400', 'Streaming', 'NDI')");
+
+            var hard = SQLiteMethods.GetHardOptions("Sony", "brc-x400");
+            var soft = SQLiteMethods.GetSoftOptions("Sony", "BRC-X400");
+
+            Assert.Equal(new[] { "HFO" }, hard.Select(x => x.OptName));
+            Assert.Equal(new[] { "No", "Fibre:1_LC(Fibre out\\", "5" }, new[] { hard[0].INs, hard[0].OUTs, hard[0].Power });
+            Assert.Equal(new[] { "NDI" }, soft.Select(x => x.OptName));
+            Assert.Equal("Streaming", soft[0].Comment);
         }
     }
 }

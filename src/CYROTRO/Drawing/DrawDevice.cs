@@ -456,7 +456,7 @@ namespace CYROTRO.Drawing
             var vDoc = visioApplication.ActiveDocument;
             var myHardOptions = new List<HardOption>();
             var mySoftOptions = new List<string>();
-            _blockWidth = SHARED.Settings.BlockWidth;
+            _blockWidth = Properties.Settings.Default.BlockWidth;
             var spaceHeight = Properties.Settings.Default.SpaceHeight;
             var addSpace = Properties.Settings.Default.AddFirstLastSpace ? spaceHeight - 4 : 0;
             addSpace += 8;
@@ -849,7 +849,7 @@ namespace CYROTRO.Drawing
             var vDoc = visioApplication.ActiveDocument;
             var myHardOptions = new List<HardOption>();
             var mySoftOptions = new List<string>();
-            _blockWidth = SHARED.Settings.BlockWidth;
+            _blockWidth = Properties.Settings.Default.BlockWidth;
             var spaceHeight = Properties.Settings.Default.SpaceHeight;
             var addSpace = Properties.Settings.Default.AddFirstLastSpace? spaceHeight - 4 : 0;
             addSpace += 8;

@@ -54,7 +54,7 @@ namespace CYROTRO.Drawing
             List<HardOption> options_ = new List<HardOption>();
             List<string> selSoftOptions = new List<string>();
 
-            _blockWidth = CYROTRO.SHARED.Settings.BlockWidth;
+            _blockWidth = CYROTRO.Properties.Settings.Default.BlockWidth;
 
             if (!changeFilter)
             {
@@ -96,12 +96,12 @@ namespace CYROTRO.Drawing
                         {
                             if (option.INs != "No")
                             {
-                                dv.INs += "\\" + option.INs;
+                                if (dv.INs != "No") dv.INs += "\\" + option.INs; else dv.INs = option.INs;
                             }
 
                             if (option.OUTs != "No")
                             {
-                                dv.OUTs += "\\" + option.OUTs;
+                                if (dv.OUTs != "No") dv.OUTs += "\\" + option.OUTs; else dv.OUTs = option.OUTs;
                             }
                         }
                     }
@@ -507,7 +507,7 @@ namespace CYROTRO.Drawing
 
             var doc = visApp.ActiveDocument;
 
-            _blockWidth = CYROTRO.SHARED.Settings.BlockWidth;
+            _blockWidth = CYROTRO.Properties.Settings.Default.BlockWidth;
 
             List<HardOption> options = new List<HardOption>();
             List<string> selSoftOptions = new List<string>();

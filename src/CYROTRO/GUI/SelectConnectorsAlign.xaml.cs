@@ -127,7 +127,7 @@ namespace CYROTRO.GUI
 
 
                 var app = m_getVisio();
-                var distanceY =  y4 + blocky2 - (y7 + blocky4);
+                var distanceY =  y4 + blocky1 - (y7 + blocky3);
                 var pinY = selectedBlockFirst.Cells["PinY"].ResultIU;
                 selectedBlockFirst.Cells["PinY"].ResultIUForce = distanceY + pinY;
 
