@@ -24,6 +24,15 @@ namespace CYROTRO.Tests
         }
 
         [Fact]
+        public void AHardOptionMergedWithADoubledSeparatorKeepsItsLayer()
+        {
+            var merged = BlockCalculations.GetConnectors(@"VideoA:2_SDI(Camera in\AudioA:1_XLR(Mic\" + @"\" + @"LAN:1_RJ45(Option port\", new List<string>());
+
+            Assert.Equal(new[] { "VideoA", "AudioA", "LAN" }, merged.Select(x => x.Layer));
+            Assert.Equal("Option port", merged[2].Description);
+        }
+
+        [Fact]
         public void TheBlockFitsTheLongerSideWithASpaceAsARow()
         {
             var ins = BlockCalculations.GetConnectors(Ins, new List<string>());

@@ -73,7 +73,7 @@ namespace CYROTRO.Tests
 
             var page = app.ActivePage;
             var cables = GalririoCablesMethods.GetGalririoCables(page);
-            Assert.Equal(2, cables.Count);
+            Assert.Single(cables);
             Assert.All(cables, c => Assert.Equal(new[] { "C01", "CAM1", "SDI", "Program", "BRC", "SW1", "SDI", "In 1", "X40" },
                 new[] { c.CableNumber, c.SysnameOut, c.ConnectorOut, c.DescriptionOut, c.ModelOut, c.SysnameIn, c.ConnectorIn, c.DescriptionIn, c.ModelIn }));
             var marks = page.Shapes.Cast<Shape>().Where(s => s.Data1 == kind).ToList();

@@ -11,11 +11,12 @@ namespace CYROTRO.Additional
     public static class BlockCalculations
     {
         private static readonly Regex ConnectorsRegex =
-            new Regex(@"((.[^:]+)(:)(\d+)(_)((^$)|([^(]*))?([(])(.[^\\]*)?([\\])?)");
+            new Regex(@"(([^\\][^:]+)(:)(\d+)(_)((^$)|([^(]*))?([(])(.[^\\]*)?([\\])?)");
 
         /// <summary>
         /// The entries of "Layer:Quantity_ConnectorInfo(Description\..." whose layer is in
-        /// typesOfSignal; an empty typesOfSignal keeps every entry. "No" gives none.
+        /// typesOfSignal; an empty typesOfSignal keeps every entry. "No" gives none. A layer never
+        /// starts with "\", so a list merged with a doubled "\" reads the same.
         /// </summary>
         public static List<Connector> GetConnectors(string connectors, List<string> typesOfSignal)
         {

@@ -4,6 +4,7 @@
  */
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.Office.Interop.Visio;
 
@@ -61,12 +62,17 @@ namespace CYROTRO.Additional
                 return shapes;
             }
 
+            /// <summary>
+            /// One record per cable number: a marked cable has a label group at each end.
+            /// </summary>
             public static ObservableCollection<GalririoCable> GetGalririoCables(Page page)
             {
                 var cables = new ObservableCollection<GalririoCable>();
                 foreach (Shape shape in GetShapes(page))
                 {
-                    cables.Add(new GalririoCable(shape));
+                    var cable = new GalririoCable(shape);
+                    if (cables.Any(x => x.CableNumber == cable.CableNumber)) continue;
+                    cables.Add(cable);
                 }
                 return cables;
             }

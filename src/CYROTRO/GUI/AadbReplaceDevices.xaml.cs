@@ -40,8 +40,9 @@ namespace CYROTRO.GUI
 
         /// <summary>
         /// Redraws every device group of each row's sysname as the row's model, keeping the old
-        /// body's top left corner and the dynamic connectors glued to its stubs. The old group is
-        /// deleted once the new one is drawn; when the sysname dialog is cancelled it stays.
+        /// body's top left corner, the dynamic connectors glued to its stubs and the old item's
+        /// Location, IP and Note. The old group is deleted once the new one is drawn; when the
+        /// sysname dialog is cancelled it stays. The copies drawn in a rack are left alone.
         /// </summary>
         private void OkBTN_Click(object sender, RoutedEventArgs e)
         {
@@ -58,7 +59,7 @@ namespace CYROTRO.GUI
                 foreach (Shape group in AvicadItemsViewModel.GalririoItemsMethods.GetDevices(page))
                 {
                     GalririoItem info = AvicadItemsViewModel.GalririoItemsMethods.GetDeviceInfo(group);
-                    if (info.Type != "Device" || info.Sysname != item.Sysname) continue;
+                    if (info.Type != "Device" || info.Rack == "Rack" || info.Sysname != item.Sysname) continue;
                     Device dv;
                     try
                     {
@@ -91,6 +92,12 @@ namespace CYROTRO.GUI
                         MessageBox.Show(ex.Message);
                         continue;
                     }
+                    Shape newGroup = visioApp.ActiveWindow.Selection.PrimaryItem;
+                    GalririoItem drawn = AvicadItemsViewModel.GalririoItemsMethods.GetDeviceInfo(newGroup);
+                    drawn.Location = info.Location;
+                    drawn.IP = info.IP;
+                    drawn.Note = info.Note;
+                    AvicadItemsViewModel.GalririoItemsMethods.SetDeviceInfo(newGroup, drawn, drawn.Type, drawn.Rack);
                     group.Delete();
                 }
             }
