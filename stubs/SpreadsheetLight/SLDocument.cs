@@ -175,14 +175,29 @@ namespace SpreadsheetLight
             return _sheets.FindIndex(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
+        private bool IsFreeName(string name)
+        {
+            return !(string.IsNullOrWhiteSpace(name) || name.Length > 31 || name.IndexOfAny(new[] { ':', '\\', '/', '?', '*', '[', ']' }) >= 0
+                || name.StartsWith("'") || name.EndsWith("'") || IndexOf(name) >= 0);
+        }
+
         /// <summary>Adds a sheet at the end and selects it; false if the name is taken or not a valid sheet name.</summary>
         public bool AddWorksheet(string name)
         {
-            if (string.IsNullOrWhiteSpace(name) || name.Length > 31 || name.IndexOfAny(new[] { ':', '\\', '/', '?', '*', '[', ']' }) >= 0
-                || name.StartsWith("'") || name.EndsWith("'") || IndexOf(name) >= 0)
+            if (!IsFreeName(name))
                 return false;
             _sheets.Add(new SheetModel { Name = name });
             _selected = _sheets.Count - 1;
+            return true;
+        }
+
+        /// <summary>Renames a sheet in its place; false if it is not there, or the new name is taken or not a valid sheet name.</summary>
+        public bool RenameWorksheet(string existingName, string newName)
+        {
+            int index = existingName == null ? -1 : IndexOf(existingName);
+            if (index < 0 || !IsFreeName(newName))
+                return false;
+            _sheets[index].Name = newName;
             return true;
         }
 

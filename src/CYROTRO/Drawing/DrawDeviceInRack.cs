@@ -142,7 +142,7 @@ namespace CYROTRO.Drawing
 
 
             }
-            if (rack.Model != "Side")
+            if (rack.Model != "Side" && Regex.IsMatch(rackInfo.Description, @"(Rack, )(width)( )(\d+)(, )(\d+)( )(units)(, )(depth)( )(\d+)"))
             {
                 DrawCardInChassis.UpdateCables(vApp, avi.Sysname, aviView, cableText, "Rack");
             }

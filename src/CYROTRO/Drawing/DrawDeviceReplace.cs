@@ -445,7 +445,7 @@ namespace CYROTRO.Drawing
                 {
                     double _minY = (maxY - minY1) - connector.Y1;
 
-                    if (Math.Round(shape_minX, 5) == Math.Round(connector.X1, 5) && Math.Round(shape_minY, 5) == Math.Round(_minY, 5))
+                    if (Math.Round(minX1 + shape_minX, 5) == Math.Round(connector.XForm + connector.X1, 5) && Math.Round(shape_minY, 5) == Math.Round(_minY, 5))
                     {
                         last.Add(connector);
                     }
@@ -460,9 +460,9 @@ namespace CYROTRO.Drawing
                         double _x2 = connector.get_CellsU("EndX").ResultIU;
                         double _y2 = connector.get_CellsU("EndY").ResultIU;
 
-                        double x1 = shape_minX + last.ElementAt(0).XForm;
+                        double x1 = shape_minX + minX1;
                         double y1 = maxY - last.ElementAt(0).Y1;
-                        double x2 = shape_maxX + last.ElementAt(0).XForm;
+                        double x2 = shape_maxX + minX1;
                         double y2 = maxY - last.ElementAt(0).Y2;
 
                         if (Math.Round(_x2, 5) == Math.Round(x1, 5) && Math.Round(_y2, 5) == Math.Round(y1, 5) )

@@ -447,8 +447,8 @@ namespace CYROTRO.GUI
         /// <summary>
         /// Removes the selected cables by number. Connectors with a matching record are blanked,
         /// and deleted outright when their Data2 mentions Feather or Arrow. Label shapes with Data1
-        /// Cable, Feather or Arrow and matching text are deleted. All deletions happen after every
-        /// page has been scanned.
+        /// Cable, Feather, Arrow, Hexagon or Rectangle and matching text are deleted. All deletions
+        /// happen after every page has been scanned.
         /// </summary>
         private void DeleteCables_Click(object sender, RoutedEventArgs e)
         {
@@ -501,7 +501,7 @@ namespace CYROTRO.GUI
                 var shapesInPage = page.Shapes;
                 foreach (Microsoft.Office.Interop.Visio.Shape shape in shapesInPage)
                 {
-                    if ((shape.Data1 == "Cable" || shape.Data1 == "Feather" || shape.Data1 == "Arrow") && cableNumbers.Contains(shape.Text))
+                    if ((shape.Data1 == "Cable" || shape.Data1 == "Feather" || shape.Data1 == "Arrow" || shape.Data1 == "Hexagon" || shape.Data1 == "Rectangle") && cableNumbers.Contains(shape.Text))
                     {
                         deleteThese.Add(shape);
                     }
@@ -660,6 +660,7 @@ namespace CYROTRO.GUI
                     list.Add((ProjectAttributeItem)x);
                 }
                 var path = ProjectAttributesMethods.GetActiveFilePath();
+                if (path == "") return;
 
                 ProjectAttributesExcel.ExportToExcelProjectAttributes(list, path);
             }
@@ -1803,9 +1804,9 @@ namespace CYROTRO.GUI
                         {
                             // Marked shapes store both cable ends in Data2 and Data3 as
                             // '|'-separated fields. Field 0 is matched whole against the old
-                            // sysname, and field 5 is checked for an 'old, ' location prefix; for
-                            // racks, field 4 is checked as well. ElementAt(5) requires at least
-                            // six fields in each string.
+                            // sysname, and field 4, the location, is checked for an 'old, '
+                            // prefix; for racks, field 4 is checked as well. ElementAt(4) requires
+                            // at least five fields in each string.
                             if (shape.Data1 == "Cable" || shape.Data1 == "Feather" || shape.Data1 == "Arrow" || shape.Data1 == "Hexagon" || shape.Data1 == "Rectangle")
                             {
                                 if (shape.Data2.Split('|').ElementAt(0) == _oldSysname)
@@ -1818,12 +1819,12 @@ namespace CYROTRO.GUI
                                     string tempString = shape.Data3.Replace(_oldSysname, avi.Sysname);
                                     shape.Data3 = tempString;
                                 }
-                                if (shape.Data2.Split('|').ElementAt(5).Contains(_oldSysname + ", "))
+                                if (shape.Data2.Split('|').ElementAt(4).Contains(_oldSysname + ", "))
                                 {
                                     string tempString = shape.Data2.Replace(_oldSysname + ", ", avi.Sysname + ", ");
                                     shape.Data2 = tempString;
                                 }
-                                if (shape.Data3.Split('|').ElementAt(5).Contains(_oldSysname + ", "))
+                                if (shape.Data3.Split('|').ElementAt(4).Contains(_oldSysname + ", "))
                                 {
                                     string tempString = shape.Data3.Replace(_oldSysname + ", ", avi.Sysname + ", ");
                                     shape.Data3 = tempString;
@@ -2383,12 +2384,12 @@ namespace CYROTRO.GUI
                                     string tempString = shape.Data3.Replace(old, avi.Sysname);
                                     shape.Data3 = tempString;
                                 }
-                                if (shape.Data2.Split('|').ElementAt(5).Contains(old + ", "))
+                                if (shape.Data2.Split('|').ElementAt(4).Contains(old + ", "))
                                 {
                                     string tempString = shape.Data2.Replace(old + ", ", avi.Sysname + ", ");
                                     shape.Data2 = tempString;
                                 }
-                                if (shape.Data3.Split('|').ElementAt(5).Contains(old + ", "))
+                                if (shape.Data3.Split('|').ElementAt(4).Contains(old + ", "))
                                 {
                                     string tempString = shape.Data3.Replace(old + ", ", avi.Sysname + ", ");
                                     shape.Data3 = tempString;

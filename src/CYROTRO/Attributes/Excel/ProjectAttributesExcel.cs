@@ -21,7 +21,7 @@ namespace CYROTRO.Attributes.Excel
             {
                 using (SLDocument sl = new SLDocument())
                 {
-                    sl.AddWorksheet("Project Attributes");
+                    sl.RenameWorksheet("Sheet1", "Project Attributes");
                     int startingPlace = 1;
                     SLStyle headerStyle = sl.CreateStyle();
                     headerStyle.Fill.SetPattern(PatternValues.Solid, System.Drawing.Color.SkyBlue, System.Drawing.Color.DarkSalmon);
