@@ -31,13 +31,13 @@ namespace CYROTRO.Drawing
             double realWidth = InchesToMM(width / 10.0);
 
             GalririoItem rackInfo = GalririoItemsMethods.GetDeviceInfo(rackAvi);
+            Regex rackFrontSideRegex = new Regex(@"(Rack, )(width)( )(\d+)(, )(\d+)( )(units)(, )(depth)( )(\d+)");
 
 
             if (side == false)
             {
                 double rackAviX, rackAviY, rackAviWidth, rackAviHeight;
                 rackAvi.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out rackAviX, out rackAviY, out rackAviWidth, out rackAviHeight);
-                Regex rackFrontSideRegex = new Regex(@"(Rack, )(width)( )(\d+)(, )(\d+)( )(units)(, )(depth)( )(\d+)");
 
 
                 if (rackFrontSideRegex.IsMatch(rackInfo.Description))
@@ -77,7 +77,6 @@ namespace CYROTRO.Drawing
 
                 double rackAviX, rackAviY, rackAviWidth, rackAviHeight;
                 rackAvi.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out rackAviX, out rackAviY, out rackAviWidth, out rackAviHeight);
-                Regex rackFrontSideRegex = new Regex(@"(Rack, )(width)( )(\d+)(, )(\d+)( )(units)(, )(depth)( )(\d+)");
 
 
                 if (rackFrontSideRegex.IsMatch(rackInfo.Description))
@@ -142,7 +141,7 @@ namespace CYROTRO.Drawing
 
 
             }
-            if (rack.Model != "Side" && Regex.IsMatch(rackInfo.Description, @"(Rack, )(width)( )(\d+)(, )(\d+)( )(units)(, )(depth)( )(\d+)"))
+            if (rack.Model != "Side" && rackFrontSideRegex.IsMatch(rackInfo.Description))
             {
                 DrawCardInChassis.UpdateCables(vApp, avi.Sysname, aviView, cableText, "Rack");
             }
