@@ -273,7 +273,7 @@ namespace CYROTRO {
             double textLength = flag ? height : width;
             double textThickness = flag ? width : height;
             for (double i = maxFontSize; i >= minFontSize; i -= step) {
-                shape.Characters.CharProps[(short)VisCellIndices.visCharacterSize] = (short)i;
+                shape.CellsU["Char.Size"].FormulaU = i.ToString(CultureInfo.InvariantCulture) + " pt";
                 _ = shape.CellsU["Height"].ResultIU;
                 double fontSize = ParseFontSize(shape.CellsU["Char.Size"].Formula);
                 double estimatedWidth = 0.85 * EstimateTextWidthMm(cardName, fontSize);

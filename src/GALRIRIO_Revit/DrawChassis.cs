@@ -74,12 +74,6 @@ namespace GALRIRIO_Revit
             currentSelection.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out origX, out origY,
                                          out destX, out destY);
 
-            //delete old chassis
-            Shape oldFrame = currentSelection.PrimaryItem;
-            oldFrame.Delete();
-
-            RemoveExistingFrame(dv, app);
-
             string manufacturer = dv.Manufacturer;
             string model = dv.Model;
 
@@ -100,6 +94,11 @@ namespace GALRIRIO_Revit
                 return;
             }
 
+            //delete old chassis
+            Shape oldFrame = currentSelection.PrimaryItem;
+            oldFrame.Delete();
+
+            RemoveExistingFrame(dv, app);
 
 
             //database sizes are given in inches

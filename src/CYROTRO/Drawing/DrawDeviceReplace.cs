@@ -519,6 +519,11 @@ namespace CYROTRO.Drawing
             selectedShapes.BoundingBox(1, out double x, out double y, out var a, out double b);
 
             var s = selectedShapes.PrimaryItem;
+            if (GUI.AadbReplaceDevicesMethods.GetOldBlock(s, visApp.ActivePage, out double bodyX, out double bodyY, out _) != null)
+            {
+                x = bodyX;
+                y = bodyY;
+            }
             s.Delete();
 
             Microsoft.Office.Interop.Visio.Layers layers = visApp.ActivePage.Layers;

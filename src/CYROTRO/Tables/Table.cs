@@ -108,7 +108,7 @@ namespace CYROTRO.Tables{
 
                     if (!string.IsNullOrEmpty(matrixData[i, j])) {
                         var txt = app.ActivePage.DrawRectangle(p1.X, p1.Y, p4.X, p4.Y);
-                        txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+                        txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                         txt.get_Cells("Char.Size").FormulaU = "12 pt";
                         txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
@@ -169,7 +169,7 @@ namespace CYROTRO.Tables{
             shapes.Add(app.ActivePage.DrawLine(orig.X, orig.Y, y0.X, y0.Y));
 
             var txt = app.ActivePage.DrawRectangle(orig.X, orig.Y, p1.X, p2.Y);
-            txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+            txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
             txt.get_Cells("Char.Size").FormulaU = "12 pt";
             txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
@@ -193,7 +193,7 @@ namespace CYROTRO.Tables{
 
                 if(devices.ElementAt(i).Location != "") {
                     txt = app.ActivePage.DrawRectangle(p1.X, p1.Y, p4.X, p4.Y);
-                    txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+                    txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                     txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                     txt.get_Cells("Char.Size").FormulaU = "12 pt";
                     txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
@@ -214,7 +214,7 @@ namespace CYROTRO.Tables{
 
                 if (devices.ElementAt(i).Sysname != "") {
                     txt = app.ActivePage.DrawRectangle(p1.X, p1.Y, p4.X, p4.Y);
-                    txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+                    txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                     txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                     txt.get_Cells("Char.Size").FormulaU = "12 pt";
                     txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
@@ -234,9 +234,9 @@ namespace CYROTRO.Tables{
                 shapes.Add(app.ActivePage.DrawLine(p2.X, p2.Y, p4.X, p4.Y));
 
                 if (devices.ElementAt(i).Type == "Device")  {
-                    if ($"{devices.ElementAt(i).Manufacturer} {devices.ElementAt(i).Model}" != "") {
+                    if ($"{devices.ElementAt(i).Manufacturer} {devices.ElementAt(i).Model}" != " ") {
                         txt = app.ActivePage.DrawRectangle(p1.X, p1.Y, p4.X, p4.Y);
-                        txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+                        txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                         txt.get_Cells("Char.Size").FormulaU = "12 pt";
                         txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
@@ -248,7 +248,7 @@ namespace CYROTRO.Tables{
                 } else {
                     if(devices.ElementAt(i).Type != "") {
                         txt = app.ActivePage.DrawRectangle(p1.X, p1.Y, p4.X, p4.Y);
-                        txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+                        txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                         txt.get_Cells("Char.Size").FormulaU = "12 pt";
                         txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
@@ -269,7 +269,7 @@ namespace CYROTRO.Tables{
                 shapes.Add(app.ActivePage.DrawLine(p2.X, p2.Y, p4.X, p4.Y));
 
                 txt = app.ActivePage.DrawRectangle(p1.X, p1.Y, p4.X, p4.Y);
-                txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+                txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                 txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                 txt.get_Cells("Char.Size").FormulaU = "12 pt";
                 txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
@@ -382,7 +382,7 @@ namespace CYROTRO.Tables{
                     if(j == 0) {
                         if(attributes.ElementAt(i) != "") {
                             var txt = app.ActivePage.DrawRectangle(p2.X, p2.Y, p1.X, p3.Y);
-                            txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+                            txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                             txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                             txt.get_Cells("Char.Size").FormulaU = "12 pt";
                             txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
@@ -397,7 +397,7 @@ namespace CYROTRO.Tables{
                         if (i == 0) {
                             if (devices.ElementAt(j) != "") {
                                 var txt = app.ActivePage.DrawRectangle(p2.X, p2.Y, p1.X, p3.Y);
-                                txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+                                txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                                 txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                                 txt.get_Cells("Char.Size").FormulaU = "12 pt";
                                 txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
@@ -418,7 +418,7 @@ namespace CYROTRO.Tables{
 
                                     if (val != "") {
                                         var txt = app.ActivePage.DrawRectangle(p2.X, p2.Y, p1.X, p3.Y);
-                                        txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterStyle).FormulaU = "RGB(0,0,0)";
+                                        txt.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, 0, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                                         txt.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                                         txt.get_Cells("Char.Size").FormulaU = "12 pt";
                                         txt.get_Cells("Linecolor").FormulaU = "RGB(255,255,255)";
