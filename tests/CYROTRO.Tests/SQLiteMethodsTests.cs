@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using CYROTRO.SQLite;
 using Xunit;
@@ -38,6 +39,21 @@ namespace CYROTRO.Tests
             Assert.Equal(new[] { "No", "Fibre:1_LC(Fibre out\\", "5" }, new[] { hard[0].INs, hard[0].OUTs, hard[0].Power });
             Assert.Equal(new[] { "NDI" }, soft.Select(x => x.OptName));
             Assert.Equal("Streaming", soft[0].Comment);
+        }
+
+        [Fact]
+        public void ALibraryRowWithEmptyColumnsIsReadAndAModelNotInTheLibraryHasNoSize()
+        {
+            Library(Shared + "Sony.xml", "DROP TABLE Full_Table",
+                "CREATE TABLE Full_Table (Manufacturer, Model, Manuf, Mod, Sysname, INs, OUTs, Power, Options, Type, Options_Hard, User, Comment, Width, Height, Depth)",
+                "INSERT INTO Full_Table (Manufacturer, Model, Manuf, Mod, INs, OUTs, Power, Options, Options_Hard) VALUES ('Sony', 'BRC-X400', 'Sony', 'BRC-X400', 'No', 'No', 25.5, 'No', 'No')");
+            // GetSizeSQLite looks for the file by a name with a doubled backslash, another file here.
+            File.Open(@"C:\Users\Public\\SharedLibrary\Sony.xml", FileMode.OpenOrCreate).Dispose();
+
+            var device = SQLiteMethods.GetDeviceInfo("Sony", "Full_Table", "Sony", "BRC-X400");
+
+            Assert.Equal(new[] { "BRC-X400", "", "" }, new[] { device.Model, device.User, device.Comment });
+            Assert.Null(SQLiteMethods.GetSizeSQLite("Sony", "SELECT Width || '?' || Height || '?' || Depth FROM Full_Table WHERE upper(Model) = 'BRC-H800'"));
         }
     }
 }

@@ -1579,18 +1579,17 @@ namespace CYROTRO.GUI
         public static double GetDouble(string value, double defaultValue)
         {
             // Commas become periods, and the format forces '.' as the decimal separator, so '12,5'
-            // and '12.5' both parse to 12.5 whatever the system culture. On failure, TryParse
-            // leaves result at 0, which is returned.
+            // and '12.5' both parse to 12.5 whatever the system culture. On failure, defaultValue
+            // is returned.
             value = value.Replace(@",", ".");
             double result;
 
             //The decimal separator is set explicitly to match the replacement above.
-            double.TryParse(value, System.Globalization.NumberStyles.Any,
+            return double.TryParse(value, System.Globalization.NumberStyles.Any,
                 new System.Globalization.NumberFormatInfo()
                 {
                     NumberDecimalSeparator = @"."
-                }, out result);
-            return result;
+                }, out result) ? result : defaultValue;
         }
 
         /// <summary>

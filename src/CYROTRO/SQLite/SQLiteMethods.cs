@@ -68,7 +68,7 @@ namespace CYROTRO.SQLite
                     {
                         cmd.CommandText = commandText;
                         cmd.CommandType = CommandType.Text;
-                        final = cmd.ExecuteScalar().ToString();
+                        final = cmd.ExecuteScalar()?.ToString();
                         cmd.ExecuteNonQuery();
                     }
                     cnn.Close();
@@ -211,7 +211,7 @@ namespace CYROTRO.SQLite
                 cnn.Open();
                 using (SQLiteCommand cmd = cnn.CreateCommand())
                 {
-                    cmd.CommandText = "SELECT Manuf || '?' || Mod || '?' || Sysname || '?' || INs || '?' || OUTs || '?' || Power || '?' || Options || '?' || Type || '?' || Options_Hard || '?' || User || '?' || Comment FROM '" + table.Replace("'", "''") + "' WHERE upper(Model) = @model";
+                    cmd.CommandText = "SELECT ifnull(Manuf, '') || '?' || ifnull(Mod, '') || '?' || ifnull(Sysname, '') || '?' || ifnull(INs, '') || '?' || ifnull(OUTs, '') || '?' || ifnull(Power, '') || '?' || ifnull(Options, '') || '?' || ifnull(Type, '') || '?' || ifnull(Options_Hard, '') || '?' || ifnull(User, '') || '?' || ifnull(Comment, '') FROM '" + table.Replace("'", "''") + "' WHERE upper(Model) = @model";
                     cmd.Parameters.AddWithValue("@model", model.ToUpper());
                     cmd.CommandType = CommandType.Text;
 
@@ -241,8 +241,7 @@ namespace CYROTRO.SQLite
         {
             value = value.Replace(",", ".");
             double result;
-            double.TryParse(value, NumberStyles.Any, new NumberFormatInfo {NumberDecimalSeparator="."}, out result);
-            return result;
+            return double.TryParse(value, NumberStyles.Any, new NumberFormatInfo {NumberDecimalSeparator="."}, out result) ? result : defaultValue;
         }
 
         /// <summary>
