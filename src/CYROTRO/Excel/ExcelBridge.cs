@@ -176,7 +176,7 @@ namespace CYROTRO.Excel
 
                         foreach (GalririoItemParameter par in parameters)
                         {
-                            if (par.Manufacturer == avcmItem.Manufacturer && par.Model == avcmItem.Model)
+                            if (par.Manufacturer == avcmItem.Manufacturer && par.Model == avcmItem.Model && columnNameIndex.ContainsKey(par.ParameterForeign))
                             {
                                 sl.SetCellValue(currentRow, columnNameIndex[par.ParameterForeign], par.Value);
                             }

@@ -277,7 +277,8 @@ namespace CYROTRO.Excel
             // Quantity is subtracted in collection order. A row becomes OK if the remainder stays
             // non-negative. Example: count 3 with rows of 2 and 2 gives 3-2=1, marking the first
             // row OK. Then 1-2=-1 leaves the second row unchanged, and later rows are skipped
-            // because q_ex is negative.
+            // because q_ex is negative. A Quantity that is not a whole number, an empty cell
+            // among them, counts as 0 here and in the totals below.
             foreach (var pair in sortedQuantityList)
             {
                 q_ex = pair.Value;
@@ -286,7 +287,7 @@ namespace CYROTRO.Excel
                 {
                     if (item.Model == pair.Key && q_ex >= 0)
                     {
-                        q_ex -= Convert.ToInt32(item.Quantity);
+                        q_ex -= int.TryParse(item.Quantity, out int quantity) ? quantity : 0;
                         if (q_ex >= 0)
                             item.State = "OK";
                     }
@@ -303,7 +304,7 @@ namespace CYROTRO.Excel
             // their earlier state.
             foreach (var kv in quantityDict)
             {
-                excelInt = excelItems.Where(x => x.Model == kv.Key).Sum(x => Convert.ToInt32(x.Quantity));
+                excelInt = excelItems.Where(x => x.Model == kv.Key).Sum(x => int.TryParse(x.Quantity, out int quantity) ? quantity : 0);
                 visioInt = quantityDict[kv.Key];
                 if (excelInt < visioInt)
                 {

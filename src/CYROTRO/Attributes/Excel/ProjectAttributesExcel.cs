@@ -60,8 +60,10 @@ namespace CYROTRO.Attributes.Excel
                         {
                             ProjectParameters = SQLite.SQLiteMethods.ReturnProjectAttributes("Data Source=" + drawingFilepath + "\\GalririoParameters.sqlite3", @"SELECT * FROM Devices");
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            MessageBox.Show(ex.Message);
+                            return;
                         }
                     }
 
@@ -78,7 +80,7 @@ namespace CYROTRO.Attributes.Excel
                         sl.SetCellValue(row, 3, tei.Model);
                         foreach (Attributes.Classes.ProjectAttribute pa in ProjectParameters)
                         {
-                            if (pa.Sysname == tei.Sysname)
+                            if (pa.Sysname == tei.Sysname && columnNumber.ContainsKey(pa.ParameterForeign))
                             {
                                 sl.SetCellValue(row, columnNumber[pa.ParameterForeign], pa.Value);
                             }
