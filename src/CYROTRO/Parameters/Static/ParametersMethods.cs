@@ -39,8 +39,9 @@ namespace CYROTRO.Parameters.Static
                     }
                 }
             }
-            catch (Exception)
+            catch (NullReferenceException)
             {
+                // Nothing is selected in the grid: the canvas stays cleared.
             }
         }
         private static string FindValue(string parameter, List<Additional.GalririoItemParameter> parameters)

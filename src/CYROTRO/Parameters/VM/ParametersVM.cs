@@ -14,7 +14,7 @@ using System.Runtime.CompilerServices;
 namespace CYROTRO.Parameters.VM
 {   
     // View model listing the parameters of the equipment items
-    internal class ParametersVM
+    internal class ParametersVM : INotifyPropertyChanged
     {
         //  Event and its method to handle updating of the property
         //  Here OnPropertyChanged is customized method
