@@ -259,7 +259,7 @@ namespace AddSpace
             }
             catch (Exception es)
             {
-
+                MessageBox.Show(es.Message);
             }
         }
     }

@@ -24,6 +24,7 @@ namespace CYROTRO
         private const string VisioAppID = "visio.application";
         private List<string> fff = new List<string>();
         private List<GalririoItem> chassis = new List<GalririoItem>();
+        private Point _startPoint;
         public DrawTableChassis()
         {
             InitializeComponent();
@@ -73,7 +74,7 @@ namespace CYROTRO
         {
             CB_Row.Items.Clear();
             CB_Slot.Items.Clear();
-            string selected_frame = ListOfFrames_Listbox.SelectedItem.ToString();
+            string selected_frame = ListOfFrames_Listbox.SelectedItem?.ToString();
             var rows = 1;
             var slots = 1;
             var card = chassis.FirstOrDefault(x => x.Sysname == selected_frame);
@@ -102,20 +103,26 @@ namespace CYROTRO
             }
         }
 
+        private void DragMeSelectedRack_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            _startPoint = e.GetPosition(null);
+        }
+
         private void DragMeSelectedRack_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            var visioApp = m_getVisio();
-            var Doc = visioApp.ActiveDocument;
-            if (e.LeftButton == MouseButtonState.Pressed &&
-                (Math.Abs(10) > SystemParameters.MinimumHorizontalDragDistance ||
-                Math.Abs(10) > SystemParameters.MinimumVerticalDragDistance))
+            Vector diff = _startPoint - e.GetPosition(null);
+            if (e.LeftButton == MouseButtonState.Pressed && ListOfFrames_Listbox.SelectedItem != null &&
+                (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
             {
+                var visioApp = m_getVisio();
+                var Doc = visioApp.ActiveDocument;
                 var curDoc = visioApp.Documents.OpenEx("BASIC_M.VSS",
                       (short)(VisOpenSaveArgs.visOpenRO | VisOpenSaveArgs.visOpenDocked));
                 var curMaster = curDoc.Masters["Rectangle"];
                 var dataObj = new DataObject(curMaster);
                 Ellipse shape = new Ellipse();
-                DragDrop.DoDragDrop(this.ListOfFrames_Listbox, dataObj, DragDropEffects.Copy);
+                if (DragDrop.DoDragDrop(this.ListOfFrames_Listbox, dataObj, DragDropEffects.Copy) == DragDropEffects.None) return;
                 string rack_name = ListOfFrames_Listbox.SelectedItem.ToString();
                 ObservableCollection<GalririoItem> GalririoItems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(visioApp.ActivePage);
                 List<GalririoItem> SelectedGalririoItems_of_Rack = new List<GalririoItem>();

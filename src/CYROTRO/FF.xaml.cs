@@ -68,7 +68,8 @@ namespace CYROTRO
         {
             CB_Row.Items.Clear();
             CB_Slot.Items.Clear();
-            string selected_frame = ListOfFrames_Listbox.SelectedItem.ToString();
+            Add.IsEnabled = false;
+            string selected_frame = ListOfFrames_Listbox.SelectedItem?.ToString();
             var rows = 1;
             var slots = 1;
             var card = chassis.FirstOrDefault(x => x.Sysname == selected_frame);

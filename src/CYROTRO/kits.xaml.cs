@@ -32,6 +32,7 @@ namespace CYROTRO
         private const string directory = @"C:\Users\Public\SharedLibrary";
         private const string m_ConnectionString = @"Data Source=" + directory + @"\Parameters.sqlite3";
         private Dictionary<int, int> devices;
+        private Point _startPoint;
 
         static public string _layersPath = $@"{directory}\Settings\Layers.txt";
         static public string _layersFolderPath = $@"{directory}\Settings\";
@@ -99,22 +100,25 @@ namespace CYROTRO
                     {
                         cmd.CommandText = command;
                         cmd.CommandType = System.Data.CommandType.Text;
-                        SQLiteDataReader r = cmd.ExecuteReader();
-                        while (r.Read())
+                        using (SQLiteDataReader r = cmd.ExecuteReader())
                         {
-                            Kit device = new Kit();
-                            device.ID = r["id"].ToString();
-                            device.KitTitle = r["kit_title"].ToString();
-                            device.KitVersion = r["kit_version"].ToString();
-                            kits.Add(device);
+                            while (r.Read())
+                            {
+                                Kit device = new Kit();
+                                device.ID = r["id"].ToString();
+                                device.KitTitle = r["kit_title"].ToString();
+                                device.KitVersion = r["kit_version"].ToString();
+                                kits.Add(device);
+                            }
                         }
                         conn.Close();
                     }
                 }
                 return kits;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
                 return kits;
             }
         }
@@ -131,24 +135,27 @@ namespace CYROTRO
                     {
                         cmd.CommandText = command;
                         cmd.CommandType = System.Data.CommandType.Text;
-                        SQLiteDataReader r = cmd.ExecuteReader();
-                        while (r.Read())
+                        using (SQLiteDataReader r = cmd.ExecuteReader())
                         {
-                            KitDevice device = new KitDevice();
-                            device.ID = r["id"].ToString();
-                            device.KitID = r["kit_id"].ToString();
-                            device.Manufacturer = r["manufacturer"].ToString();
-                            device.Model = r["model"].ToString();
-                            device.Quantity = r["quantity"].ToString();
-                            kits.Add(device);
+                            while (r.Read())
+                            {
+                                KitDevice device = new KitDevice();
+                                device.ID = r["id"].ToString();
+                                device.KitID = r["kit_id"].ToString();
+                                device.Manufacturer = r["manufacturer"].ToString();
+                                device.Model = r["model"].ToString();
+                                device.Quantity = r["quantity"].ToString();
+                                kits.Add(device);
+                            }
                         }
                         conn.Close();
                     }
                 }
                 return kits;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
                 return kits;
             }
         }
@@ -195,6 +202,11 @@ namespace CYROTRO
 
         const string VisioAppID = "visio.application";
 
+        private void KitDevicesDataGrid_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            _startPoint = e.GetPosition(null);
+        }
+
         private void KitDevicesDataGrid_MouseMove(object sender, MouseEventArgs e)
         {
             KitDevice selectedDevice = KitDevicesDataGrid.SelectedItem as KitDevice;
@@ -203,14 +215,15 @@ namespace CYROTRO
                 return;
             }
             int selectedIndex = KitDevicesDataGrid.SelectedIndex;
-            Application app = m_getVisio();
-            Document doc = app.ActiveDocument;
+            Vector diff = _startPoint - e.GetPosition(null);
 
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                if (Math.Abs(30) > SystemParameters.MinimumHorizontalDragDistance ||
-                    Math.Abs(30) > SystemParameters.MinimumVerticalDragDistance)
+                if (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                    Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)
                 {
+                    Application app = m_getVisio();
+                    Document doc = app.ActiveDocument;
 
                     Document stencil = app.Documents.OpenEx("BASIC_M.VSS", (short)VisOpenSaveArgs.visOpenDocked + (short)VisOpenSaveArgs.visOpenRO);
 
@@ -221,7 +234,7 @@ namespace CYROTRO
 
                     // Inicializar e iniciar a operação de arrastar e soltar
                     Ellipse ellipse = new Ellipse();
-                    DragDrop.DoDragDrop(KitDevicesDataGrid, data, DragDropEffects.Copy);
+                    if (DragDrop.DoDragDrop(KitDevicesDataGrid, data, DragDropEffects.Copy) == DragDropEffects.None) return;
 
                     _dv = SQLiteMethods.GetDeviceInfo(selectedDevice.Manufacturer, "Full_Table", selectedDevice.Manufacturer, selectedDevice.Model);
 

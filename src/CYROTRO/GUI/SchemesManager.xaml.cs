@@ -177,7 +177,8 @@ namespace CYROTRO.GUI
         /// <summary>
         /// Edits one device through the properties dialog and pushes the result into the drawing.
         /// Matching device shapes get the new info, labels equal to the old sysname are relabelled,
-        /// and cable records on the active page are rewritten. The attribute database rows are then
+        /// cards in chassis and chassis are renamed, and cable records, marks and label records on
+        /// the active page are rewritten. The attribute database rows are then
         /// renamed and all three affected views refreshed. Nothing is written unless the dialog
         /// returns true.
         /// </summary>
@@ -249,9 +250,31 @@ namespace CYROTRO.GUI
                     }
                     catch (Exception) { }
                 }
+                #region Update Cards In Chassis and Chassis Properties
+                // Cards in chassis and chassis shapes are renamed across the application, as in
+                // the other rename paths: the first child label equal to the old name and the
+                // stored sysname.
+                foreach (Microsoft.Office.Interop.Visio.Shape card in AvicadItemsViewModel.GalririoItemsMethods.GetCardsInChassis(_app).Concat(AvicadItemsViewModel.GalririoItemsMethods.GetChassis(_app)))
+                {
+                    GalririoItem avic = AvicadItemsViewModel.GalririoItemsMethods.GetDeviceInfo(card);
+                    if (avic.Sysname == avi.Sysname)
+                    {
+                        foreach (Microsoft.Office.Interop.Visio.Shape inner in card.Shapes)
+                        {
+                            if (inner.Text == avi.Sysname)
+                            {
+                                inner.Text = item.Sysname;
+                                break;
+                            }
+                        }
+                        avic.Sysname = item.Sysname;
+                        AvicadItemsViewModel.GalririoItemsMethods.SetDeviceInfo(card, avic, avic.Type, avic.Rack);
+                    }
+                }
+                #endregion
 
-                // The equipment grid is reloaded as soon as device shapes are done; cable records
-                // are handled next.
+                // The equipment grid is reloaded as soon as device, card and chassis shapes are
+                // done; cable records are handled next.
                 aivm.AvicadItemsUpdate(_app.ActivePage);
 
 
@@ -260,11 +283,12 @@ namespace CYROTRO.GUI
                 // the grid and menu rename paths.
                 foreach (Microsoft.Office.Interop.Visio.Shape shape in _app.ActivePage.Shapes)
                 {
-                    // Data2 and Data3 each hold one cable end as '|'-separated fields with the
-                    // sysname first. When that first field equals the old name, String.Replace
-                    // swaps it throughout the string: for a rename from CAM1 to CAM2, 'CAM1|...'
-                    // becomes 'CAM2|...'.
-                    if (shape.Data1 == "Cable")
+                    // Cable labels and Feather/Arrow/Hexagon/Rectangle marks: Data2 and Data3
+                    // each hold one cable end as '|'-separated fields with the sysname first.
+                    // When that first field equals the old name, String.Replace swaps it
+                    // throughout the string: for a rename from CAM1 to CAM2, 'CAM1|...' becomes
+                    // 'CAM2|...'.
+                    if (shape.Data1 == "Cable" || shape.Data1 == "Feather" || shape.Data1 == "Arrow" || shape.Data1 == "Hexagon" || shape.Data1 == "Rectangle")
                     {
                         if (shape.Data2.Split('|').ElementAt(0) == avi.Sysname)
                         {
@@ -300,6 +324,21 @@ namespace CYROTRO.GUI
                             "||" + tempAvc.LocationIn + "||" + tempAvc.CableType + "||" + tempAvc.CableLength;
                         }
                         catch (Exception) { }
+                    }
+                    // FeatherArrowInfo labels: children whose Data1 equals the old name get their
+                    // text and Data1 updated, and each '||' field of the label's own Data1 equal to
+                    // the old name is rewritten, as in the other rename paths.
+                    if (shape.Data2 == "FeatherArrowInfo")
+                    {
+                        foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
+                        {
+                            if (inner.Data1 == avi.Sysname)
+                            {
+                                inner.Text = inner.Text.Replace(avi.Sysname, item.Sysname);
+                                inner.Data1 = item.Sysname;
+                            }
+                        }
+                        shape.Data1 = string.Join("||", shape.Data1.Split(new string[] { "||" }, StringSplitOptions.None).Select(x => x == avi.Sysname ? item.Sysname : x));
                     }
                 }
                 #endregion
@@ -1040,12 +1079,13 @@ namespace CYROTRO.GUI
                                     else
                                     {
                                         // When a child's width matches the panel width, Note is
-                                        // appended to the sysname after '|||', so 'PP1' with note
-                                        // 'A' becomes 'PP1|||A'. Since aci.Item is avi, the export
-                                        // row and the option lookups below use the combined name.
+                                        // appended once to the sysname after '|||', so 'PP1' with
+                                        // note 'A' becomes 'PP1|||A'. Since aci.Item is avi, the
+                                        // export row and the option lookups below use the combined
+                                        // name.
                                         if (Math.Round(InchesToMM(panelWidth), 5) == Math.Round(iright - ileft, 5))
                                         {
-                                            avi.Sysname = avi.Sysname + @"|||" + avi.Note;
+                                            if (deviceObjects.Count == 0) avi.Sysname = avi.Sysname + @"|||" + avi.Note;
                                             deviceObjects.Add(inner);
                                         }
                                     }
@@ -1066,7 +1106,7 @@ namespace CYROTRO.GUI
                                     {
                                         if (Math.Round(InchesToMM(panelWidth), 5) == Math.Round(iright - ileft, 5))
                                         {
-                                            avi.Sysname = avi.Sysname + @"|||" + avi.Note;
+                                            if (deviceObjects.Count == 0) avi.Sysname = avi.Sysname + @"|||" + avi.Note;
                                             deviceObjects.Add(inner);
                                         }
                                     }
@@ -1642,10 +1682,12 @@ namespace CYROTRO.GUI
         /// <summary>
         /// CellEditEnding runs before the cell's binding writes back, so the new value is read from
         /// the editing TextBox and copied onto the row object by hand. Branches are chosen by
-        /// header text, so renaming a column header in the XAML disables its branch.
+        /// header text, so renaming a column header in the XAML disables its branch. A cancelled
+        /// edit (Escape) writes nothing.
         /// </summary>
         private void EquipmentDatagrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
+            if (e.EditAction == DataGridEditAction.Cancel) return;
             var textblock = e.EditingElement as TextBox;
             var column = e.Column;
             GalririoItem avio = (GalririoItem)EquipmentDatagrid.SelectedItem;

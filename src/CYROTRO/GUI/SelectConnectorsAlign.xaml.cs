@@ -127,7 +127,7 @@ namespace CYROTRO.GUI
 
 
                 var app = m_getVisio();
-                var distanceY =  y4 + blocky1 - (y7 + blocky3);
+                var distanceY =  (y3 + y4) / 2 + blocky1 - ((y7 + y8) / 2 + blocky3);
                 var pinY = selectedBlockFirst.Cells["PinY"].ResultIU;
                 selectedBlockFirst.Cells["PinY"].ResultIUForce = distanceY + pinY;
 

@@ -37,6 +37,7 @@ namespace CYROTRO.GUI
         private List<Shape> shapesBlockOuts = new List<Shape>();
         private GalririoItem _avi = new GalririoItem();
         private List<Shape> _selectedShapes = new List<Shape>();
+        private Point _startPoint;
 
         public SelectConnectorsFA(String prefix, String number, String suffix, String type)
         {
@@ -207,15 +208,21 @@ namespace CYROTRO.GUI
             OutsLabel.Background = System.Windows.Media.Brushes.GreenYellow;
         }
 
+        private void DragMeTextBlock_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            _startPoint = e.GetPosition(null);
+        }
+
         private void DragMeTextBlock_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            Application visioApp = m_getVisio();
-            Document document = visioApp.ActiveDocument;
+            Vector diff = _startPoint - e.GetPosition(null);
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                if (Math.Abs(10) > SystemParameters.MinimumHorizontalDragDistance ||
-                Math.Abs(10) > SystemParameters.MinimumVerticalDragDistance)
+                if (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)
                 {
+                    Application visioApp = m_getVisio();
+                    Document document = visioApp.ActiveDocument;
                     if (string.IsNullOrEmpty(_avi.Sysname) || (listIns.Count == 0 && listOuts.Count == 0))
                     {
                         MessageBox.Show(this, "No device selected or it is empty", "Information");
@@ -235,7 +242,7 @@ namespace CYROTRO.GUI
                         Master device = stencil.Masters["Rectangle"];
                         DataObject dataObject = new DataObject(device);                        
                         System.Windows.Shapes.Ellipse sourceElement = new System.Windows.Shapes.Ellipse();
-                        DragDrop.DoDragDrop(sourceElement, dataObject, DragDropEffects.Copy);
+                        if (DragDrop.DoDragDrop(sourceElement, dataObject, DragDropEffects.Copy) == DragDropEffects.None) return;
                         Device _dev = SQLiteMethods.GetDeviceInfo(_avi.Manufacturer, "Full_Table", _avi.Manufacturer, _avi.Model);
                         _dev.Sysname = _avi.Sysname;
                         List<HardOption> harOps = new List<HardOption>();

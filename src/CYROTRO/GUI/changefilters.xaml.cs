@@ -20,6 +20,7 @@ namespace CYROTRO.GUI
         List<CustomLayer> customLayers = new List<CustomLayer>();
         List<string> _hoList;
         List<string> _soList;
+        Point _startPoint;
 
         public ChangeFilters(Device dv, List<string> hoList, List<string> soList, string options)
         {
@@ -319,14 +320,20 @@ namespace CYROTRO.GUI
         }
 
         const string VisioAppID = "visio.application";
+        private void DragMeTextBlock_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            _startPoint = e.GetPosition(null);
+        }
+
         private void DragMeTextBlock_PreviewMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            Microsoft.Office.Interop.Visio.Application temp = m_getVisio();
-            var doc = temp.ActiveDocument;
+            Vector diff = _startPoint - e.GetPosition(null);
             if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed &&
-                (Math.Abs(10) > SystemParameters.MinimumHorizontalDragDistance ||
-                 Math.Abs(10) > SystemParameters.MinimumVerticalDragDistance))
+                (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                 Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
             {
+                Microsoft.Office.Interop.Visio.Application temp = m_getVisio();
+                var doc = temp.ActiveDocument;
                 Microsoft.Office.Interop.Visio.Document stencil = temp.Documents.OpenEx("BASIC_M.VSS",
                     (short)(Microsoft.Office.Interop.Visio.VisOpenSaveArgs.visOpenRO |
                             Microsoft.Office.Interop.Visio.VisOpenSaveArgs.visOpenDocked));
@@ -336,7 +343,7 @@ namespace CYROTRO.GUI
 
                 System.Windows.Shapes.Ellipse dragSource = new System.Windows.Shapes.Ellipse();
 
-                System.Windows.DragDrop.DoDragDrop(dragSource, data, System.Windows.DragDropEffects.Copy);
+                if (System.Windows.DragDrop.DoDragDrop(dragSource, data, System.Windows.DragDropEffects.Copy) == System.Windows.DragDropEffects.None) return;
                 GetSelectedTypes();
                 Drawing.DrawDevice dd = new Drawing.DrawDevice(_dv, _typeOfSignal, true , _hoList, _soList, _options);
 

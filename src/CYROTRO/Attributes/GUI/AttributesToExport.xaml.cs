@@ -17,6 +17,7 @@ namespace CYROTRO.Attributes.GUI
         private const string VisioAppID = "visio.application";
         private string _folder;
         private List<string> _sysnames;
+        private Point _startPoint;
 
         public AttributesToExport(string folder, List<string> sysnames)
         {
@@ -41,11 +42,17 @@ namespace CYROTRO.Attributes.GUI
             return (Microsoft.Office.Interop.Visio.Application)Marshal.GetActiveObject(VisioAppID);
         }
 
+        private void DragMeTextBlock_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            _startPoint = e.GetPosition(null);
+        }
+
         private void DragMeTextBlock_PreviewMouseMove(object sender, MouseEventArgs e)
         {
+            Vector diff = _startPoint - e.GetPosition(null);
             if (e.LeftButton == MouseButtonState.Pressed &&
-                (Math.Abs(10) > SystemParameters.MinimumHorizontalDragDistance ||
-                Math.Abs(10) > SystemParameters.MinimumVerticalDragDistance))
+                (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
             {
                 if (!System.IO.File.Exists(_folder + "\\GalririoParameters.sqlite3")) return;
                 var visioApp = m_getVisio();
@@ -53,7 +60,7 @@ namespace CYROTRO.Attributes.GUI
                       (short)(VisOpenSaveArgs.visOpenRO | VisOpenSaveArgs.visOpenDocked));
                 var curMaster = curDoc.Masters["Rectangle"];
                 var dataObj = new DataObject(curMaster);
-                DragDrop.DoDragDrop(DragMeTextBlock, dataObj, DragDropEffects.Copy);
+                if (DragDrop.DoDragDrop(DragMeTextBlock, dataObj, DragDropEffects.Copy) == DragDropEffects.None) return;
                 if (visioApp.ActiveWindow.Selection.PrimaryItem == null) return;
 
                 List<string> attributes = new List<string>();

@@ -70,7 +70,7 @@ namespace CYROTRO.Attributes.GUI
         private string FindValue(string parameter, List<Attributes.Classes.ProjectAttribute> parameters)
         {
             string v = "0";
-            Attributes.Classes.ProjectAttribute pa = new Attributes.Classes.ProjectAttribute();
+            Attributes.Classes.ProjectAttribute pa = null;
             if (parameters.Count > 0)
             {
                 List<Attributes.Classes.ProjectAttribute> searchList = parameters.Where(x => x.ParameterForeign == parameter).ToList();

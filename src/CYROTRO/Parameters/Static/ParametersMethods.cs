@@ -47,7 +47,7 @@ namespace CYROTRO.Parameters.Static
         private static string FindValue(string parameter, List<Additional.GalririoItemParameter> parameters)
         {
             string v = "0";
-            Additional.GalririoItemParameter pa = new Additional.GalririoItemParameter();
+            Additional.GalririoItemParameter pa = null;
             if (parameters.Count > 0)
             {
                 List<Additional.GalririoItemParameter> searchList = parameters.Where(x => x.ParameterForeign == parameter).ToList();

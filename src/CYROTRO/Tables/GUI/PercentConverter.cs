@@ -24,6 +24,10 @@ namespace CYROTRO.Tables.GUI
                     adoubleinvert = System.Convert.ToDouble(a);
                     aIntInvert = System.Convert.ToInt32(adoubleinvert);
                 }
+                catch (OverflowException)
+                {
+                    return System.Convert.ToDouble(a) * 0.8;
+                }
                 catch
                 {
                     a = a.Replace(".", ",");
@@ -41,7 +45,7 @@ namespace CYROTRO.Tables.GUI
         /// <param name="value">Variable from main screen</param>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int newa = (int)(int.Parse(value.ToString(), System.Globalization.CultureInfo.InvariantCulture) / 0.8);
+            int newa = (int)(System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture) / 0.8);
             return newa;
         }
     }

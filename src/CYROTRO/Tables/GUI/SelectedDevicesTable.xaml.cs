@@ -22,6 +22,7 @@ namespace CYROTRO.Tables.GUI
         private Microsoft.Office.Interop.Visio.Application _app;
         List<GalririoItemHeader> _headers = new List<GalririoItemHeader>();
         private const string VisioAppID = "visio.application";
+        private Point _startPoint;
         public SelectedDevicesTable(List<Additional.GalririoItem> galririoItems, Microsoft.Office.Interop.Visio.Application app)
         {
             InitializeComponent();
@@ -211,18 +212,24 @@ namespace CYROTRO.Tables.GUI
             return _visio;
         }
 
+        private void DragMeSelectedDevices_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            _startPoint = e.GetPosition(null);
+        }
+
         private void DragMeSelectedDevices_PreviewMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            Microsoft.Office.Interop.Visio.Application visio = m_getVisio();
-            Microsoft.Office.Interop.Visio.Document vDoc = visio.ActiveDocument;
+            Vector diff = _startPoint - e.GetPosition(null);
             if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed &&
-                (Math.Abs(10) > SystemParameters.MinimumHorizontalDragDistance ||
-                 Math.Abs(10) > SystemParameters.MinimumVerticalDragDistance))
+                (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                 Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
             {
+                Microsoft.Office.Interop.Visio.Application visio = m_getVisio();
+                Microsoft.Office.Interop.Visio.Document vDoc = visio.ActiveDocument;
                 Microsoft.Office.Interop.Visio.Document stencil = visio.Documents.OpenEx("BASIC_M.VSS", (short)(Microsoft.Office.Interop.Visio.VisOpenSaveArgs.visOpenRO | Microsoft.Office.Interop.Visio.VisOpenSaveArgs.visOpenDocked));
                 Microsoft.Office.Interop.Visio.Master master = stencil.Masters["Rectangle"];
                 DataObject dragData = new DataObject(master);
-                DragDrop.DoDragDrop(SelectedItemsDataGrid, dragData, DragDropEffects.Copy);
+                if (DragDrop.DoDragDrop(SelectedItemsDataGrid, dragData, DragDropEffects.Copy) == DragDropEffects.None) return;
                 SaveColumnOrder();
                 SaveExportCheckboxes();
                 Settings.Default._exportColumnHeaders = (bool)ExportColumnNamesCheckBox.IsChecked;
