@@ -52,7 +52,7 @@ namespace CYROTRO.Parameters.VM
         }
 
         //  Update Property that updates bindings when property is changed
-        public void ProjectAttributeVMUpdate(List<GalririoItem> equipmentList)
+        public void ParametersVMUpdate(List<GalririoItem> equipmentList)
         {
             ParametersItems = GetParameters(equipmentList);
         }
