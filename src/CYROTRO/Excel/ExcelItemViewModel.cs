@@ -75,16 +75,16 @@ namespace CYROTRO.Excel
             Dictionary<string, int> quantityDict = new Dictionary<string, int>();
             List<string> sysnames = new List<string>();
 
-            foreach (var layer in list)
+            foreach (var device in list)
             {
-                if (!quantityDict.ContainsKey(layer.Model) && !sysnames.Contains(layer.Sysname))
+                if (!quantityDict.ContainsKey(device.Model) && !sysnames.Contains(device.Sysname))
                 {
-                    quantityDict[layer.Model] = 1;
-                    sysnames.Add(layer.Sysname);
+                    quantityDict[device.Model] = 1;
+                    sysnames.Add(device.Sysname);
                 }
-                else if (quantityDict.ContainsKey(layer.Model) && !sysnames.Contains(layer.Sysname))
+                else if (quantityDict.ContainsKey(device.Model) && !sysnames.Contains(device.Sysname))
                 {
-                    quantityDict[layer.Model] += 1;
+                    quantityDict[device.Model] += 1;
                 }
             }
             return quantityDict;
