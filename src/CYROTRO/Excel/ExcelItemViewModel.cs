@@ -270,7 +270,7 @@ namespace CYROTRO.Excel
             }
 
             // The pairs are taken in dictionary enumeration order; nothing sorts them.
-            var sortedQuantityList = quantityDict.ToList();
+            var quantityList = quantityDict.ToList();
 
             int q_ex;
             // For each drawing model, q_ex starts at its drawing count and each matching row's
@@ -279,7 +279,7 @@ namespace CYROTRO.Excel
             // row OK. Then 1-2=-1 leaves the second row unchanged, and later rows are skipped
             // because q_ex is negative. A Quantity that is not a whole number, an empty cell
             // among them, counts as 0 here and in the totals below.
-            foreach (var pair in sortedQuantityList)
+            foreach (var pair in quantityList)
             {
                 q_ex = pair.Value;
 
