@@ -272,23 +272,23 @@ namespace CYROTRO.Excel
             // The pairs are taken in dictionary enumeration order; nothing sorts them.
             var quantityList = quantityDict.ToList();
 
-            int q_ex;
-            // For each drawing model, q_ex starts at its drawing count and each matching row's
+            int remaining;
+            // For each drawing model, remaining starts at its drawing count and each matching row's
             // Quantity is subtracted in collection order. A row becomes OK if the remainder stays
             // non-negative. Example: count 3 with rows of 2 and 2 gives 3-2=1, marking the first
             // row OK. Then 1-2=-1 leaves the second row unchanged, and later rows are skipped
-            // because q_ex is negative. A Quantity that is not a whole number, an empty cell
+            // because remaining is negative. A Quantity that is not a whole number, an empty cell
             // among them, counts as 0 here and in the totals below.
             foreach (var pair in quantityList)
             {
-                q_ex = pair.Value;
+                remaining = pair.Value;
 
                 foreach (var item in excelItems)
                 {
-                    if (item.Model == pair.Key && q_ex >= 0)
+                    if (item.Model == pair.Key && remaining >= 0)
                     {
-                        q_ex -= int.TryParse(item.Quantity, out int quantity) ? quantity : 0;
-                        if (q_ex >= 0)
+                        remaining -= int.TryParse(item.Quantity, out int quantity) ? quantity : 0;
+                        if (remaining >= 0)
                             item.State = "OK";
                     }
 
