@@ -13,22 +13,22 @@ namespace CYROTRO.Parameters.Static
             {
                 MainCanvas.Children.Clear();
                 MainCanvas.Height = 0;
-                Additional.GalririoItemParameter flss = (Additional.GalririoItemParameter)ParametersDataGrid.SelectedItem;
-                ManufacturerLabel.Content = flss.Manufacturer + " " + flss.Model;
+                Additional.GalririoItemParameter selected = (Additional.GalririoItemParameter)ParametersDataGrid.SelectedItem;
+                ManufacturerLabel.Content = selected.Manufacturer + " " + selected.Model;
                 if (System.IO.File.Exists(drawingFilepath + "\\Parameters.sqlite3"))
                 {
-                    List<Additional.GalririoItemParameter> aip = SQLite.SQLiteMethods.ReturnGalririoItemParameters("Data Source=" + drawingFilepath + "\\Parameters.sqlite3", String.Format("SELECT * FROM Devices WHERE manufacturer='{0}' AND model='{1}'", EscapeSql(flss.Manufacturer), EscapeSql(flss.Model)));
+                    List<Additional.GalririoItemParameter> deviceParameters = SQLite.SQLiteMethods.ReturnGalririoItemParameters("Data Source=" + drawingFilepath + "\\Parameters.sqlite3", String.Format("SELECT * FROM Devices WHERE manufacturer='{0}' AND model='{1}'", EscapeSql(selected.Manufacturer), EscapeSql(selected.Model)));
 
                     List<string> ParametersTypes = SQLite.SQLiteMethods.ReturnList("Data Source=" + drawingFilepath + "\\Parameters.sqlite3", @"SELECT * FROM Parameters", "parameter");
                     int t = 0;
                     foreach (string item in ParametersTypes)
                     {
                         MainCanvas.Height += 30;
-                        Attributes.GUI.Value parsm = new Attributes.GUI.Value(item, FindValue(item, aip));
-                        MainCanvas.Children.Add(parsm);
+                        Attributes.GUI.Value valueControl = new Attributes.GUI.Value(item, FindValue(item, deviceParameters));
+                        MainCanvas.Children.Add(valueControl);
 
-                        Canvas.SetLeft(parsm, 20);
-                        Canvas.SetTop(parsm, t * 30);
+                        Canvas.SetLeft(valueControl, 20);
+                        Canvas.SetTop(valueControl, t * 30);
                         t += 1;
                     }
                     MainCanvas.Height += 30;
