@@ -62,8 +62,8 @@ namespace CYROTRO.Attributes.Static
             CreateProjectAttributesDataBase(folder);
             foreach (var child in mainCanvas.Children)
             {
-                GUI.Value tb = (GUI.Value)child;
-                SaveValue(folder, pai, tb.ParameterTextBlock.Text, tb.ValueTextBox.Text);
+                GUI.Value valueControl = (GUI.Value)child;
+                SaveValue(folder, pai, valueControl.ParameterTextBlock.Text, valueControl.ValueTextBox.Text);
             }
         }
 
@@ -86,10 +86,10 @@ namespace CYROTRO.Attributes.Static
             foreach (string item in parameters)
             {
                 mainCanvas.Height += 30;
-                GUI.Value parsm = new GUI.Value(item, values.ContainsKey(item) ? values[item] : "");
-                mainCanvas.Children.Add(parsm);
-                Canvas.SetLeft(parsm, 20);
-                Canvas.SetTop(parsm, t * 30);
+                GUI.Value valueControl = new GUI.Value(item, values.ContainsKey(item) ? values[item] : "");
+                mainCanvas.Children.Add(valueControl);
+                Canvas.SetLeft(valueControl, 20);
+                Canvas.SetTop(valueControl, t * 30);
                 t += 1;
             }
         }
