@@ -8,7 +8,7 @@ namespace CYROTRO.Attributes.Excel
 {
     public static class ProjectAttributesExcel
     {
-        public static void ExportToExcelProjectAttributes(List<Classes.ProjectAttributeItem> pal, string drawingFilepath)
+        public static void ExportToExcelProjectAttributes(List<Classes.ProjectAttributeItem> attributeItems, string drawingFilepath)
         {
             Microsoft.Win32.SaveFileDialog fileDialog = new Microsoft.Win32.SaveFileDialog();
             fileDialog.Filter = "Excel file (*.xlsx)|*.xlsx";
@@ -73,16 +73,16 @@ namespace CYROTRO.Attributes.Excel
                     dataStyle.Border.RightBorder.BorderStyle = BorderStyleValues.Thin;
                     dataStyle.Border.TopBorder.BorderStyle = BorderStyleValues.Thin;
                     dataStyle.Border.BottomBorder.BorderStyle = BorderStyleValues.Thin;
-                    foreach (Attributes.Classes.ProjectAttributeItem tei in pal)
+                    foreach (Attributes.Classes.ProjectAttributeItem attributeItem in attributeItems)
                     {
-                        sl.SetCellValue(row, 1, tei.Sysname);
-                        sl.SetCellValue(row, 2, tei.Manufacturer);
-                        sl.SetCellValue(row, 3, tei.Model);
-                        foreach (Attributes.Classes.ProjectAttribute pa in ProjectParameters)
+                        sl.SetCellValue(row, 1, attributeItem.Sysname);
+                        sl.SetCellValue(row, 2, attributeItem.Manufacturer);
+                        sl.SetCellValue(row, 3, attributeItem.Model);
+                        foreach (Attributes.Classes.ProjectAttribute attribute in ProjectParameters)
                         {
-                            if (pa.Sysname == tei.Sysname && columnNumber.ContainsKey(pa.ParameterForeign))
+                            if (attribute.Sysname == attributeItem.Sysname && columnNumber.ContainsKey(attribute.ParameterForeign))
                             {
-                                sl.SetCellValue(row, columnNumber[pa.ParameterForeign], pa.Value);
+                                sl.SetCellValue(row, columnNumber[attribute.ParameterForeign], attribute.Value);
                             }
                         }
                         for (int l = 0; l < startingPlace; l++)
