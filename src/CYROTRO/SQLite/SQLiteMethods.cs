@@ -370,7 +370,7 @@ namespace CYROTRO.SQLite
                             item.Manufacturer = read["manufacturer"].ToString();
                             item.Model = read["model"].ToString();
                             item.Value = read["value"].ToString();
-                            item.ParameterForeign = ReturnValue(connection, string.Format("SELECT parameter FROM Parameters WHERE id='{0}'","" + read["parameter"].ToString().Replace("'", "''")));
+                            item.ParameterForeign = ReturnValue(connection, string.Format("SELECT parameter FROM Parameters WHERE id='{0}'", read["parameter"].ToString().Replace("'", "''")));
                             values.Add(item);
                         }
                     }
