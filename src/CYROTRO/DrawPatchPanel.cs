@@ -69,14 +69,14 @@ namespace CYROTRO
         }
 
 
-        private double InchesToMM(double value)
+        private double MmToInches(double value)
         {
             return value / _inchToMm;
         }
 
         private Visio.Shape CreateText (GalririoPoint P ,string text)
         {
-            Visio.Shape shape = _app.ActivePage.DrawRectangle(P.X - InchesToMM(3.5), P.Y - InchesToMM(0.3), P.X + InchesToMM(3.5), P.Y + InchesToMM(1.7));
+            Visio.Shape shape = _app.ActivePage.DrawRectangle(P.X - MmToInches(3.5), P.Y - MmToInches(0.3), P.X + MmToInches(3.5), P.Y + MmToInches(1.7));
             shape.CellsSRC[(short)(Visio.VisSectionIndices.visSectionCharacter), 0, (short)(Visio.VisCellIndices.visCharacterColor)].FormulaU = "RGB(0,0,0)";
             shape.Cells["Fillforegnd"].FormulaU = "RGB(255, 255, 255)";
             shape.Cells["Geometry1.NoLine"].FormulaU = "TRUE";
@@ -90,7 +90,7 @@ namespace CYROTRO
 
         private Visio.Shape CreateNumber(GalririoPoint P, string text)
         {
-            Visio.Shape shape = _app.ActivePage.DrawRectangle(P.X - InchesToMM(2.5), P.Y - InchesToMM(2), P.X + InchesToMM(2.5), P.Y + InchesToMM(2));
+            Visio.Shape shape = _app.ActivePage.DrawRectangle(P.X - MmToInches(2.5), P.Y - MmToInches(2), P.X + MmToInches(2.5), P.Y + MmToInches(2));
             shape.CellsSRC[(short)(Visio.VisSectionIndices.visSectionCharacter), 0, (short)(Visio.VisCellIndices.visCharacterColor)].FormulaU = "RGB(0,0,0)";
             shape.Cells["Fillforegnd"].FormulaU = "RGB(255, 255, 255)";
             shape.Cells["Geometry1.NoLine"].FormulaU = "TRUE";
@@ -104,7 +104,7 @@ namespace CYROTRO
 
         private Visio.Shape CreateConnector(GalririoPoint P, string text)
         {
-            Visio.Shape shape = _app.ActivePage.DrawRectangle(P.X - InchesToMM(9), P.Y - InchesToMM(1), P.X + InchesToMM(0), P.Y + InchesToMM(1));
+            Visio.Shape shape = _app.ActivePage.DrawRectangle(P.X - MmToInches(9), P.Y - MmToInches(1), P.X + MmToInches(0), P.Y + MmToInches(1));
             shape.CellsSRC[(short)(Visio.VisSectionIndices.visSectionCharacter), 0, (short)(Visio.VisCellIndices.visCharacterColor)].FormulaU = "RGB(0,0,0)";
             shape.Cells["Fillforegnd"].FormulaU = "RGB(255, 255, 255)";
             shape.Cells["Geometry1.NoLine"].FormulaU = "TRUE";
@@ -143,27 +143,27 @@ namespace CYROTRO
                 // Формирование списка фигур юнита
                 List<Visio.Shape> regroup_list = new List<Visio.Shape>();
                 // Точки стандартного блока
-                GalririoPoint DTL_1 = new GalririoPoint(SRack.X, SRack.Y - i * InchesToMM(4));
-                GalririoPoint DTL_2 = new GalririoPoint(SRack.X + InchesToMM(_blockWidth / 16), SRack.Y - i * InchesToMM(4));
-                GalririoPoint DTL_3 = new GalririoPoint(SRack.X + InchesToMM(_blockWidth / 16), SRack.Y + InchesToMM(1.5) - i * InchesToMM(4));
-                GalririoPoint DTL_4 = new GalririoPoint(SRack.X + InchesToMM(5), SRack.Y + InchesToMM(1.5) - i * InchesToMM(4));
-                GalririoPoint DTL_5 = new GalririoPoint(SRack.X + InchesToMM(5), SRack.Y - InchesToMM(1.5) - i * InchesToMM(4));
-                GalririoPoint DTL_6 = new GalririoPoint(SRack.X + InchesToMM(_blockWidth / 16), SRack.Y - InchesToMM(1.5) - i * InchesToMM(4));
+                GalririoPoint DTL_1 = new GalririoPoint(SRack.X, SRack.Y - i * MmToInches(4));
+                GalririoPoint DTL_2 = new GalririoPoint(SRack.X + MmToInches(_blockWidth / 16), SRack.Y - i * MmToInches(4));
+                GalririoPoint DTL_3 = new GalririoPoint(SRack.X + MmToInches(_blockWidth / 16), SRack.Y + MmToInches(1.5) - i * MmToInches(4));
+                GalririoPoint DTL_4 = new GalririoPoint(SRack.X + MmToInches(5), SRack.Y + MmToInches(1.5) - i * MmToInches(4));
+                GalririoPoint DTL_5 = new GalririoPoint(SRack.X + MmToInches(5), SRack.Y - MmToInches(1.5) - i * MmToInches(4));
+                GalririoPoint DTL_6 = new GalririoPoint(SRack.X + MmToInches(_blockWidth / 16), SRack.Y - MmToInches(1.5) - i * MmToInches(4));
 
 
                 // Точки блока с юнитом
-                GalririoPoint C1 = new GalririoPoint(SRack.X + InchesToMM(5), SRack.Y - i * InchesToMM(4));
-                GalririoPoint C2 = new GalririoPoint(SRack.X + InchesToMM(5 + _blockSize), SRack.Y - i * InchesToMM(4));
-                GalririoPoint C3 = new GalririoPoint(SRack.X + InchesToMM(5 + _blockSize), SRack.Y + InchesToMM(1.5) - i * InchesToMM(4));
-                GalririoPoint C4 = new GalririoPoint(SRack.X + InchesToMM(5 + _blockSize + 3), SRack.Y + InchesToMM(1.5) - i * InchesToMM(4));
-                GalririoPoint C5 = new GalririoPoint(SRack.X + InchesToMM(5 + _blockSize + 3), SRack.Y - InchesToMM(1.5) - i * InchesToMM(4));
-                GalririoPoint C6 = new GalririoPoint(SRack.X + InchesToMM(5 + _blockSize), SRack.Y - InchesToMM(1.5) - i * InchesToMM(4));
+                GalririoPoint C1 = new GalririoPoint(SRack.X + MmToInches(5), SRack.Y - i * MmToInches(4));
+                GalririoPoint C2 = new GalririoPoint(SRack.X + MmToInches(5 + _blockSize), SRack.Y - i * MmToInches(4));
+                GalririoPoint C3 = new GalririoPoint(SRack.X + MmToInches(5 + _blockSize), SRack.Y + MmToInches(1.5) - i * MmToInches(4));
+                GalririoPoint C4 = new GalririoPoint(SRack.X + MmToInches(5 + _blockSize + 3), SRack.Y + MmToInches(1.5) - i * MmToInches(4));
+                GalririoPoint C5 = new GalririoPoint(SRack.X + MmToInches(5 + _blockSize + 3), SRack.Y - MmToInches(1.5) - i * MmToInches(4));
+                GalririoPoint C6 = new GalririoPoint(SRack.X + MmToInches(5 + _blockSize), SRack.Y - MmToInches(1.5) - i * MmToInches(4));
 
 
 
                 // Точки подключения коннектора
-                GalririoPoint CON1 = new GalririoPoint(SRack.X + InchesToMM(5 + _blockSize + 3), SRack.Y - i * InchesToMM(4));
-                GalririoPoint CON2 = new GalririoPoint(SRack.X + InchesToMM(5 + _blockSize + 3 + 2), SRack.Y - i * InchesToMM(4));
+                GalririoPoint CON1 = new GalririoPoint(SRack.X + MmToInches(5 + _blockSize + 3), SRack.Y - i * MmToInches(4));
+                GalririoPoint CON2 = new GalririoPoint(SRack.X + MmToInches(5 + _blockSize + 3 + 2), SRack.Y - i * MmToInches(4));
 
 
                 // Рисую первый блок у рамы из стандарта, но с учетом юнита
@@ -187,19 +187,19 @@ namespace CYROTRO
                 // Рисую обозначение коннектора
                 regroup_list.Add(CreateLine(CON1, CON2, true, false));
 
-                GalririoPoint PText = new GalririoPoint((C1.X + C2.X) / 2, SRack.Y + InchesToMM(1) - i * InchesToMM(4));
+                GalririoPoint PText = new GalririoPoint((C1.X + C2.X) / 2, SRack.Y + MmToInches(1) - i * MmToInches(4));
 
                 regroup_list.Add(CreateText(PText, panel.Sysname));
 
                 // Рисую номер на первом блоке
-                GalririoPoint PUnit1 = new GalririoPoint((DTL_2.X + C1.X) / 2, SRack.Y - i * InchesToMM(4));
+                GalririoPoint PUnit1 = new GalririoPoint((DTL_2.X + C1.X) / 2, SRack.Y - i * MmToInches(4));
                 regroup_list.Add(CreateNumber(PUnit1, $"{(i + 1).ToString("D2")}"));
 
                 // Рисую номер на втором блоке
-                GalririoPoint PUnit2 = new GalririoPoint((C2.X + CON1.X) / 2, SRack.Y - i * InchesToMM(4));
+                GalririoPoint PUnit2 = new GalririoPoint((C2.X + CON1.X) / 2, SRack.Y - i * MmToInches(4));
                 regroup_list.Add(CreateNumber(PUnit2, $"{(i + 1).ToString("D2")}"));
 
-                GalririoPoint PCon = new GalririoPoint((DTL_1.X + DTL_2.X) / 2 + InchesToMM(0.5), SRack.Y - InchesToMM(1.2) - i * InchesToMM(4));
+                GalririoPoint PCon = new GalririoPoint((DTL_1.X + DTL_2.X) / 2 + MmToInches(0.5), SRack.Y - MmToInches(1.2) - i * MmToInches(4));
                 regroup_list.Add(CreateConnector(PCon, panel.Connector));
 
 

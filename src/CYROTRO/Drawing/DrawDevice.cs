@@ -20,7 +20,7 @@ namespace CYROTRO.Drawing
         double _connectorLength = 6;
         double _blockWidth = 32;
         bool setSuccessful = false;
-        double InchesToMM(double value)
+        double MmToInches(double value)
         {
             return value / 25.4;
         }
@@ -125,19 +125,19 @@ namespace CYROTRO.Drawing
             addSpace += 8;
 
 
-            var _viewMaxY = maxY - InchesToMM(connectorHeight);
+            var _viewMaxY = maxY - MmToInches(connectorHeight);
             var shapesList = new List<Shape>();
 
             var vShape = visioApplication.ActivePage.DrawRectangle(minX, _viewMaxY,
-                minX + InchesToMM(Properties.Settings.Default.BlockWidth), _viewMaxY + InchesToMM(connectorHeight));
+                minX + MmToInches(Properties.Settings.Default.BlockWidth), _viewMaxY + MmToInches(connectorHeight));
             shapesList.Add(vShape);
             layers["Device_Border"].Add(vShape, (short)1);
             vShape.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             vShape.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
 
-            var sysnameShape = visioApplication.ActivePage.DrawRectangle(minX, _viewMaxY + InchesToMM(connectorHeight + 1),
-                minX + InchesToMM(Properties.Settings.Default.BlockWidth), _viewMaxY + InchesToMM(connectorHeight + 4));
+            var sysnameShape = visioApplication.ActivePage.DrawRectangle(minX, _viewMaxY + MmToInches(connectorHeight + 1),
+                minX + MmToInches(Properties.Settings.Default.BlockWidth), _viewMaxY + MmToInches(connectorHeight + 4));
             sysnameShape.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             sysnameShape.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
@@ -166,10 +166,10 @@ namespace CYROTRO.Drawing
                     for (int j = 0; j < Convert.ToInt32(vcs.Quantity); j++)
                     {
                         // Начало и конец стрелочки
-                        double arrowStartX = minX - InchesToMM(_connectorLength);
-                        double arrowStartY = _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight);
+                        double arrowStartX = minX - MmToInches(_connectorLength);
+                        double arrowStartY = _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight);
                         double arrowEndX = minX;
-                        double arrowEndY = _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight);
+                        double arrowEndY = _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight);
 
                         var vShape1 = visioApplication.ActivePage.DrawLine(arrowStartX, arrowStartY, arrowEndX, arrowEndY);
                         short num1 = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts,
@@ -188,10 +188,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                             var indexedDescription = vcs.Description + " " + (j + 1).ToString("D2");
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(1),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(1) + InchesToMM(14),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(1),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(1) + MmToInches(14),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = indexedDescription;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -204,10 +204,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - InchesToMM(2),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX) - InchesToMM(2) - InchesToMM(14),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - MmToInches(2),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX) - MmToInches(2) - MmToInches(14),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -226,10 +226,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                             var indexedDescription = vcs.Description + " " + (j + 1).ToString("D2");
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(1),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(1) + InchesToMM(14),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(1),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(1) + MmToInches(14),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = vcs.Description;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -242,10 +242,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - InchesToMM(2),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX) - InchesToMM(2) - InchesToMM(14),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - MmToInches(2),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX) - MmToInches(2) - MmToInches(14),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -276,10 +276,10 @@ namespace CYROTRO.Drawing
                     {
 
                         // Начало и конец линии
-                        double arrowStartX = minX + InchesToMM(_blockWidth);
-                        double arrowStartY = _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight);
-                        double arrowEndX = minX + InchesToMM(_blockWidth) + InchesToMM(_connectorLength);
-                        double arrowEndY = _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight);
+                        double arrowStartX = minX + MmToInches(_blockWidth);
+                        double arrowStartY = _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight);
+                        double arrowEndX = minX + MmToInches(_blockWidth) + MmToInches(_connectorLength);
+                        double arrowEndY = _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight);
 
                         var vShape1 = visioApplication.ActivePage.DrawLine(arrowStartX, arrowStartY, arrowEndX, arrowEndY);
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionObject, (short)VisRowIndices.visRowLine,
@@ -298,10 +298,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                             var indexedDescription = vcs.Description + " " + (j + 1).ToString("D2");
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(_blockWidth) - InchesToMM(1) - InchesToMM(14),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(_blockWidth) - InchesToMM(1),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(_blockWidth) - MmToInches(1) - MmToInches(14),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(_blockWidth) - MmToInches(1),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = indexedDescription;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -314,10 +314,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + InchesToMM(_blockWidth)) + InchesToMM(2),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX + InchesToMM(_blockWidth)) + InchesToMM(2) + InchesToMM(14),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + MmToInches(_blockWidth)) + MmToInches(2),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX + MmToInches(_blockWidth)) + MmToInches(2) + MmToInches(14),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -335,10 +335,10 @@ namespace CYROTRO.Drawing
                             var connectorInfo = string.IsNullOrWhiteSpace(vcs.ConnectorInfo) ? "-" : vcs.ConnectorInfo;
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(_blockWidth) - InchesToMM(1) - InchesToMM(14),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(_blockWidth) - InchesToMM(1),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(_blockWidth) - MmToInches(1) - MmToInches(14),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(_blockWidth) - MmToInches(1),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = vcs.Description;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -351,10 +351,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + InchesToMM(_blockWidth)) + InchesToMM(2),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX + InchesToMM(_blockWidth)) + InchesToMM(2) + InchesToMM(14),
-                                _viewMaxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + MmToInches(_blockWidth)) + MmToInches(2),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX + MmToInches(_blockWidth)) + MmToInches(2) + MmToInches(14),
+                                _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -373,10 +373,10 @@ namespace CYROTRO.Drawing
                 }
 
             }
-            var cX = (minX + minX + InchesToMM(Properties.Settings.Default.BlockWidth)) / 2;
-            var cY = _viewMaxY + InchesToMM(connectorHeight - 2);
-            var v1 = visioApplication.ActivePage.DrawRectangle(cX - InchesToMM(15),
-                cY - InchesToMM(1.5), cX + InchesToMM(15), cY + InchesToMM(1.5));
+            var cX = (minX + minX + MmToInches(Properties.Settings.Default.BlockWidth)) / 2;
+            var cY = _viewMaxY + MmToInches(connectorHeight - 2);
+            var v1 = visioApplication.ActivePage.DrawRectangle(cX - MmToInches(15),
+                cY - MmToInches(1.5), cX + MmToInches(15), cY + MmToInches(1.5));
             v1.Text = dv.Manufacturer;
             v1.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -388,10 +388,10 @@ namespace CYROTRO.Drawing
             v1.FillStyle = @"None";
             shapesList.Add(v1);
 
-            var cX1 = (minX + minX + InchesToMM(Properties.Settings.Default.BlockWidth)) / 2;
-            var cY1 = _viewMaxY + InchesToMM(connectorHeight - 2);
-            var v2 = visioApplication.ActivePage.DrawRectangle(cX1 - InchesToMM(15),
-                cY1 - InchesToMM(4), cX1 + InchesToMM(15), cY1 - InchesToMM(1));
+            var cX1 = (minX + minX + MmToInches(Properties.Settings.Default.BlockWidth)) / 2;
+            var cY1 = _viewMaxY + MmToInches(connectorHeight - 2);
+            var v2 = visioApplication.ActivePage.DrawRectangle(cX1 - MmToInches(15),
+                cY1 - MmToInches(4), cX1 + MmToInches(15), cY1 - MmToInches(1));
             v2.Text = dv.Model;
             v2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -402,10 +402,10 @@ namespace CYROTRO.Drawing
             v2.FillStyle = @"None";
             shapesList.Add(v2);
 
-            var cX2 = (minX + minX + InchesToMM(Properties.Settings.Default.BlockWidth)) / 2;
+            var cX2 = (minX + minX + MmToInches(Properties.Settings.Default.BlockWidth)) / 2;
             var cY2 = _viewMaxY;
-            var v3 = visioApplication.ActivePage.DrawRectangle(cX2 - InchesToMM(15),
-                cY2 - InchesToMM(4), cX2 + InchesToMM(15), cY2 - InchesToMM(1));
+            var v3 = visioApplication.ActivePage.DrawRectangle(cX2 - MmToInches(15),
+                cY2 - MmToInches(4), cX2 + MmToInches(15), cY2 - MmToInches(1));
             v3.Text = dv.Power + " W";
             v3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -514,15 +514,15 @@ namespace CYROTRO.Drawing
 
             var shapesList = new List<Shape>();
             var vShape = visioApplication.ActivePage.DrawRectangle(minX, maxY,
-                minX + InchesToMM(Properties.Settings.Default.BlockWidth), maxY + InchesToMM(connectorHeight));
+                minX + MmToInches(Properties.Settings.Default.BlockWidth), maxY + MmToInches(connectorHeight));
             shapesList.Add(vShape);
             layers["Device_Border"].Add(vShape, (short)1);
             vShape.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             vShape.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
 
-            var sysnameShape = visioApplication.ActivePage.DrawRectangle(minX, maxY + InchesToMM(connectorHeight + 1),
-                minX + InchesToMM(Properties.Settings.Default.BlockWidth), maxY + InchesToMM(connectorHeight + 4));
+            var sysnameShape = visioApplication.ActivePage.DrawRectangle(minX, maxY + MmToInches(connectorHeight + 1),
+                minX + MmToInches(Properties.Settings.Default.BlockWidth), maxY + MmToInches(connectorHeight + 4));
             sysnameShape.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             sysnameShape.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
@@ -551,10 +551,10 @@ namespace CYROTRO.Drawing
                     for (int j = 0; j < Convert.ToInt32(vcs.Quantity); j++)
                     {
                         // Начало и конец стрелочки
-                        double arrowStartX = minX - InchesToMM(_connectorLength);
-                        double arrowStartY = maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight);
+                        double arrowStartX = minX - MmToInches(_connectorLength);
+                        double arrowStartY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight);
                         double arrowEndX = minX;
-                        double arrowEndY = maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight);
+                        double arrowEndY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight);
 
                         var vShape1 = visioApplication.ActivePage.DrawLine(arrowStartX, arrowStartY, arrowEndX, arrowEndY);
                         short num1 = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast,
@@ -574,10 +574,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                             var indexedDescription = vcs.Description + " " + (j + 1).ToString("D2");
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(1),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(1) + InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(1),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(1) + MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = indexedDescription;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -590,10 +590,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - InchesToMM(2),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX) - InchesToMM(2) - InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - MmToInches(2),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX) - MmToInches(2) - MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -612,10 +612,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                             var indexedDescription = vcs.Description + " " + (j + 1).ToString("D2");
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(1),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(1) + InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(1),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(1) + MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = vcs.Description;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -628,10 +628,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - InchesToMM(2),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX) - InchesToMM(2) - InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - MmToInches(2),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX) - MmToInches(2) - MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -662,10 +662,10 @@ namespace CYROTRO.Drawing
                     {
 
                         // Начало и конец линии
-                        double arrowStartX = minX + InchesToMM(_blockWidth);
-                        double arrowStartY = maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight);
-                        double arrowEndX = minX + InchesToMM(_blockWidth) + InchesToMM(_connectorLength);
-                        double arrowEndY = maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight);
+                        double arrowStartX = minX + MmToInches(_blockWidth);
+                        double arrowStartY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight);
+                        double arrowEndX = minX + MmToInches(_blockWidth) + MmToInches(_connectorLength);
+                        double arrowEndY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight);
 
                         var vShape1 = visioApplication.ActivePage.DrawLine(arrowStartX, arrowStartY, arrowEndX, arrowEndY);
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionObject, (short)VisRowIndices.visRowLine,
@@ -685,10 +685,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                             var indexedDescription = vcs.Description + " " + (j + 1).ToString("D2");
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(_blockWidth) - InchesToMM(1) - InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(_blockWidth) - InchesToMM(1),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(_blockWidth) - MmToInches(1) - MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(_blockWidth) - MmToInches(1),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = indexedDescription;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -701,10 +701,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + InchesToMM(_blockWidth)) + InchesToMM(2),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX + InchesToMM(_blockWidth)) + InchesToMM(2) + InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + MmToInches(_blockWidth)) + MmToInches(2),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX + MmToInches(_blockWidth)) + MmToInches(2) + MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -722,10 +722,10 @@ namespace CYROTRO.Drawing
                             var connectorInfo = string.IsNullOrWhiteSpace(vcs.ConnectorInfo) ? "-" : vcs.ConnectorInfo;
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(_blockWidth) - InchesToMM(1) - InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(_blockWidth) - InchesToMM(1),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(_blockWidth) - MmToInches(1) - MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(_blockWidth) - MmToInches(1),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = vcs.Description;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -738,10 +738,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + InchesToMM(_blockWidth)) + InchesToMM(2),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX + InchesToMM(_blockWidth)) + InchesToMM(2) + InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + MmToInches(_blockWidth)) + MmToInches(2),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX + MmToInches(_blockWidth)) + MmToInches(2) + MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -759,10 +759,10 @@ namespace CYROTRO.Drawing
                     }
                 }
             }
-            var cX = (minX + minX + InchesToMM(Properties.Settings.Default.BlockWidth)) / 2;
-            var cY = maxY + InchesToMM(connectorHeight - 2);
-            var v1 = visioApplication.ActivePage.DrawRectangle(cX - InchesToMM(15),
-                cY - InchesToMM(1.5), cX + InchesToMM(15), cY + InchesToMM(1.5));
+            var cX = (minX + minX + MmToInches(Properties.Settings.Default.BlockWidth)) / 2;
+            var cY = maxY + MmToInches(connectorHeight - 2);
+            var v1 = visioApplication.ActivePage.DrawRectangle(cX - MmToInches(15),
+                cY - MmToInches(1.5), cX + MmToInches(15), cY + MmToInches(1.5));
             v1.Text = dv.Manufacturer;
             v1.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -773,10 +773,10 @@ namespace CYROTRO.Drawing
             v1.FillStyle = @"None";
             shapesList.Add(v1);
 
-            var cX1 = (minX + minX + InchesToMM(Properties.Settings.Default.BlockWidth)) / 2;
-            var cY1 = maxY + InchesToMM(connectorHeight - 2);
-            var v2 = visioApplication.ActivePage.DrawRectangle(cX1 - InchesToMM(15),
-                cY1 - InchesToMM(4), cX1 + InchesToMM(15), cY1 - InchesToMM(1));
+            var cX1 = (minX + minX + MmToInches(Properties.Settings.Default.BlockWidth)) / 2;
+            var cY1 = maxY + MmToInches(connectorHeight - 2);
+            var v2 = visioApplication.ActivePage.DrawRectangle(cX1 - MmToInches(15),
+                cY1 - MmToInches(4), cX1 + MmToInches(15), cY1 - MmToInches(1));
             v2.Text = dv.Model;
             v2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -787,10 +787,10 @@ namespace CYROTRO.Drawing
             v2.FillStyle = @"None";
             shapesList.Add(v2);
 
-            var cX2 = (minX + minX + InchesToMM(Properties.Settings.Default.BlockWidth)) / 2;
+            var cX2 = (minX + minX + MmToInches(Properties.Settings.Default.BlockWidth)) / 2;
             var cY2 = maxY;
-            var v3 = visioApplication.ActivePage.DrawRectangle(cX2 - InchesToMM(15),
-                cY2 - InchesToMM(4), cX2 + InchesToMM(15), cY2 - InchesToMM(1));
+            var v3 = visioApplication.ActivePage.DrawRectangle(cX2 - MmToInches(15),
+                cY2 - MmToInches(4), cX2 + MmToInches(15), cY2 - MmToInches(1));
             v3.Text = dv.Power + " W";
             v3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -874,15 +874,15 @@ namespace CYROTRO.Drawing
 
             var shapesList = new List<Shape>();
             var vShape = visioApplication.ActivePage.DrawRectangle(minX, maxY,
-                minX + InchesToMM(Properties.Settings.Default.BlockWidth), maxY + InchesToMM(connectorHeight));
+                minX + MmToInches(Properties.Settings.Default.BlockWidth), maxY + MmToInches(connectorHeight));
             shapesList.Add(vShape);
             layers["Device_Border"].Add(vShape, (short)1);
             vShape.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             vShape.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
 
-            var sysnameShape = visioApplication.ActivePage.DrawRectangle(minX, maxY + InchesToMM(connectorHeight + 1),
-                minX + InchesToMM(Properties.Settings.Default.BlockWidth), maxY + InchesToMM(connectorHeight + 4));
+            var sysnameShape = visioApplication.ActivePage.DrawRectangle(minX, maxY + MmToInches(connectorHeight + 1),
+                minX + MmToInches(Properties.Settings.Default.BlockWidth), maxY + MmToInches(connectorHeight + 4));
             sysnameShape.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             sysnameShape.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
@@ -911,10 +911,10 @@ namespace CYROTRO.Drawing
                     for (int j = 0; j < Convert.ToInt32(vcs.Quantity); j++)
                     {
                         // Начало и конец стрелочки
-                        double arrowStartX = minX - InchesToMM(_connectorLength);
-                        double arrowStartY = maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight);
+                        double arrowStartX = minX - MmToInches(_connectorLength);
+                        double arrowStartY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight);
                         double arrowEndX = minX;
-                        double arrowEndY = maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight);
+                        double arrowEndY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight);
 
                         var vShape1 = visioApplication.ActivePage.DrawLine(arrowStartX, arrowStartY, arrowEndX, arrowEndY);
                         short num1 = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast,
@@ -934,10 +934,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                             var indexedDescription = vcs.Description + " " + (j + 1).ToString("D2");
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(1),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(1) + InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(1),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(1) + MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = indexedDescription;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -950,10 +950,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - InchesToMM(2),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX) - InchesToMM(2) - InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - MmToInches(2),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX) - MmToInches(2) - MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -972,10 +972,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                             var indexedDescription = vcs.Description + " " + (j + 1).ToString("D2");
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(1),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(1) + InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countIn * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(1),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(1) + MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = vcs.Description;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -988,10 +988,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - InchesToMM(2),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX) - InchesToMM(2) - InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countIn * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX) - MmToInches(2),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX) - MmToInches(2) - MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countIn * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -1022,10 +1022,10 @@ namespace CYROTRO.Drawing
                     {
 
                         // Начало и конец линии
-                        double arrowStartX = minX + InchesToMM(_blockWidth);
-                        double arrowStartY = maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight);
-                        double arrowEndX = minX + InchesToMM(_blockWidth) + InchesToMM(_connectorLength);
-                        double arrowEndY = maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight);
+                        double arrowStartX = minX + MmToInches(_blockWidth);
+                        double arrowStartY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight);
+                        double arrowEndX = minX + MmToInches(_blockWidth) + MmToInches(_connectorLength);
+                        double arrowEndY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight);
 
                         var vShape1 = visioApplication.ActivePage.DrawLine(arrowStartX, arrowStartY, arrowEndX, arrowEndY);
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionObject, (short)VisRowIndices.visRowLine,
@@ -1045,10 +1045,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                             var indexedDescription = vcs.Description + " " + (j + 1).ToString("D2");
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(_blockWidth) - InchesToMM(1) - InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(_blockWidth) - InchesToMM(1),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(_blockWidth) - MmToInches(1) - MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(_blockWidth) - MmToInches(1),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = indexedDescription;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -1061,10 +1061,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + InchesToMM(_blockWidth)) + InchesToMM(2),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX + InchesToMM(_blockWidth)) + InchesToMM(2) + InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + MmToInches(_blockWidth)) + MmToInches(2),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX + MmToInches(_blockWidth)) + MmToInches(2) + MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -1083,10 +1083,10 @@ namespace CYROTRO.Drawing
                             vcs.Description = string.IsNullOrWhiteSpace(vcs.Description) ? "-" : vcs.Description;
                            
 
-                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + InchesToMM(_blockWidth) - InchesToMM(1) - InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) - InchesToMM(_dSize),
-                                minX + InchesToMM(_blockWidth) - InchesToMM(1),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace) - countOut * InchesToMM(spaceHeight) + InchesToMM(_dSize));
+                            var vShape2 = visioApplication.ActivePage.DrawRectangle(minX + MmToInches(_blockWidth) - MmToInches(1) - MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) - MmToInches(_dSize),
+                                minX + MmToInches(_blockWidth) - MmToInches(1),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countOut * MmToInches(spaceHeight) + MmToInches(_dSize));
                             vShape2.Text = vcs.Description;
                             vShape2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -1099,10 +1099,10 @@ namespace CYROTRO.Drawing
                             vShape2.FillStyle = @"None";
                             shapesList.Add(vShape2);
 
-                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + InchesToMM(_blockWidth)) + InchesToMM(2),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) - InchesToMM(_cSize),
-                                (minX + InchesToMM(_blockWidth)) + InchesToMM(2) + InchesToMM(14),
-                                maxY + InchesToMM(connectorHeight) - InchesToMM(addSpace - 2) - countOut * InchesToMM(spaceHeight) + InchesToMM(_cSize));
+                            var vShape3 = visioApplication.ActivePage.DrawRectangle((minX + MmToInches(_blockWidth)) + MmToInches(2),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) - MmToInches(_cSize),
+                                (minX + MmToInches(_blockWidth)) + MmToInches(2) + MmToInches(14),
+                                maxY + MmToInches(connectorHeight) - MmToInches(addSpace - 2) - countOut * MmToInches(spaceHeight) + MmToInches(_cSize));
                             vShape3.Text = connectorInfo;
                             vShape3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -1120,10 +1120,10 @@ namespace CYROTRO.Drawing
                     }
                 }
             }
-            var cX = (minX + minX + InchesToMM(Properties.Settings.Default.BlockWidth)) / 2;
-            var cY = maxY + InchesToMM(connectorHeight - 2);
-            var v1 = visioApplication.ActivePage.DrawRectangle(cX - InchesToMM(15),
-                cY - InchesToMM(1.5), cX + InchesToMM(15), cY + InchesToMM(1.5));
+            var cX = (minX + minX + MmToInches(Properties.Settings.Default.BlockWidth)) / 2;
+            var cY = maxY + MmToInches(connectorHeight - 2);
+            var v1 = visioApplication.ActivePage.DrawRectangle(cX - MmToInches(15),
+                cY - MmToInches(1.5), cX + MmToInches(15), cY + MmToInches(1.5));
             v1.Text = dv.Manufacturer;
             v1.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -1135,10 +1135,10 @@ namespace CYROTRO.Drawing
             v1.FillStyle = @"None";
             shapesList.Add(v1);
 
-            var cX1 = (minX + minX + InchesToMM(Properties.Settings.Default.BlockWidth)) / 2;
-            var cY1 = maxY + InchesToMM(connectorHeight - 2);
-            var v2 = visioApplication.ActivePage.DrawRectangle(cX1 - InchesToMM(15),
-                cY1 - InchesToMM(4), cX1 + InchesToMM(15), cY1 - InchesToMM(1));
+            var cX1 = (minX + minX + MmToInches(Properties.Settings.Default.BlockWidth)) / 2;
+            var cY1 = maxY + MmToInches(connectorHeight - 2);
+            var v2 = visioApplication.ActivePage.DrawRectangle(cX1 - MmToInches(15),
+                cY1 - MmToInches(4), cX1 + MmToInches(15), cY1 - MmToInches(1));
             v2.Text = dv.Model;
             v2.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
@@ -1149,10 +1149,10 @@ namespace CYROTRO.Drawing
             v2.FillStyle = @"None";
             shapesList.Add(v2);
 
-            var cX2 = (minX + minX + InchesToMM(Properties.Settings.Default.BlockWidth)) / 2;
+            var cX2 = (minX + minX + MmToInches(Properties.Settings.Default.BlockWidth)) / 2;
             var cY2 = maxY;
-            var v3 = visioApplication.ActivePage.DrawRectangle(cX2 - InchesToMM(15),
-                cY2 - InchesToMM(4), cX2 + InchesToMM(15), cY2 - InchesToMM(1));
+            var v3 = visioApplication.ActivePage.DrawRectangle(cX2 - MmToInches(15),
+                cY2 - MmToInches(4), cX2 + MmToInches(15), cY2 - MmToInches(1));
             v3.Text = dv.Power + " W";
             v3.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";

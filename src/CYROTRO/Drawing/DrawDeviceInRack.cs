@@ -14,7 +14,7 @@ namespace CYROTRO.Drawing
         const string VisioAppID = "visio.application";
         double _connectorLength = 6;
         double _blockWidth = 32;
-        double InchesToMM(double value)
+        double MmToInches(double value)
         {
             return (value / 25.4);
         }
@@ -27,8 +27,8 @@ namespace CYROTRO.Drawing
             string aviView = avi.Location;
             string cableText = rack.Sysname + ", Unit " + Convert.ToInt16(selectedUnit).ToString("D2") + ", " + rack.Model;
 
-            double realHeight = InchesToMM(height / 10.0);
-            double realWidth = InchesToMM(width / 10.0);
+            double realHeight = MmToInches(height / 10.0);
+            double realWidth = MmToInches(width / 10.0);
 
             GalririoItem rackInfo = GalririoItemsMethods.GetDeviceInfo(rackAvi);
             Regex rackFrontSideRegex = new Regex(@"(Rack, )(width)( )(\d+)(, )(\d+)( )(units)(, )(depth)( )(\d+)");
@@ -46,10 +46,10 @@ namespace CYROTRO.Drawing
                     double rackDepth = Convert.ToDouble(rackInfoMatch.Groups[6].Value.ToString());
                     double rackWidth = Convert.ToDouble(rackInfoMatch.Groups[4].Value.ToString());
                     Shape deviceInterface = page.DrawRectangle(
-                        rackAviWidth - InchesToMM(rackWidth / 10.0),
-                        rackAviHeight - InchesToMM(((rackDepth - selectedUnit + 1) * 4.4) + 4),
-                        rackAviWidth - InchesToMM(rackWidth / 10.0) + realWidth,
-                        rackAviHeight - InchesToMM(((rackDepth - selectedUnit + 1) * 4.4) + 4) + realHeight);
+                        rackAviWidth - MmToInches(rackWidth / 10.0),
+                        rackAviHeight - MmToInches(((rackDepth - selectedUnit + 1) * 4.4) + 4),
+                        rackAviWidth - MmToInches(rackWidth / 10.0) + realWidth,
+                        rackAviHeight - MmToInches(((rackDepth - selectedUnit + 1) * 4.4) + 4) + realHeight);
 
                     deviceInterface.Text = avi.Sysname;
                     deviceInterface.get_CellsSRC((short)VisSectionIndices.visSectionObject,
@@ -87,10 +87,10 @@ namespace CYROTRO.Drawing
                     if (front == true)
                     {
                         Shape deviceInterface = page.DrawRectangle(
-                            rackAviWidth - InchesToMM(rackWidth / 10.0),
-                            rackAviHeight - InchesToMM(((rackDepth - selectedUnit + 1) * 4.4) + 4),
-                            rackAviWidth - InchesToMM(rackWidth / 10.0) + realWidth,
-                            rackAviHeight - InchesToMM(((rackDepth - selectedUnit + 1) * 4.4) + 4) + realHeight);
+                            rackAviWidth - MmToInches(rackWidth / 10.0),
+                            rackAviHeight - MmToInches(((rackDepth - selectedUnit + 1) * 4.4) + 4),
+                            rackAviWidth - MmToInches(rackWidth / 10.0) + realWidth,
+                            rackAviHeight - MmToInches(((rackDepth - selectedUnit + 1) * 4.4) + 4) + realHeight);
 
                         deviceInterface.Text = avi.Sysname;
                         deviceInterface.get_CellsSRC((short)VisSectionIndices.visSectionObject,
@@ -113,9 +113,9 @@ namespace CYROTRO.Drawing
                     {
                         Shape deviceInterface = page.DrawRectangle(
                              rackAviWidth,
-                            rackAviHeight - InchesToMM(((rackDepth - selectedUnit + 1) * 4.4) + 4),
+                            rackAviHeight - MmToInches(((rackDepth - selectedUnit + 1) * 4.4) + 4),
                              rackAviWidth - realWidth,
-                            rackAviHeight - InchesToMM(((rackDepth - selectedUnit + 1) * 4.4) + 4) + realHeight);
+                            rackAviHeight - MmToInches(((rackDepth - selectedUnit + 1) * 4.4) + 4) + realHeight);
 
                         deviceInterface.Text = avi.Sysname;
                         deviceInterface.get_CellsSRC((short)VisSectionIndices.visSectionObject,

@@ -13,7 +13,7 @@ namespace CYROTRO.Drawing
         private double _dSize = 1.5;
         private double _cSize = 1.0;
 
-        private double InchesToMM(Double value)
+        private double MmToInches(Double value)
         {
             return value / 25.4;
         }
@@ -121,9 +121,9 @@ namespace CYROTRO.Drawing
             List<Shape> shapes = new List<Shape>() { };
 
 
-            minY = minY + bh - InchesToMM(blockHeight);
+            minY = minY + bh - MmToInches(blockHeight);
 
-            Shape block = visApp.ActivePage.DrawRectangle(minX, minY, minX + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth), minY + InchesToMM(blockHeight));
+            Shape block = visApp.ActivePage.DrawRectangle(minX, minY, minX + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth), minY + MmToInches(blockHeight));
 
             shapes.Add(block);
 
@@ -132,7 +132,7 @@ namespace CYROTRO.Drawing
             block.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             block.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
 
-            Shape shapeSysname = visApp.ActivePage.DrawRectangle(minX, minY + InchesToMM(blockHeight + 1), minX + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth), minY + InchesToMM(blockHeight + 4));
+            Shape shapeSysname = visApp.ActivePage.DrawRectangle(minX, minY + MmToInches(blockHeight + 1), minX + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth), minY + MmToInches(blockHeight + 4));
             shapeSysname.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             shapeSysname.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
             shapeSysname.get_CellsU("Geometry1.NoLine").FormulaU = "TRUE";
@@ -161,10 +161,10 @@ namespace CYROTRO.Drawing
                 for (int i = 0; i < Convert.ToInt32(conn.Quantity); i++)
                 {
 
-                    double x1 = minX - (InchesToMM(_connectorLength));
-                    double y1 = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space * InchesToMM(spaceHeight));
+                    double x1 = minX - (MmToInches(_connectorLength));
+                    double y1 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
                     double x2 = minX;
-                    double y2 = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space * InchesToMM(spaceHeight));
+                    double y2 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
 
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
                     connectorLine.get_CellsU("LineWeight").Formula = "0.25 pt";
@@ -185,9 +185,9 @@ namespace CYROTRO.Drawing
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
-                        double xInfoText = minX + InchesToMM(1);
-                        double yInfoText = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space * InchesToMM(spaceHeight));
-                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - InchesToMM(_dSize), xInfoText + InchesToMM(14), yInfoText + InchesToMM(_dSize));
+                        double xInfoText = minX + MmToInches(1);
+                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - MmToInches(_dSize), xInfoText + MmToInches(14), yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = connInfoText;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeInfoText.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -198,9 +198,9 @@ namespace CYROTRO.Drawing
                         shapeInfoText.FillStyle = "None";
                         shapes.Add(shapeInfoText);
 
-                        double xCblInfo = minX - InchesToMM(2);
-                        double yCblInfo = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace - 2) - (space * InchesToMM(spaceHeight));
-                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - InchesToMM(_cSize), xCblInfo - InchesToMM(14), yCblInfo + InchesToMM(_cSize));
+                        double xCblInfo = minX - MmToInches(2);
+                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space * MmToInches(spaceHeight));
+                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo - MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeCblInfo.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -218,9 +218,9 @@ namespace CYROTRO.Drawing
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
-                        double xInfoText = minX + InchesToMM(1);
-                        double yInfoText = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space * InchesToMM(spaceHeight));
-                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - InchesToMM(_dSize), xInfoText + InchesToMM(14), yInfoText + InchesToMM(_dSize));
+                        double xInfoText = minX + MmToInches(1);
+                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - MmToInches(_dSize), xInfoText + MmToInches(14), yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = conn.Description;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeInfoText.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -231,9 +231,9 @@ namespace CYROTRO.Drawing
                         shapeInfoText.FillStyle = "None";
                         shapes.Add(shapeInfoText);
 
-                        double xCblInfo = minX - InchesToMM(2);
-                        double yCblInfo = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace - 2) - (space * InchesToMM(spaceHeight));
-                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - InchesToMM(_cSize), xCblInfo - InchesToMM(14), yCblInfo + InchesToMM(_cSize));
+                        double xCblInfo = minX - MmToInches(2);
+                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space * MmToInches(spaceHeight));
+                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo - MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeCblInfo.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -265,10 +265,10 @@ namespace CYROTRO.Drawing
                 for (int i = 0; i < Convert.ToInt32(conn.Quantity); i++)
                 {
 
-                    double x1 = minX + InchesToMM(_blockWidth);
-                    double y1 = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space1 * InchesToMM(spaceHeight));
-                    double x2 = minX + InchesToMM(_blockWidth) + InchesToMM(_connectorLength);
-                    double y2 = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space1 * InchesToMM(spaceHeight));
+                    double x1 = minX + MmToInches(_blockWidth);
+                    double y1 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                    double x2 = minX + MmToInches(_blockWidth) + MmToInches(_connectorLength);
+                    double y2 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
 
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
                     connectorLine.get_CellsU("Linecolor").FormulaU = "RGB(0,0,0)";
@@ -289,9 +289,9 @@ namespace CYROTRO.Drawing
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
-                        double xInfoText = minX + InchesToMM(_blockWidth) - InchesToMM(1);
-                        double yInfoText = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space1 * InchesToMM(spaceHeight));
-                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - InchesToMM(14), yInfoText - InchesToMM(_dSize), xInfoText, yInfoText + InchesToMM(_dSize));
+                        double xInfoText = minX + MmToInches(_blockWidth) - MmToInches(1);
+                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - MmToInches(14), yInfoText - MmToInches(_dSize), xInfoText, yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = connInfoText;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeInfoText.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -302,9 +302,9 @@ namespace CYROTRO.Drawing
                         shapeInfoText.FillStyle = "None";
                         shapes.Add(shapeInfoText);
 
-                        double xCblInfo = minX + InchesToMM(_blockWidth) + InchesToMM(2);
-                        double yCblInfo = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace - 2) - (space1 * InchesToMM(spaceHeight));
-                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - InchesToMM(_cSize), xCblInfo + InchesToMM(14), yCblInfo + InchesToMM(_cSize));
+                        double xCblInfo = minX + MmToInches(_blockWidth) + MmToInches(2);
+                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space1 * MmToInches(spaceHeight));
+                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo + MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeCblInfo.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -320,9 +320,9 @@ namespace CYROTRO.Drawing
                         string correctedConnectorInfo = string.IsNullOrWhiteSpace(conn.ConnectorInfo) ? "-" : conn.ConnectorInfo;
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
 
-                        double xInfoText = minX + InchesToMM(_blockWidth) - InchesToMM(1);
-                        double yInfoText = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space1 * InchesToMM(spaceHeight));
-                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - InchesToMM(14), yInfoText - InchesToMM(_dSize), xInfoText, yInfoText + InchesToMM(_dSize));
+                        double xInfoText = minX + MmToInches(_blockWidth) - MmToInches(1);
+                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - MmToInches(14), yInfoText - MmToInches(_dSize), xInfoText, yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = conn.Description;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeInfoText.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -333,9 +333,9 @@ namespace CYROTRO.Drawing
                         shapeInfoText.FillStyle = "None";
                         shapes.Add(shapeInfoText);
 
-                        double xCblInfo = minX + InchesToMM(_blockWidth) + InchesToMM(2);
-                        double yCblInfo = minY + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace - 2) - (space1 * InchesToMM(spaceHeight));
-                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - InchesToMM(_cSize), xCblInfo + InchesToMM(14), yCblInfo + InchesToMM(_cSize));
+                        double xCblInfo = minX + MmToInches(_blockWidth) + MmToInches(2);
+                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space1 * MmToInches(spaceHeight));
+                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo + MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeCblInfo.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -352,9 +352,9 @@ namespace CYROTRO.Drawing
             }
 
 
-            double xManufacturer = (minX + minX + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
-            double yManufacturer = minY + InchesToMM(blockHeight - 2);
-            Shape dvManufacturer = visApp.ActivePage.DrawRectangle(xManufacturer - InchesToMM(15), yManufacturer - InchesToMM(1.5), xManufacturer + InchesToMM(15), yManufacturer + InchesToMM(1.5));
+            double xManufacturer = (minX + minX + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
+            double yManufacturer = minY + MmToInches(blockHeight - 2);
+            Shape dvManufacturer = visApp.ActivePage.DrawRectangle(xManufacturer - MmToInches(15), yManufacturer - MmToInches(1.5), xManufacturer + MmToInches(15), yManufacturer + MmToInches(1.5));
             dvManufacturer.Text = dv.Manufacturer;
             dvManufacturer.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             dvManufacturer.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -364,9 +364,9 @@ namespace CYROTRO.Drawing
             dvManufacturer.FillStyle = "None";
             shapes.Add(dvManufacturer);
 
-            double xModel = (minX + minX + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
-            double yModel = minY + InchesToMM(blockHeight - 2);
-            Shape dvModel = visApp.ActivePage.DrawRectangle(xModel - InchesToMM(15), yModel - InchesToMM(spaceHeight), xModel + InchesToMM(15), yModel - InchesToMM(1));
+            double xModel = (minX + minX + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
+            double yModel = minY + MmToInches(blockHeight - 2);
+            Shape dvModel = visApp.ActivePage.DrawRectangle(xModel - MmToInches(15), yModel - MmToInches(spaceHeight), xModel + MmToInches(15), yModel - MmToInches(1));
             dvModel.Text = dv.Model;
             dvModel.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             dvModel.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -376,9 +376,9 @@ namespace CYROTRO.Drawing
             dvModel.FillStyle = "None";
             shapes.Add(dvModel);
 
-            double xPower = (minX + minX + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
+            double xPower = (minX + minX + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
             double yPower = minY;
-            Shape dvPower = visApp.ActivePage.DrawRectangle(xPower - InchesToMM(15), yPower - InchesToMM(spaceHeight), xPower + InchesToMM(15), yPower - InchesToMM(1));
+            Shape dvPower = visApp.ActivePage.DrawRectangle(xPower - MmToInches(15), yPower - MmToInches(spaceHeight), xPower + MmToInches(15), yPower - MmToInches(1));
             dvPower.Text = dv.Power + " W";
             dvPower.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             dvPower.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -557,7 +557,7 @@ namespace CYROTRO.Drawing
 
             List<Shape> shapes = new List<Shape>() { };
 
-            Shape block = visApp.ActivePage.DrawRectangle(x, y, x + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth), y + InchesToMM(blockHeight));
+            Shape block = visApp.ActivePage.DrawRectangle(x, y, x + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth), y + MmToInches(blockHeight));
 
             shapes.Add(block);
 
@@ -566,7 +566,7 @@ namespace CYROTRO.Drawing
             block.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             block.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
 
-            Shape shapeSysname = visApp.ActivePage.DrawRectangle(x, y + InchesToMM(blockHeight + 1), x + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth), y + InchesToMM(blockHeight + 4));
+            Shape shapeSysname = visApp.ActivePage.DrawRectangle(x, y + MmToInches(blockHeight + 1), x + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth), y + MmToInches(blockHeight + 4));
             shapeSysname.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             shapeSysname.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
             shapeSysname.get_CellsU("Geometry1.NoLine").FormulaU = "TRUE";
@@ -594,10 +594,10 @@ namespace CYROTRO.Drawing
                 for (int i = 0; i < Convert.ToInt32(conn.Quantity); i++)
                 {
 
-                    double x1 = x - (InchesToMM(_connectorLength));
-                    double y1 = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space * InchesToMM(spaceHeight));
+                    double x1 = x - (MmToInches(_connectorLength));
+                    double y1 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
                     double x2 = x;
-                    double y2 = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space * InchesToMM(spaceHeight));
+                    double y2 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
 
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
                     short connectorCell = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
@@ -617,9 +617,9 @@ namespace CYROTRO.Drawing
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
-                        double xInfoText = x + InchesToMM(1);
-                        double yInfoText = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space * InchesToMM(spaceHeight));
-                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - InchesToMM(_dSize), xInfoText + InchesToMM(14), yInfoText + InchesToMM(_dSize));
+                        double xInfoText = x + MmToInches(1);
+                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - MmToInches(_dSize), xInfoText + MmToInches(14), yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = connInfoText;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeInfoText.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -630,9 +630,9 @@ namespace CYROTRO.Drawing
                         shapeInfoText.FillStyle = "None";
                         shapes.Add(shapeInfoText);
 
-                        double xCblInfo = x - InchesToMM(2);
-                        double yCblInfo = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace - 2) - (space * InchesToMM(spaceHeight));
-                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - InchesToMM(_cSize), xCblInfo - InchesToMM(14), yCblInfo + InchesToMM(_cSize));
+                        double xCblInfo = x - MmToInches(2);
+                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space * MmToInches(spaceHeight));
+                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo - MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeCblInfo.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -650,9 +650,9 @@ namespace CYROTRO.Drawing
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
-                        double xInfoText = x + InchesToMM(1);
-                        double yInfoText = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space * InchesToMM(spaceHeight));
-                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - InchesToMM(_dSize), xInfoText + InchesToMM(14), yInfoText + InchesToMM(_dSize));
+                        double xInfoText = x + MmToInches(1);
+                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - MmToInches(_dSize), xInfoText + MmToInches(14), yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = conn.Description;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeInfoText.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -663,9 +663,9 @@ namespace CYROTRO.Drawing
                         shapeInfoText.FillStyle = "None";
                         shapes.Add(shapeInfoText);
 
-                        double xCblInfo = x - InchesToMM(2);
-                        double yCblInfo = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace - 2) - (space * InchesToMM(spaceHeight));
-                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - InchesToMM(_cSize), xCblInfo - InchesToMM(14), yCblInfo + InchesToMM(_cSize));
+                        double xCblInfo = x - MmToInches(2);
+                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space * MmToInches(spaceHeight));
+                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo - MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeCblInfo.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -697,10 +697,10 @@ namespace CYROTRO.Drawing
                 for (int i = 0; i < Convert.ToInt32(conn.Quantity); i++)
                 {
 
-                    double x1 = x + InchesToMM(_blockWidth);
-                    double y1 = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space1 * InchesToMM(spaceHeight));
-                    double x2 = x + InchesToMM(_blockWidth) + InchesToMM(_connectorLength);
-                    double y2 = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space1 * InchesToMM(spaceHeight));
+                    double x1 = x + MmToInches(_blockWidth);
+                    double y1 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                    double x2 = x + MmToInches(_blockWidth) + MmToInches(_connectorLength);
+                    double y2 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
 
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
                     connectorLine.get_CellsU("Linecolor").FormulaU = "RGB(0,0,0)";
@@ -720,9 +720,9 @@ namespace CYROTRO.Drawing
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
-                        double xInfoText = x + InchesToMM(_blockWidth) - InchesToMM(1);
-                        double yInfoText = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space1 * InchesToMM(spaceHeight));
-                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - InchesToMM(14), yInfoText - InchesToMM(_dSize), xInfoText, yInfoText + InchesToMM(_dSize));
+                        double xInfoText = x + MmToInches(_blockWidth) - MmToInches(1);
+                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - MmToInches(14), yInfoText - MmToInches(_dSize), xInfoText, yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = connInfoText;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeInfoText.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -733,9 +733,9 @@ namespace CYROTRO.Drawing
                         shapeInfoText.FillStyle = "None";
                         shapes.Add(shapeInfoText);
 
-                        double xCblInfo = x + InchesToMM(_blockWidth) + InchesToMM(2);
-                        double yCblInfo = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace - 2) - (space1 * InchesToMM(spaceHeight));
-                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - InchesToMM(_cSize), xCblInfo + InchesToMM(14), yCblInfo + InchesToMM(_cSize));
+                        double xCblInfo = x + MmToInches(_blockWidth) + MmToInches(2);
+                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space1 * MmToInches(spaceHeight));
+                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo + MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeCblInfo.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -751,9 +751,9 @@ namespace CYROTRO.Drawing
                         string correctedConnectorInfo = string.IsNullOrWhiteSpace(conn.ConnectorInfo) ? "-" : conn.ConnectorInfo;
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
 
-                        double xInfoText = x + InchesToMM(_blockWidth) - InchesToMM(1);
-                        double yInfoText = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace) - (space1 * InchesToMM(spaceHeight));
-                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - InchesToMM(14), yInfoText - InchesToMM(_dSize), xInfoText, yInfoText + InchesToMM(_dSize));
+                        double xInfoText = x + MmToInches(_blockWidth) - MmToInches(1);
+                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                        Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - MmToInches(14), yInfoText - MmToInches(_dSize), xInfoText, yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = conn.Description;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeInfoText.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -764,9 +764,9 @@ namespace CYROTRO.Drawing
                         shapeInfoText.FillStyle = "None";
                         shapes.Add(shapeInfoText);
 
-                        double xCblInfo = x + InchesToMM(_blockWidth) + InchesToMM(2);
-                        double yCblInfo = y + InchesToMM(blockHeight) - InchesToMM(addFirstLastSpace - 2) - (space1 * InchesToMM(spaceHeight));
-                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - InchesToMM(_cSize), xCblInfo + InchesToMM(14), yCblInfo + InchesToMM(_cSize));
+                        double xCblInfo = x + MmToInches(_blockWidth) + MmToInches(2);
+                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space1 * MmToInches(spaceHeight));
+                        Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo + MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                         shapeCblInfo.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -783,9 +783,9 @@ namespace CYROTRO.Drawing
             }
 
 
-            double xManufacturer = (x + x + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
-            double yManufacturer = y + InchesToMM(blockHeight - 2);
-            Shape dvManufacturer = visApp.ActivePage.DrawRectangle(xManufacturer - InchesToMM(15), yManufacturer - InchesToMM(1.5), xManufacturer + InchesToMM(15), yManufacturer + InchesToMM(1.5));
+            double xManufacturer = (x + x + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
+            double yManufacturer = y + MmToInches(blockHeight - 2);
+            Shape dvManufacturer = visApp.ActivePage.DrawRectangle(xManufacturer - MmToInches(15), yManufacturer - MmToInches(1.5), xManufacturer + MmToInches(15), yManufacturer + MmToInches(1.5));
             dvManufacturer.Text = dv.Manufacturer;
             dvManufacturer.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             dvManufacturer.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -795,9 +795,9 @@ namespace CYROTRO.Drawing
             dvManufacturer.FillStyle = "None";
             shapes.Add(dvManufacturer);
 
-            double xModel = (x + x + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
-            double yModel = y + InchesToMM(blockHeight - 2);
-            Shape dvModel = visApp.ActivePage.DrawRectangle(xModel - InchesToMM(15), yModel - InchesToMM(spaceHeight), xModel + InchesToMM(15), yModel - InchesToMM(1));
+            double xModel = (x + x + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
+            double yModel = y + MmToInches(blockHeight - 2);
+            Shape dvModel = visApp.ActivePage.DrawRectangle(xModel - MmToInches(15), yModel - MmToInches(spaceHeight), xModel + MmToInches(15), yModel - MmToInches(1));
             dvModel.Text = dv.Model;
             dvModel.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             dvModel.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
@@ -807,9 +807,9 @@ namespace CYROTRO.Drawing
             dvModel.FillStyle = "None";
             shapes.Add(dvModel);
 
-            double xPower = (x + x + InchesToMM(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
+            double xPower = (x + x + MmToInches(CYROTRO.Properties.Settings.Default.BlockWidth)) / 2;
             double yPower = y;
-            Shape dvPower = visApp.ActivePage.DrawRectangle(xPower - InchesToMM(15), yPower - InchesToMM(spaceHeight), xPower + InchesToMM(15), yPower - InchesToMM(1));
+            Shape dvPower = visApp.ActivePage.DrawRectangle(xPower - MmToInches(15), yPower - MmToInches(spaceHeight), xPower + MmToInches(15), yPower - MmToInches(1));
             dvPower.Text = dv.Power + " W";
             dvPower.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
             dvPower.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";

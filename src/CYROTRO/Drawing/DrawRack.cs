@@ -24,7 +24,7 @@ namespace CYROTRO.Drawing
 
         
 
-        double InchesToMM(double value)
+        double MmToInches(double value)
         {
             return (value / _inchToMm);
         }
@@ -53,17 +53,17 @@ namespace CYROTRO.Drawing
 			Shape pShape = vSel.PrimaryItem;
 			pShape.Delete();
 
-            double _rackHeight = InchesToMM(Convert.ToInt32(rack.Height) * _rackUnit);
+            double _rackHeight = MmToInches(Convert.ToInt32(rack.Height) * _rackUnit);
 
             double _rackWidth = 0;
 
 			if (view == "Side")
 			{
-                _rackWidth = InchesToMM(Convert.ToInt32(rack.Depth) * 0.1);
+                _rackWidth = MmToInches(Convert.ToInt32(rack.Depth) * 0.1);
             }
             else
 			{
-                _rackWidth= InchesToMM(Convert.ToInt32(rack.Width) * 0.1);
+                _rackWidth= MmToInches(Convert.ToInt32(rack.Width) * 0.1);
             }
 			List<Shape> shapes = new List<Shape>();
 
@@ -74,7 +74,7 @@ namespace CYROTRO.Drawing
 							   (short)VisRowIndices.visRowFill,
 							   (short)VisCellIndices.visFillForegnd).FormulaU = "RGB(0,0,0)";
 			square.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)"; //White
-			Shape paneName = vApp.ActivePage.DrawRectangle(x, y + _rackHeight + InchesToMM(1), x + _rackWidth, y + _rackHeight + InchesToMM(4));
+			Shape paneName = vApp.ActivePage.DrawRectangle(x, y + _rackHeight + MmToInches(1), x + _rackWidth, y + _rackHeight + MmToInches(4));
 			paneName.get_CellsSRC((short)VisSectionIndices.visSectionObject,
 							   (short)VisRowIndices.visRowFill,
 							   (short)VisCellIndices.visFillForegnd).FormulaU = "RGB(0,0,0)";
@@ -93,16 +93,16 @@ namespace CYROTRO.Drawing
 
 			for (int i = 0; i < Convert.ToInt32(rack.Height); i++)
 			{
-				Shape line = vApp.ActivePage.DrawLine(x - InchesToMM(_unitSign), y + (i * InchesToMM(_rackUnit)), x, y + (i) * InchesToMM(_rackUnit));
+				Shape line = vApp.ActivePage.DrawLine(x - MmToInches(_unitSign), y + (i * MmToInches(_rackUnit)), x, y + (i) * MmToInches(_rackUnit));
 				line.Cells["Linecolor"].FormulaU = "RGB(0,0,0)";
 				line.Cells["LineWeight"].Formula = "0.25 pt";
 				shapes.Add(line);
 
-				double interfaceX = x - InchesToMM(_unitSign);
-				double interfaceY = y + (InchesToMM(2) + (i * InchesToMM(_rackUnit)));
+				double interfaceX = x - MmToInches(_unitSign);
+				double interfaceY = y + (MmToInches(2) + (i * MmToInches(_rackUnit)));
 				//Drawing squares
 
-				Shape deviceInterface = vApp.ActivePage.DrawRectangle(interfaceX, interfaceY - InchesToMM(_cSize), interfaceX - InchesToMM(10), interfaceY + InchesToMM(_cSize));
+				Shape deviceInterface = vApp.ActivePage.DrawRectangle(interfaceX, interfaceY - MmToInches(_cSize), interfaceX - MmToInches(10), interfaceY + MmToInches(_cSize));
 				deviceInterface.Text = (i + 1).ToString("D2");
 
 
@@ -126,7 +126,7 @@ namespace CYROTRO.Drawing
 		
         var xTitle = (x + x + _rackWidth) / 2;
 		var yTitle = y;
-		Shape textBox = vApp.ActivePage.DrawRectangle(xTitle - InchesToMM(15), yTitle -  InchesToMM(4), xTitle + InchesToMM(15), yTitle - InchesToMM(1));
+		Shape textBox = vApp.ActivePage.DrawRectangle(xTitle - MmToInches(15), yTitle -  MmToInches(4), xTitle + MmToInches(15), yTitle - MmToInches(1));
 		textBox.Text =  view;
 		textBox.get_CellsSRC((short)VisSectionIndices.visSectionObject,
 					  (short)VisRowIndices.visRowFill,

@@ -40,15 +40,15 @@ namespace CYROTRO.Masks
                     Microsoft.Office.Interop.Visio.Shape connectorShape = null;
 
                     double origin = 0;
-                    if (InchesToMM(textSize - 5) > 0) { origin = 5; }
-                    else if (InchesToMM(textSize - 5) < 0) { origin = -5; }
-                    double diff = InchesToMM(5 - textSize + origin);
+                    if (MmToInches(textSize - 5) > 0) { origin = 5; }
+                    else if (MmToInches(textSize - 5) < 0) { origin = -5; }
+                    double diff = MmToInches(5 - textSize + origin);
                     foreach (Microsoft.Office.Interop.Visio.Shape item in shapes)
                     {
                         double shapeX1, shapeY1, shapeX2, shapeY2;
                         item.BoundingBox(1, out shapeX1, out shapeY1, out shapeX2, out shapeY2);
                         double sizeW = shapeX2 - shapeX1;
-                        double blockW = InchesToMM(Properties.Settings.Default.BlockWidth);
+                        double blockW = MmToInches(Properties.Settings.Default.BlockWidth);
                         if (string.IsNullOrEmpty(item.Text))
                         {
                             if (Math.Round(sizeW, 5) == Math.Round(blockW, 5))
@@ -56,8 +56,8 @@ namespace CYROTRO.Masks
                                 if (type == "Rectangle")
                                 {
                                     Microsoft.Office.Interop.Visio.Shape newShape = visio.ActivePage.DrawRectangle(
-                                        x1 + shapeX1 + diff, y1 + shapeY1 - InchesToMM(5),
-                                        x1 + shapeX2 + diff, y1 + shapeY2 + InchesToMM(5)
+                                        x1 + shapeX1 + diff, y1 + shapeY1 - MmToInches(5),
+                                        x1 + shapeX2 + diff, y1 + shapeY2 + MmToInches(5)
                                     );
                                     newShape.get_CellsSRC((short)Microsoft.Office.Interop.Visio.VisSectionIndices.visSectionCharacter, (short)Microsoft.Office.Interop.Visio.VisRowIndices.visRowCharacter, (short)Microsoft.Office.Interop.Visio.VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                                     newShape.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)"; ;
@@ -69,23 +69,23 @@ namespace CYROTRO.Masks
                                 {
                                     List<double> double_list = new List<double>();
                                     double_list.Add(x1 + shapeX1 + diff);
-                                    double_list.Add(y1 + shapeY1 - InchesToMM(2.5));
+                                    double_list.Add(y1 + shapeY1 - MmToInches(2.5));
                                     double_list.Add(x1 + shapeX1 + diff);
-                                    double_list.Add(y1 + shapeY2 + InchesToMM(2.5));
-                                    double_list.Add(x1 + shapeX1 + InchesToMM(2.5) + diff);
-                                    double_list.Add(y1 + shapeY2 + InchesToMM(5));
-                                    double_list.Add(x1 + shapeX2 - InchesToMM(2.5) + diff);
-                                    double_list.Add(y1 + shapeY2 + InchesToMM(5));
+                                    double_list.Add(y1 + shapeY2 + MmToInches(2.5));
+                                    double_list.Add(x1 + shapeX1 + MmToInches(2.5) + diff);
+                                    double_list.Add(y1 + shapeY2 + MmToInches(5));
+                                    double_list.Add(x1 + shapeX2 - MmToInches(2.5) + diff);
+                                    double_list.Add(y1 + shapeY2 + MmToInches(5));
                                     double_list.Add(x1 + shapeX2 + diff);
-                                    double_list.Add(y1 + shapeY2 + InchesToMM(2.5));
+                                    double_list.Add(y1 + shapeY2 + MmToInches(2.5));
                                     double_list.Add(x1 + shapeX2 + diff);
-                                    double_list.Add(y1 + shapeY1 - InchesToMM(2.5));
-                                    double_list.Add(x1 + shapeX2 - InchesToMM(2.5) + diff);
-                                    double_list.Add(y1 + shapeY1 - InchesToMM(5));
-                                    double_list.Add(x1 + shapeX1 + InchesToMM(2.5) + diff);
-                                    double_list.Add(y1 + shapeY1 - InchesToMM(5));
+                                    double_list.Add(y1 + shapeY1 - MmToInches(2.5));
+                                    double_list.Add(x1 + shapeX2 - MmToInches(2.5) + diff);
+                                    double_list.Add(y1 + shapeY1 - MmToInches(5));
+                                    double_list.Add(x1 + shapeX1 + MmToInches(2.5) + diff);
+                                    double_list.Add(y1 + shapeY1 - MmToInches(5));
                                     double_list.Add(x1 + shapeX1 + diff);
-                                    double_list.Add(y1 + shapeY1 - InchesToMM(2.5));
+                                    double_list.Add(y1 + shapeY1 - MmToInches(2.5));
 
                                     Array xyArray = double_list.ToArray();
                                     Microsoft.Office.Interop.Visio.Shape newShape = visio.ActivePage.DrawPolyline(ref xyArray, 0);
@@ -98,14 +98,14 @@ namespace CYROTRO.Masks
                                 else if (type == "Rounded")
                                 {
                                     Microsoft.Office.Interop.Visio.Shape newShape = visio.ActivePage.DrawRectangle(
-                                        x1 + shapeX1 + diff, y1 + shapeY1 - InchesToMM(5),
-                                        x1 + shapeX2 + diff, y1 + shapeY2 + InchesToMM(5)
+                                        x1 + shapeX1 + diff, y1 + shapeY1 - MmToInches(5),
+                                        x1 + shapeX2 + diff, y1 + shapeY2 + MmToInches(5)
                                     );
                                     newShape.get_CellsSRC((short)Microsoft.Office.Interop.Visio.VisSectionIndices.visSectionCharacter, (short)Microsoft.Office.Interop.Visio.VisRowIndices.visRowCharacter, (short)Microsoft.Office.Interop.Visio.VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                                     newShape.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)";
                                     newShape.FillStyle = "None";
                                     newShape.BringToFront();
-                                    newShape.get_Cells("Rounding").ResultIUForce = InchesToMM(2.5);
+                                    newShape.get_Cells("Rounding").ResultIUForce = MmToInches(2.5);
                                 }
                             }
                         }
@@ -135,7 +135,7 @@ namespace CYROTRO.Masks
             return 0;
         }
 
-        private double InchesToMM(double value)
+        private double MmToInches(double value)
         {
             return value / 25.4;
         }
