@@ -17,7 +17,7 @@ namespace CYROTRO.Tables{
         const double x = 32;
         const double y = 5;
 
-        private static double MmToFoot(double value) {
+        private static double MmToInches(double value) {
             return value / _inchToMm;
         }
 
@@ -95,9 +95,9 @@ namespace CYROTRO.Tables{
                 for (int j = 0; j < selectedHeaders.Count; j++) {
 
                     var p1 = y0;
-                    var p2 = new GalririoPoint(y0.X + MmToFoot(headerWidthHash[j]), y0.Y);
-                    var p3 = new GalririoPoint(y0.X, y0.Y - MmToFoot(y));
-                    var p4 = new GalririoPoint(y0.X + MmToFoot(headerWidthHash[j]), y0.Y - MmToFoot(y));
+                    var p2 = new GalririoPoint(y0.X + MmToInches(headerWidthHash[j]), y0.Y);
+                    var p3 = new GalririoPoint(y0.X, y0.Y - MmToInches(y));
+                    var p4 = new GalririoPoint(y0.X + MmToInches(headerWidthHash[j]), y0.Y - MmToInches(y));
 
                     lastPoint = p4;
 
@@ -118,11 +118,11 @@ namespace CYROTRO.Tables{
                         shapes.Add(txt);
                     }
 
-                    y0 = new GalririoPoint(y0.X + MmToFoot(headerWidthHash[j]), p2.Y);
+                    y0 = new GalririoPoint(y0.X + MmToInches(headerWidthHash[j]), p2.Y);
 
                 }
 
-                y0 = new GalririoPoint(orig.X, orig.Y - MmToFoot(y * (i + 1)));
+                y0 = new GalririoPoint(orig.X, orig.Y - MmToInches(y * (i + 1)));
 
             }
 
@@ -156,11 +156,11 @@ namespace CYROTRO.Tables{
             var shapes = new List<Shape>();
             var attributes = new Dictionary<int, double>();
 
-            var p1 = new GalririoPoint(orig.X + MmToFoot(210), orig.Y);
+            var p1 = new GalririoPoint(orig.X + MmToInches(210), orig.Y);
             
             shapes.Add(app.ActivePage.DrawLine(orig.X, orig.Y, p1.X, p1.Y));
 
-            var p2 = new GalririoPoint(orig.X + MmToFoot(210), orig.Y - MmToFoot(y));
+            var p2 = new GalririoPoint(orig.X + MmToInches(210), orig.Y - MmToInches(y));
 
             shapes.Add(app.ActivePage.DrawLine(p1.X, p1.Y, p2.X, p2.Y));
             
@@ -181,9 +181,9 @@ namespace CYROTRO.Tables{
             for (int i = 0; i < devices.Count; i++) {
                 
                 p1 = y0;
-                p2 = new GalririoPoint(y0.X + MmToFoot(65), y0.Y);
-                var p3 = new GalririoPoint(y0.X, y0.Y - MmToFoot(y));
-                var p4 = new GalririoPoint(y0.X + MmToFoot(65), y0.Y - MmToFoot(y));
+                p2 = new GalririoPoint(y0.X + MmToInches(65), y0.Y);
+                var p3 = new GalririoPoint(y0.X, y0.Y - MmToInches(y));
+                var p4 = new GalririoPoint(y0.X + MmToInches(65), y0.Y - MmToInches(y));
                 
                 shapes.Add(app.ActivePage.DrawLine(p3.X, p3.Y, p1.X, p1.Y));
                 shapes.Add(app.ActivePage.DrawLine(p1.X, p1.Y, p2.X, p2.Y));
@@ -203,10 +203,10 @@ namespace CYROTRO.Tables{
                     shapes.Add(txt);
                 }
 
-                p1 = new GalririoPoint(y0.X + MmToFoot(65), y0.Y);
-                p2 = new GalririoPoint(p1.X + MmToFoot(35), p1.Y);
-                p3 = new GalririoPoint(p1.X, p1.Y - MmToFoot(y));
-                p4 = new GalririoPoint(p1.X + MmToFoot(35), p1.Y - MmToFoot(y));
+                p1 = new GalririoPoint(y0.X + MmToInches(65), y0.Y);
+                p2 = new GalririoPoint(p1.X + MmToInches(35), p1.Y);
+                p3 = new GalririoPoint(p1.X, p1.Y - MmToInches(y));
+                p4 = new GalririoPoint(p1.X + MmToInches(35), p1.Y - MmToInches(y));
 
                 shapes.Add(app.ActivePage.DrawLine(p3.X, p3.Y, p1.X, p1.Y));
                 shapes.Add(app.ActivePage.DrawLine(p1.X, p1.Y, p2.X, p2.Y));
@@ -224,10 +224,10 @@ namespace CYROTRO.Tables{
                     shapes.Add(txt);
                 }
 
-                p1 = new GalririoPoint(y0.X + MmToFoot(100), y0.Y);
-                p2 = new GalririoPoint(p1.X + MmToFoot(100), p1.Y);
-                p3 = new GalririoPoint(p1.X, p1.Y - MmToFoot(y));
-                p4 = new GalririoPoint(p1.X + MmToFoot(100), p1.Y - MmToFoot(y));
+                p1 = new GalririoPoint(y0.X + MmToInches(100), y0.Y);
+                p2 = new GalririoPoint(p1.X + MmToInches(100), p1.Y);
+                p3 = new GalririoPoint(p1.X, p1.Y - MmToInches(y));
+                p4 = new GalririoPoint(p1.X + MmToInches(100), p1.Y - MmToInches(y));
 
                 shapes.Add(app.ActivePage.DrawLine(p3.X, p3.Y, p1.X, p1.Y));
                 shapes.Add(app.ActivePage.DrawLine(p1.X, p1.Y, p2.X, p2.Y));
@@ -259,10 +259,10 @@ namespace CYROTRO.Tables{
                     }
                 }
 
-                p1 = new GalririoPoint(y0.X + MmToFoot(200), y0.Y);
-                p2 = new GalririoPoint(p1.X + MmToFoot(10), p1.Y);
-                p3 = new GalririoPoint(p1.X, p1.Y - MmToFoot(y));
-                p4 = new GalririoPoint(p1.X + MmToFoot(10), p1.Y - MmToFoot(y));
+                p1 = new GalririoPoint(y0.X + MmToInches(200), y0.Y);
+                p2 = new GalririoPoint(p1.X + MmToInches(10), p1.Y);
+                p3 = new GalririoPoint(p1.X, p1.Y - MmToInches(y));
+                p4 = new GalririoPoint(p1.X + MmToInches(10), p1.Y - MmToInches(y));
 
                 shapes.Add(app.ActivePage.DrawLine(p3.X, p3.Y, p1.X, p1.Y));
                 shapes.Add(app.ActivePage.DrawLine(p1.X, p1.Y, p2.X, p2.Y));
@@ -373,8 +373,8 @@ namespace CYROTRO.Tables{
                 for (int i = 0; i < attributes.Count; i++) {
 
                     var p1 = y0;
-                    var p2 = new GalririoPoint(y0.X + MmToFoot(headerWidthHash[i]), y0.Y);
-                    var p3 = new GalririoPoint(y0.X, y0.Y - MmToFoot(y));
+                    var p2 = new GalririoPoint(y0.X + MmToInches(headerWidthHash[i]), y0.Y);
+                    var p3 = new GalririoPoint(y0.X, y0.Y - MmToInches(y));
 
                     shapes.Add(app.ActivePage.DrawLine(y0.X, y0.Y, p2.X, p2.Y));
                     shapes.Add(app.ActivePage.DrawLine(y0.X, y0.Y, p3.X, p3.Y));
@@ -436,15 +436,15 @@ namespace CYROTRO.Tables{
 
                     }
 
-                    y0 = new GalririoPoint(y0.X + MmToFoot(headerWidthHash[i]), y0.Y);
+                    y0 = new GalririoPoint(y0.X + MmToInches(headerWidthHash[i]), y0.Y);
 
                 }
 
-                var rowEnd = new GalririoPoint(y0.X, y0.Y - MmToFoot(y));
+                var rowEnd = new GalririoPoint(y0.X, y0.Y - MmToInches(y));
 
                 shapes.Add(app.ActivePage.DrawLine(y0.X, y0.Y, rowEnd.X, rowEnd.Y));
 
-                y0 = new GalririoPoint(orig.X, orig.Y - MmToFoot(y * (j + 1)));
+                y0 = new GalririoPoint(orig.X, orig.Y - MmToInches(y * (j + 1)));
 
                 shapes.Add(app.ActivePage.DrawLine(y0.X, y0.Y, rowEnd.X, rowEnd.Y));
 
