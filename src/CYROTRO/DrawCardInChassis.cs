@@ -130,16 +130,16 @@ namespace CYROTRO {
                             PointD baseForText = topLine;
                             string newLocation;
                             if (direction == "V") {
-                                double slotWidthMm = InchesToMM(totalChassisWidthInch / slotsPerRow);
-                                double slotHeightMm = InchesToMM(totalChassisHeightInch / chassisRows);
+                                double slotWidthMm = MmToFoot(totalChassisWidthInch / slotsPerRow);
+                                double slotHeightMm = MmToFoot(totalChassisHeightInch / chassisRows);
                                 PointD baseSlotPoint = new PointD(left + baseForText.X + (slot - 1) * slotWidthMm, top + baseForText.Y - slotHeightMm * (row - 1));
                                 PointD p2Text = new PointD(baseSlotPoint.X, baseSlotPoint.Y - slotHeightMm);
                                 PointD p3Text = new PointD(baseSlotPoint.X + slotWidthMm * slots, baseSlotPoint.Y - slotHeightMm);
                                 PointD p4Text = new PointD(baseSlotPoint.X + slotWidthMm * slots, baseSlotPoint.Y);
                                 selShapes.Add(CreateText(baseSlotPoint, p2Text, p3Text, p4Text, cardInfo.Sysname, direction, app));
                             } else {
-                                double slotWidthMm2 = InchesToMM(totalChassisWidthInch / chassisRows);
-                                double slotHeightMm2 = InchesToMM(totalChassisHeightInch / slotsPerRow);
+                                double slotWidthMm2 = MmToFoot(totalChassisWidthInch / chassisRows);
+                                double slotHeightMm2 = MmToFoot(totalChassisHeightInch / slotsPerRow);
                                 PointD baseSlotPoint2 = new PointD(left + topLine.X + (row - 1) * slotWidthMm2, top + baseForText.Y - (slot - 1) * slotHeightMm2);
                                 PointD p2Text2 = new PointD(baseSlotPoint2.X, baseSlotPoint2.Y - slotHeightMm2 * slots);
                                 PointD p3Text2 = new PointD(baseSlotPoint2.X + slotWidthMm2, baseSlotPoint2.Y - slotHeightMm2 * slots);
@@ -299,7 +299,7 @@ namespace CYROTRO {
             }
             return result;
         }
-        private static double InchesToMM(double length) {
+        private static double MmToFoot(double length) {
             return length / 304.79999999999995;
         }
         public static double FeetToMillimeters(double feet) {

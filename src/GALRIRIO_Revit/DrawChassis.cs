@@ -108,19 +108,19 @@ namespace GALRIRIO_Revit
 
             List<Shape> chassisElements = new List<Shape>();
             //outline frame
-            Shape labelx = app.ActivePage.DrawRectangle(origX, origY + 0.2, origX + InchesToMM(fWidth), origY + 0.4);
+            Shape labelx = app.ActivePage.DrawRectangle(origX, origY + 0.2, origX + MmToFoot(fWidth), origY + 0.4);
             labelx.Text = dv.Sysname;
             chassisElements.Add(labelx);
 
-            Shape frame = app.ActivePage.DrawRectangle(origX, origY, origX + InchesToMM(fWidth),
-                                                       origY - InchesToMM(fHeight));
+            Shape frame = app.ActivePage.DrawRectangle(origX, origY, origX + MmToFoot(fWidth),
+                                                       origY - MmToFoot(fHeight));
             frame.CellsSRC[(short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor].FormulaU = "RGB(0,0,0)";
             frame.CellsU["Fillforegnd"].FormulaU = "RGB(255, 255, 255)";
             chassisElements.Add(frame);
 
             //get slot size and row size
-            double slotWidth = InchesToMM(fWidth);
-            double slotHeight = InchesToMM(fHeight);
+            double slotWidth = MmToFoot(fWidth);
+            double slotHeight = MmToFoot(fHeight);
 
             PointD P1 = new PointD(origX, origY);
 
@@ -368,7 +368,7 @@ namespace GALRIRIO_Revit
         /// <summary>
         /// Divides a length by the foot-to-millimetre factor.
         /// </summary>
-        static double InchesToMM(double length)
+        static double MmToFoot(double length)
         {
             return length / _footToMm;
         }
