@@ -28,22 +28,22 @@ namespace CYROTRO.Drawing
         public static string _layersFolderPath = @"C:\Users\Public\SharedLibrary\Settings\";
         public static List<string> AddLayers()
         {
-            List<string> layserNames = new List<string>();
-            layserNames.Add("Device_Border");
-            layserNames.Add("VideoA");
-            layserNames.Add("VideoD");
-            layserNames.Add("AudioA");
-            layserNames.Add("AudioD");
-            layserNames.Add("LAN");
-            layserNames.Add("CTRL");
-            layserNames.Add("PWR");
-            layserNames.Add("Sync");
-            layserNames.Add("Fibre");
-            layserNames.Add("Data");
-            layserNames.Add("PoE");
-            layserNames.Add("RF");
-            layserNames.Add("Hybrid");
-            layserNames.Add("Intercom");
+            List<string> layerNames = new List<string>();
+            layerNames.Add("Device_Border");
+            layerNames.Add("VideoA");
+            layerNames.Add("VideoD");
+            layerNames.Add("AudioA");
+            layerNames.Add("AudioD");
+            layerNames.Add("LAN");
+            layerNames.Add("CTRL");
+            layerNames.Add("PWR");
+            layerNames.Add("Sync");
+            layerNames.Add("Fibre");
+            layerNames.Add("Data");
+            layerNames.Add("PoE");
+            layerNames.Add("RF");
+            layerNames.Add("Hybrid");
+            layerNames.Add("Intercom");
             if (!Directory.Exists(_layersFolderPath))
                 Directory.CreateDirectory(_layersFolderPath);
             if (!File.Exists(_layersPath))
@@ -59,12 +59,12 @@ namespace CYROTRO.Drawing
                     continue;
                 try
                 {
-                    layserNames.Add(line);
+                    layerNames.Add(line);
                 }
                 catch { }
             }
 
-            return layserNames;
+            return layerNames;
         }
         public DrawDevice(Additional.Device dv, List<string> typesOfSignal, bool changeFilter, List<string> hoListCF, List<string> soListCF, double minX, double maxY, string options)
         {
