@@ -172,10 +172,10 @@ namespace CYROTRO.Drawing
                         double arrowEndY = _viewMaxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight);
 
                         var vShape1 = visioApplication.ActivePage.DrawLine(arrowStartX, arrowStartY, arrowEndX, arrowEndY);
-                        short num1 = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts,
+                        short connectorRow = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts,
                             (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1, (short)VisCellIndices.visCnnctX).Formula = "0";
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1, (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctX).Formula = "0";
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
                         vShape1.get_CellsU(@"LineWeight").Formula = @"0.25 pt";
                         vShape1.BringToFront();
                         layers[vcs.Layer].Add(vShape1, 1);
@@ -285,10 +285,10 @@ namespace CYROTRO.Drawing
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionObject, (short)VisRowIndices.visRowLine,
                             (short)VisCellIndices.visLineColor).FormulaU = @"RGB(0,0,0)";
                         vShape1.get_CellsU(@"LineWeight").Formula = @"0.25 pt";
-                        short num1 = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts,
+                        short connectorRow = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts,
                             (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1, (short)VisCellIndices.visCnnctX).Formula = "Width";
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1, (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctX).Formula = "Width";
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
 
                         layers[vcs.Layer].Add(vShape1, 1);
                         shapesList.Add(vShape1);
@@ -557,10 +557,10 @@ namespace CYROTRO.Drawing
                         double arrowEndY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight);
 
                         var vShape1 = visioApplication.ActivePage.DrawLine(arrowStartX, arrowStartY, arrowEndX, arrowEndY);
-                        short num1 = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast,
+                        short connectorRow = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast,
                             (short)VisRowTags.visTagDefault);
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1, (short)VisCellIndices.visCnnctX).Formula = "0";
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1,
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctX).Formula = "0";
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow,
                             (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
                         vShape1.get_CellsU(@"LineWeight").Formula = @"0.25 pt";
                         vShape1.BringToFront();
@@ -672,10 +672,10 @@ namespace CYROTRO.Drawing
                             (short)VisCellIndices.visLineColor).FormulaU = @"RGB(0,0,0)";
                         vShape1.get_CellsU(@"LineWeight").Formula = @"0.25 pt";
 
-                        short num1 = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts,
+                        short connectorRow = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts,
                             (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1, (short)VisCellIndices.visCnnctX).Formula = "Width";
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1,
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctX).Formula = "Width";
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow,
                             (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
                         layers[vcs.Layer].Add(vShape1, (short)1);
                         shapesList.Add(vShape1);
@@ -917,10 +917,10 @@ namespace CYROTRO.Drawing
                         double arrowEndY = maxY + MmToInches(connectorHeight) - MmToInches(addSpace) - countIn * MmToInches(spaceHeight);
 
                         var vShape1 = visioApplication.ActivePage.DrawLine(arrowStartX, arrowStartY, arrowEndX, arrowEndY);
-                        short num1 = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast,
+                        short connectorRow = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast,
                             (short)VisRowTags.visTagDefault);
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1, (short)VisCellIndices.visCnnctX).Formula = "0";
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1,
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctX).Formula = "0";
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow,
                             (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
                         vShape1.get_CellsU(@"LineWeight").Formula = @"0.25 pt";
                         vShape1.BringToFront();
@@ -1032,10 +1032,10 @@ namespace CYROTRO.Drawing
                             (short)VisCellIndices.visLineColor).FormulaU = @"RGB(0,0,0)";
                         vShape1.get_CellsU(@"LineWeight").Formula = @"0.25 pt";
 
-                        short num1 = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts,
+                        short connectorRow = vShape1.AddRow((short)VisSectionIndices.visSectionConnectionPts,
                             (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1, (short)VisCellIndices.visCnnctX).Formula = "Width";
-                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, num1,
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctX).Formula = "Width";
+                        vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow,
                             (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
                         layers[vcs.Layer].Add(vShape1, (short)1);
                         shapesList.Add(vShape1);

@@ -174,9 +174,9 @@ namespace CYROTRO.Drawing
 
                     shapes.Add(connectorLine);
 
-                    short connectorCell = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
-                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorCell, (short)VisCellIndices.visX).Formula = "0";
-                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorCell, (short)VisCellIndices.visY).Formula = "Height*0.5";
+                    short connectorRow = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
+                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visX).Formula = "0";
+                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visY).Formula = "Height*0.5";
 
                     //Info Text
                     if (Convert.ToInt32(conn.Quantity) > 1)
@@ -274,9 +274,9 @@ namespace CYROTRO.Drawing
                     connectorLine.get_CellsU("Linecolor").FormulaU = "RGB(0,0,0)";
                     connectorLine.get_CellsU("LineWeight").Formula = "0.25 pt";
 
-                    short connectorCell = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
-                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorCell, (short)VisCellIndices.visX).Formula = "Width";
-                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorCell, (short)VisCellIndices.visY).Formula = "Height*0.5";
+                    short connectorRow = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
+                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visX).Formula = "Width";
+                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visY).Formula = "Height*0.5";
 
                     layers[conn.Layer].Add(connectorLine, 1);
 
@@ -600,9 +600,9 @@ namespace CYROTRO.Drawing
                     double y2 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
 
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
-                    short connectorCell = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
-                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorCell, (short)VisCellIndices.visX).Formula = "0";
-                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorCell, (short)VisCellIndices.visY).Formula = "Height*0.5";
+                    short connectorRow = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
+                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visX).Formula = "0";
+                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visY).Formula = "Height*0.5";
                     connectorLine.get_CellsU("LineWeight").Formula = "0.25 pt";
                     connectorLine.BringToFront();
                     layers[conn.Layer].Add(connectorLine, 1);
@@ -705,9 +705,9 @@ namespace CYROTRO.Drawing
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
                     connectorLine.get_CellsU("Linecolor").FormulaU = "RGB(0,0,0)";
                     connectorLine.get_CellsU("LineWeight").Formula = "0.25 pt";
-                    short connectorCell = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
-                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorCell, (short)VisCellIndices.visX).Formula = "Width";
-                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorCell, (short)VisCellIndices.visY).Formula = "Height*0.5";
+                    short connectorRow = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
+                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visX).Formula = "Width";
+                    connectorLine.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visY).Formula = "Height*0.5";
 
                     layers[conn.Layer].Add(connectorLine, 1);
 
