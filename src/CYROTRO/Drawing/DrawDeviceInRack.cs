@@ -43,8 +43,8 @@ namespace CYROTRO.Drawing
                 if (rackFrontSideRegex.IsMatch(rackInfo.Description))
                 {
                     Match rackInfoMatch = rackFrontSideRegex.Match(rackInfo.Description);
-                    double rackDepth = Convert.ToDouble(rackInfoMatch.Groups[6].Value.ToString());
-                    double rackWidth = Convert.ToDouble(rackInfoMatch.Groups[4].Value.ToString());
+                    double rackDepth = Convert.ToDouble(rackInfoMatch.Groups[6].Value);
+                    double rackWidth = Convert.ToDouble(rackInfoMatch.Groups[4].Value);
                     Shape deviceInterface = page.DrawRectangle(
                         rackAviWidth - MmToInches(rackWidth / 10.0),
                         rackAviHeight - MmToInches(((rackDepth - selectedUnit + 1) * 4.4) + 4),
@@ -82,8 +82,8 @@ namespace CYROTRO.Drawing
                 if (rackFrontSideRegex.IsMatch(rackInfo.Description))
                 {
                     Match rackInfoMatch = rackFrontSideRegex.Match(rackInfo.Description);
-                    double rackDepth = Convert.ToDouble(rackInfoMatch.Groups[6].Value.ToString());
-                    double rackWidth = Convert.ToDouble(rackInfoMatch.Groups[12].Value.ToString());
+                    double rackDepth = Convert.ToDouble(rackInfoMatch.Groups[6].Value);
+                    double rackWidth = Convert.ToDouble(rackInfoMatch.Groups[12].Value);
                     if (front == true)
                     {
                         Shape deviceInterface = page.DrawRectangle(
