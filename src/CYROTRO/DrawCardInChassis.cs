@@ -312,7 +312,7 @@ namespace CYROTRO {
         }
         private Shape CreateText(double frameheight, double framewidth, int row, string slot_arrangement, PointD P1, Application app, double slotWidth, double slotHeight) {
             if (slot_arrangement == "V") {
-                Shape shape = app.ActivePage.DrawRectangle(P1.X, P1.Y + slotHeight * (double)row, P1.X - slotWidth, P1.Y + slotHeight * (double)(row + 1));
+                Shape shape = app.ActivePage.DrawRectangle(P1.X, P1.Y + slotHeight * row, P1.X - slotWidth, P1.Y + slotHeight * (row + 1));
                 shape.Text = (row + 1).ToString();
                 shape.CellsSRC[(short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor].FormulaU = "RGB(0,0,0)";
                 shape.CellsU["Fillforegnd"].FormulaU = "RGB(255, 255, 255)";
@@ -322,7 +322,7 @@ namespace CYROTRO {
                 shape.CellsU["Linecolor"].FormulaU = "RGB(255,255,255)";
                 return shape;
             }
-            Shape shape2 = app.ActivePage.DrawRectangle(P1.X + slotWidth * (double)row, P1.Y - slotHeight, P1.X + slotWidth * (double)(row + 1), P1.Y - slotHeight);
+            Shape shape2 = app.ActivePage.DrawRectangle(P1.X + slotWidth * row, P1.Y - slotHeight, P1.X + slotWidth * (row + 1), P1.Y - slotHeight);
             shape2.Text = (row + 1).ToString();
             shape2.CellsSRC[(short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor].FormulaU = "RGB(0,0,0)";
             shape2.CellsU["Fillforegnd"].FormulaU = "RGB(255, 255, 255)";

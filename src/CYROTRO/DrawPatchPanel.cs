@@ -55,12 +55,12 @@ namespace CYROTRO
             {
                 if (start)
                 {
-                    var row = (short)line.AddRow((short)Visio.VisSectionIndices.visSectionConnectionPts, -2, (short)Visio.VisRowTags.visTagDefault);
+                    var row = line.AddRow((short)Visio.VisSectionIndices.visSectionConnectionPts, -2, (short)Visio.VisRowTags.visTagDefault);
                     line.CellsSRC[(short)Visio.VisSectionIndices.visSectionConnectionPts, row, 0].Formula = 0.ToString();
                 }
                 else
                 {
-                    var row = (short)line.AddRow((short)Visio.VisSectionIndices.visSectionConnectionPts, -2, (short)Visio.VisRowTags.visTagDefault);
+                    var row = line.AddRow((short)Visio.VisSectionIndices.visSectionConnectionPts, -2, (short)Visio.VisRowTags.visTagDefault);
                     line.CellsSRC[(short)Visio.VisSectionIndices.visSectionConnectionPts, row, 0].Formula = "Width";
                 }
             }

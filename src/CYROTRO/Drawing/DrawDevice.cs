@@ -131,7 +131,7 @@ namespace CYROTRO.Drawing
             var vShape = visioApplication.ActivePage.DrawRectangle(minX, _viewMaxY,
                 minX + MmToInches(Properties.Settings.Default.BlockWidth), _viewMaxY + MmToInches(connectorHeight));
             shapesList.Add(vShape);
-            layers["Device_Border"].Add(vShape, (short)1);
+            layers["Device_Border"].Add(vShape, 1);
             vShape.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             vShape.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
@@ -516,7 +516,7 @@ namespace CYROTRO.Drawing
             var vShape = visioApplication.ActivePage.DrawRectangle(minX, maxY,
                 minX + MmToInches(Properties.Settings.Default.BlockWidth), maxY + MmToInches(connectorHeight));
             shapesList.Add(vShape);
-            layers["Device_Border"].Add(vShape, (short)1);
+            layers["Device_Border"].Add(vShape, 1);
             vShape.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             vShape.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
@@ -564,7 +564,7 @@ namespace CYROTRO.Drawing
                             (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
                         vShape1.get_CellsU(@"LineWeight").Formula = @"0.25 pt";
                         vShape1.BringToFront();
-                        layers[vcs.Layer].Add(vShape1, (short)1);
+                        layers[vcs.Layer].Add(vShape1, 1);
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionObject, (short)VisRowIndices.visRowLine,
                             (short)VisCellIndices.visLineColor).FormulaU = @"RGB(0, 0, 0)";
                         shapesList.Add(vShape1);
@@ -677,7 +677,7 @@ namespace CYROTRO.Drawing
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctX).Formula = "Width";
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow,
                             (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
-                        layers[vcs.Layer].Add(vShape1, (short)1);
+                        layers[vcs.Layer].Add(vShape1, 1);
                         shapesList.Add(vShape1);
                         if (Convert.ToInt32(vcs.Quantity) > 1)
                         {
@@ -876,7 +876,7 @@ namespace CYROTRO.Drawing
             var vShape = visioApplication.ActivePage.DrawRectangle(minX, maxY,
                 minX + MmToInches(Properties.Settings.Default.BlockWidth), maxY + MmToInches(connectorHeight));
             shapesList.Add(vShape);
-            layers["Device_Border"].Add(vShape, (short)1);
+            layers["Device_Border"].Add(vShape, 1);
             vShape.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             vShape.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
@@ -924,7 +924,7 @@ namespace CYROTRO.Drawing
                             (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
                         vShape1.get_CellsU(@"LineWeight").Formula = @"0.25 pt";
                         vShape1.BringToFront();
-                        layers[vcs.Layer].Add(vShape1, (short)1);
+                        layers[vcs.Layer].Add(vShape1, 1);
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionObject, (short)VisRowIndices.visRowLine,
                             (short)VisCellIndices.visLineColor).FormulaU = @"RGB(0, 0, 0)";
                         shapesList.Add(vShape1);
@@ -1037,7 +1037,7 @@ namespace CYROTRO.Drawing
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow, (short)VisCellIndices.visCnnctX).Formula = "Width";
                         vShape1.get_CellsSRC((short)VisSectionIndices.visSectionConnectionPts, connectorRow,
                             (short)VisCellIndices.visCnnctY).Formula = "Height*0.5";
-                        layers[vcs.Layer].Add(vShape1, (short)1);
+                        layers[vcs.Layer].Add(vShape1, 1);
                         shapesList.Add(vShape1);
                         if (Convert.ToInt32(vcs.Quantity) > 1)
                         {
