@@ -51,7 +51,7 @@ namespace CYROTRO.Drawing
 
             var doc = visApp.ActiveDocument;
 
-            List<HardOption> options_ = new List<HardOption>();
+            List<HardOption> selHardOptions = new List<HardOption>();
             List<string> selSoftOptions = new List<string>();
 
             _blockWidth = CYROTRO.Properties.Settings.Default.BlockWidth;
@@ -88,11 +88,11 @@ namespace CYROTRO.Drawing
                 {
                     AADB.HardOptions_wpf ho = new AADB.HardOptions_wpf(dv.Manufacturer, dv.Model);
                     ho.ShowDialog();
-                    options_ = ho.GetSelectedOptions();
+                    selHardOptions = ho.GetSelectedOptions();
 
-                    if (options_.Count > 0)
+                    if (selHardOptions.Count > 0)
                     {
-                        foreach (var option in options_)
+                        foreach (var option in selHardOptions)
                         {
                             if (option.INs != "No")
                             {
@@ -417,9 +417,9 @@ namespace CYROTRO.Drawing
 
             if (!changeFilter)
             {
-                List<string> options_Names = options_.Select(x => x.OptName).ToList();
+                List<string> hardOptionNames = selHardOptions.Select(x => x.OptName).ToList();
 
-                groupData2Text += String.Join("???", options_Names);
+                groupData2Text += String.Join("???", hardOptionNames);
                 groupData2Text += "|||";
                 groupData2Text += String.Join("???", selSoftOptions);
             }
