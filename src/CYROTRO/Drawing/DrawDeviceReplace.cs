@@ -147,14 +147,14 @@ namespace CYROTRO.Drawing
             block.get_CellsU("Linecolor").FormulaU = "RGB(0,0,0)";
             block.FillStyle = "None";
 
-            int space = 0;
+            int countIn = 0;
             for (int j = 0; j < listIns.Count; j++)
             {
                 Connector conn = listIns.ElementAt(j);
 
                 if (conn.Description == "SPACE" && conn.ConnectorInfo == "SPACE")
                 {
-                    space++;
+                    countIn++;
                     continue;
                 }
 
@@ -162,9 +162,9 @@ namespace CYROTRO.Drawing
                 {
 
                     double x1 = minX - (MmToInches(_connectorLength));
-                    double y1 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                    double y1 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countIn * MmToInches(spaceHeight));
                     double x2 = minX;
-                    double y2 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                    double y2 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countIn * MmToInches(spaceHeight));
 
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
                     connectorLine.get_CellsU("LineWeight").Formula = "0.25 pt";
@@ -186,7 +186,7 @@ namespace CYROTRO.Drawing
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
                         double xInfoText = minX + MmToInches(1);
-                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countIn * MmToInches(spaceHeight));
                         Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - MmToInches(_dSize), xInfoText + MmToInches(14), yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = connInfoText;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -199,7 +199,7 @@ namespace CYROTRO.Drawing
                         shapes.Add(shapeInfoText);
 
                         double xCblInfo = minX - MmToInches(2);
-                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space * MmToInches(spaceHeight));
+                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (countIn * MmToInches(spaceHeight));
                         Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo - MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -219,7 +219,7 @@ namespace CYROTRO.Drawing
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
                         double xInfoText = minX + MmToInches(1);
-                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countIn * MmToInches(spaceHeight));
                         Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - MmToInches(_dSize), xInfoText + MmToInches(14), yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = conn.Description;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -232,7 +232,7 @@ namespace CYROTRO.Drawing
                         shapes.Add(shapeInfoText);
 
                         double xCblInfo = minX - MmToInches(2);
-                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space * MmToInches(spaceHeight));
+                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (countIn * MmToInches(spaceHeight));
                         Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo - MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -246,19 +246,19 @@ namespace CYROTRO.Drawing
 
                     }
 
-                    space++;
+                    countIn++;
                 }
 
             }
 
-            int space1 = 0;
+            int countOut = 0;
             for (int j = 0; j < listOuts.Count; j++)
             {
                 Connector conn = listOuts.ElementAt(j);
 
                 if (conn.Description == "SPACE" && conn.ConnectorInfo == "SPACE")
                 {
-                    space1++;
+                    countOut++;
                     continue;
                 }
 
@@ -266,9 +266,9 @@ namespace CYROTRO.Drawing
                 {
 
                     double x1 = minX + MmToInches(_blockWidth);
-                    double y1 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                    double y1 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countOut * MmToInches(spaceHeight));
                     double x2 = minX + MmToInches(_blockWidth) + MmToInches(_connectorLength);
-                    double y2 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                    double y2 = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countOut * MmToInches(spaceHeight));
 
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
                     connectorLine.get_CellsU("Linecolor").FormulaU = "RGB(0,0,0)";
@@ -290,7 +290,7 @@ namespace CYROTRO.Drawing
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
                         double xInfoText = minX + MmToInches(_blockWidth) - MmToInches(1);
-                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countOut * MmToInches(spaceHeight));
                         Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - MmToInches(14), yInfoText - MmToInches(_dSize), xInfoText, yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = connInfoText;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -303,7 +303,7 @@ namespace CYROTRO.Drawing
                         shapes.Add(shapeInfoText);
 
                         double xCblInfo = minX + MmToInches(_blockWidth) + MmToInches(2);
-                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space1 * MmToInches(spaceHeight));
+                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (countOut * MmToInches(spaceHeight));
                         Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo + MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -321,7 +321,7 @@ namespace CYROTRO.Drawing
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
 
                         double xInfoText = minX + MmToInches(_blockWidth) - MmToInches(1);
-                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                        double yInfoText = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countOut * MmToInches(spaceHeight));
                         Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - MmToInches(14), yInfoText - MmToInches(_dSize), xInfoText, yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = conn.Description;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -334,7 +334,7 @@ namespace CYROTRO.Drawing
                         shapes.Add(shapeInfoText);
 
                         double xCblInfo = minX + MmToInches(_blockWidth) + MmToInches(2);
-                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space1 * MmToInches(spaceHeight));
+                        double yCblInfo = minY + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (countOut * MmToInches(spaceHeight));
                         Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo + MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -346,7 +346,7 @@ namespace CYROTRO.Drawing
                         shapeCblInfo.FillStyle = "None";
                         shapes.Add(shapeCblInfo);
                     }
-                    space1++;
+                    countOut++;
                 }
 
             }
@@ -580,14 +580,14 @@ namespace CYROTRO.Drawing
             block.get_CellsU("Linecolor").FormulaU = "RGB(0,0,0)";
             block.FillStyle = "None";
 
-            int space = 0;
+            int countIn = 0;
             for (int j = 0; j < listIns.Count; j++)
             {
                 Connector conn = listIns.ElementAt(j);
 
                 if (conn.Description == "SPACE" && conn.ConnectorInfo == "SPACE")
                 {
-                    space++;
+                    countIn++;
                     continue;
                 }
 
@@ -595,9 +595,9 @@ namespace CYROTRO.Drawing
                 {
 
                     double x1 = x - (MmToInches(_connectorLength));
-                    double y1 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                    double y1 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countIn * MmToInches(spaceHeight));
                     double x2 = x;
-                    double y2 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                    double y2 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countIn * MmToInches(spaceHeight));
 
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
                     short connectorRow = connectorLine.AddRow((short)VisSectionIndices.visSectionConnectionPts, (short)VisRowIndices.visRowLast, (short)VisRowTags.visTagDefault);
@@ -618,7 +618,7 @@ namespace CYROTRO.Drawing
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
                         double xInfoText = x + MmToInches(1);
-                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countIn * MmToInches(spaceHeight));
                         Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - MmToInches(_dSize), xInfoText + MmToInches(14), yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = connInfoText;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -631,7 +631,7 @@ namespace CYROTRO.Drawing
                         shapes.Add(shapeInfoText);
 
                         double xCblInfo = x - MmToInches(2);
-                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space * MmToInches(spaceHeight));
+                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (countIn * MmToInches(spaceHeight));
                         Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo - MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -651,7 +651,7 @@ namespace CYROTRO.Drawing
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
                         double xInfoText = x + MmToInches(1);
-                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space * MmToInches(spaceHeight));
+                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countIn * MmToInches(spaceHeight));
                         Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText, yInfoText - MmToInches(_dSize), xInfoText + MmToInches(14), yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = conn.Description;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -664,7 +664,7 @@ namespace CYROTRO.Drawing
                         shapes.Add(shapeInfoText);
 
                         double xCblInfo = x - MmToInches(2);
-                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space * MmToInches(spaceHeight));
+                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (countIn * MmToInches(spaceHeight));
                         Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo - MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -678,19 +678,19 @@ namespace CYROTRO.Drawing
 
                     }
 
-                    space++;
+                    countIn++;
                 }
 
             }
 
-            int space1 = 0;
+            int countOut = 0;
             for (int j = 0; j < listOuts.Count; j++)
             {
                 Connector conn = listOuts.ElementAt(j);
 
                 if (conn.Description == "SPACE" && conn.ConnectorInfo == "SPACE")
                 {
-                    space1++;
+                    countOut++;
                     continue;
                 }
 
@@ -698,9 +698,9 @@ namespace CYROTRO.Drawing
                 {
 
                     double x1 = x + MmToInches(_blockWidth);
-                    double y1 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                    double y1 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countOut * MmToInches(spaceHeight));
                     double x2 = x + MmToInches(_blockWidth) + MmToInches(_connectorLength);
-                    double y2 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                    double y2 = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countOut * MmToInches(spaceHeight));
 
                     Shape connectorLine = visApp.ActivePage.DrawLine(x1, y1, x2, y2);
                     connectorLine.get_CellsU("Linecolor").FormulaU = "RGB(0,0,0)";
@@ -721,7 +721,7 @@ namespace CYROTRO.Drawing
                         string connInfoText = conn.Description + " " + (i + 1).ToString("D2");
 
                         double xInfoText = x + MmToInches(_blockWidth) - MmToInches(1);
-                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countOut * MmToInches(spaceHeight));
                         Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - MmToInches(14), yInfoText - MmToInches(_dSize), xInfoText, yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = connInfoText;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -734,7 +734,7 @@ namespace CYROTRO.Drawing
                         shapes.Add(shapeInfoText);
 
                         double xCblInfo = x + MmToInches(_blockWidth) + MmToInches(2);
-                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space1 * MmToInches(spaceHeight));
+                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (countOut * MmToInches(spaceHeight));
                         Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo + MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -752,7 +752,7 @@ namespace CYROTRO.Drawing
                         conn.Description = string.IsNullOrWhiteSpace(conn.Description) ? "-" : conn.Description;
 
                         double xInfoText = x + MmToInches(_blockWidth) - MmToInches(1);
-                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (space1 * MmToInches(spaceHeight));
+                        double yInfoText = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace) - (countOut * MmToInches(spaceHeight));
                         Shape shapeInfoText = visApp.ActivePage.DrawRectangle(xInfoText - MmToInches(14), yInfoText - MmToInches(_dSize), xInfoText, yInfoText + MmToInches(_dSize));
                         shapeInfoText.Text = conn.Description;
                         shapeInfoText.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -765,7 +765,7 @@ namespace CYROTRO.Drawing
                         shapes.Add(shapeInfoText);
 
                         double xCblInfo = x + MmToInches(_blockWidth) + MmToInches(2);
-                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (space1 * MmToInches(spaceHeight));
+                        double yCblInfo = y + MmToInches(blockHeight) - MmToInches(addFirstLastSpace - 2) - (countOut * MmToInches(spaceHeight));
                         Shape shapeCblInfo = visApp.ActivePage.DrawRectangle(xCblInfo, yCblInfo - MmToInches(_cSize), xCblInfo + MmToInches(14), yCblInfo + MmToInches(_cSize));
                         shapeCblInfo.Text = correctedConnectorInfo;
                         shapeCblInfo.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter, (short)VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
@@ -777,7 +777,7 @@ namespace CYROTRO.Drawing
                         shapeCblInfo.FillStyle = "None";
                         shapes.Add(shapeCblInfo);
                     }
-                    space1++;
+                    countOut++;
                 }
 
             }
