@@ -430,9 +430,9 @@ namespace CYROTRO.Drawing
 
             group.Data2 = groupData2Text;
 
-            double minX1, minY1, maxX, maxY;
+            double groupMinX, groupMinY, groupMaxX, groupMaxY;
 
-            group.BoundingBox(1, out minX1,out minY1,out maxX, out maxY);
+            group.BoundingBox(1, out groupMinX,out groupMinY,out groupMaxX, out groupMaxY);
 
             foreach (Shape shape in group.Shapes)
             {
@@ -443,9 +443,9 @@ namespace CYROTRO.Drawing
 
                 foreach(var connector in gluedList)
                 {
-                    double _minY = (maxY - minY1) - connector.Y1;
+                    double _minY = (groupMaxY - groupMinY) - connector.Y1;
 
-                    if (Math.Round(minX1 + shape_minX, 5) == Math.Round(connector.XForm + connector.X1, 5) && Math.Round(shape_minY, 5) == Math.Round(_minY, 5))
+                    if (Math.Round(groupMinX + shape_minX, 5) == Math.Round(connector.XForm + connector.X1, 5) && Math.Round(shape_minY, 5) == Math.Round(_minY, 5))
                     {
                         last.Add(connector);
                     }
@@ -460,10 +460,10 @@ namespace CYROTRO.Drawing
                         double _x2 = connector.get_CellsU("EndX").ResultIU;
                         double _y2 = connector.get_CellsU("EndY").ResultIU;
 
-                        double x1 = shape_minX + minX1;
-                        double y1 = maxY - last.ElementAt(0).Y1;
-                        double x2 = shape_maxX + minX1;
-                        double y2 = maxY - last.ElementAt(0).Y2;
+                        double x1 = shape_minX + groupMinX;
+                        double y1 = groupMaxY - last.ElementAt(0).Y1;
+                        double x2 = shape_maxX + groupMinX;
+                        double y2 = groupMaxY - last.ElementAt(0).Y2;
 
                         if (Math.Round(_x2, 5) == Math.Round(x1, 5) && Math.Round(_y2, 5) == Math.Round(y1, 5) )
                         {
