@@ -50,9 +50,9 @@ namespace CYROTRO {
                 double pinY = frame.CellsU["PinY"].ResultIU;
                 double frameWidth = frame.CellsU["Width"].ResultIU;
                 double frameHeight = frame.CellsU["Height"].ResultIU;
-                double xValue2 = pinX - frameWidth / 2.0;
-                double yValue2 = pinY + frameHeight / 2.0;
-                return new PointD(xValue2, yValue2);
+                double frameLeft = pinX - frameWidth / 2.0;
+                double frameTop = pinY + frameHeight / 2.0;
+                return new PointD(frameLeft, frameTop);
             }
             return null;
         }
@@ -79,9 +79,9 @@ namespace CYROTRO {
                 double pinY = frame.CellsU["PinY"].ResultIU;
                 double frameWidth = frame.CellsU["Width"].ResultIU;
                 double frameHeight = frame.CellsU["Height"].ResultIU;
-                double xValue2 = pinX - frameWidth / 2.0;
-                double yValue2 = pinY - frameHeight / 2.0;
-                return new PointD(xValue2, yValue2);
+                double frameLeft = pinX - frameWidth / 2.0;
+                double frameBottom = pinY - frameHeight / 2.0;
+                return new PointD(frameLeft, frameBottom);
             }
             return null;
         }
@@ -118,7 +118,7 @@ namespace CYROTRO {
                             string[] dimensionParts = dimensions.Split('?');
                             double totalChassisWidthInch = XmlConvert.ToDouble(dimensionParts[0]);
                             double totalChassisHeightInch = XmlConvert.ToDouble(dimensionParts[1]);
-                            double chassisHeight2 = XmlConvert.ToDouble(dimensionParts[2]) / 10.0;
+                            double chassisDepth = XmlConvert.ToDouble(dimensionParts[2]) / 10.0;
                             Shape chassisShape = GetChassisShape(chassis.Sysname, app);
                             double left;
                             double top;
@@ -138,13 +138,13 @@ namespace CYROTRO {
                                 PointD p4Text = new PointD(baseSlotPoint.X + slotWidthMm * slots, baseSlotPoint.Y);
                                 selShapes.Add(CreateText(baseSlotPoint, p2Text, p3Text, p4Text, cardInfo.Sysname, direction, app));
                             } else {
-                                double slotWidthMm2 = MmToFoot(totalChassisWidthInch / chassisRows);
-                                double slotHeightMm2 = MmToFoot(totalChassisHeightInch / slotsPerRow);
-                                PointD baseSlotPoint2 = new PointD(left + topLine.X + (row - 1) * slotWidthMm2, top + baseForText.Y - (slot - 1) * slotHeightMm2);
-                                PointD p2Text2 = new PointD(baseSlotPoint2.X, baseSlotPoint2.Y - slotHeightMm2 * slots);
-                                PointD p3Text2 = new PointD(baseSlotPoint2.X + slotWidthMm2, baseSlotPoint2.Y - slotHeightMm2 * slots);
-                                PointD p4Text2 = new PointD(baseSlotPoint2.X + slotWidthMm2, baseSlotPoint2.Y);
-                                selShapes.Add(CreateText(baseSlotPoint2, p2Text2, p3Text2, p4Text2, cardInfo.Sysname, direction, app));
+                                double slotWidthMm = MmToFoot(totalChassisWidthInch / chassisRows);
+                                double slotHeightMm = MmToFoot(totalChassisHeightInch / slotsPerRow);
+                                PointD baseSlotPoint = new PointD(left + topLine.X + (row - 1) * slotWidthMm, top + baseForText.Y - (slot - 1) * slotHeightMm);
+                                PointD p2Text = new PointD(baseSlotPoint.X, baseSlotPoint.Y - slotHeightMm * slots);
+                                PointD p3Text = new PointD(baseSlotPoint.X + slotWidthMm, baseSlotPoint.Y - slotHeightMm * slots);
+                                PointD p4Text = new PointD(baseSlotPoint.X + slotWidthMm, baseSlotPoint.Y);
+                                selShapes.Add(CreateText(baseSlotPoint, p2Text, p3Text, p4Text, cardInfo.Sysname, direction, app));
                             }
                             newLocation = $"{chassis.Sysname}, Row {row}, Slot {slot}";
                             cardInfo.Location = newLocation;
@@ -213,8 +213,8 @@ namespace CYROTRO {
                             string field3 = shape.Data3.Split('|').ElementAt(3);
                             string locationField = newLocation;
                             string field5 = shape.Data3.Split('|').ElementAt(5);
-                            string header2 = $"{field0}|{field1}|{field2}|{field3}|{locationField}|{field5}";
-                            shape.Data3 = header2;
+                            string header = $"{field0}|{field1}|{field2}|{field3}|{locationField}|{field5}";
+                            shape.Data3 = header;
                         }
                     }
                     if (shape.NameU.Contains("Dynamic connector")) {
@@ -265,13 +265,13 @@ namespace CYROTRO {
             shape.Text = cardName;
             double width = Math.Abs(p3.X - p1.X);
             double height = Math.Abs(p3.Y - p1.Y);
-            bool flag = config == "V";
-            shape.CellsU["TextDirection"].ResultIU = flag ? 1 : 0;
+            bool vertical = config == "V";
+            shape.CellsU["TextDirection"].ResultIU = vertical ? 1 : 0;
             double maxFontSize = 8.0;
             double minFontSize = 1.0;
             double step = 0.5;
-            double textLength = flag ? height : width;
-            double textThickness = flag ? width : height;
+            double textLength = vertical ? height : width;
+            double textThickness = vertical ? width : height;
             for (double i = maxFontSize; i >= minFontSize; i -= step) {
                 shape.CellsU["Char.Size"].FormulaU = i.ToString(CultureInfo.InvariantCulture) + " pt";
                 _ = shape.CellsU["Height"].ResultIU;
@@ -294,8 +294,8 @@ namespace CYROTRO {
                     result = deviceInfo.Location;
                 }
             }
-            foreach (Shape item2 in cardsToDelete) {
-                item2.Delete();
+            foreach (Shape card in cardsToDelete) {
+                card.Delete();
             }
             return result;
         }
