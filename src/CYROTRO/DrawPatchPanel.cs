@@ -131,8 +131,8 @@ namespace CYROTRO
             sel.BoundingBox((short)Visio.VisBoundingBoxArgs.visBBoxUprightWH, out P1_X, out P1_Y, out P1_X2, out P1_Y2);
 
             //Delete Device
-            Visio.Shape devise = sel.PrimaryItem;
-            devise.Delete();
+            Visio.Shape device = sel.PrimaryItem;
+            device.Delete();
 
             // Середина для рисования устройства
             GalririoPoint SRack = new GalririoPoint((P1_X + P1_X2) / 2,(P1_Y + P1_Y2) / 2);
@@ -225,9 +225,9 @@ namespace CYROTRO
                     selected_list.Select(AddSelect, (short)Visio.VisSelectArgs.visSelect);
                 }
 
-                Visio.Shape NewGruop = selected_list.Group();
+                Visio.Shape NewGroup = selected_list.Group();
 
-                GalririoItemsMethods.SetDeviceInfoPanel(NewGruop, item, "Patch Panel", "Not Rack");
+                GalririoItemsMethods.SetDeviceInfoPanel(NewGroup, item, "Patch Panel", "Not Rack");
 
             }
         }
