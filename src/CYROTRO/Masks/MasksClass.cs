@@ -67,27 +67,27 @@ namespace CYROTRO.Masks
                                 }
                                 else if (type == "Hexagon")
                                 {
-                                    List<double> double_list = new List<double>();
-                                    double_list.Add(x1 + shapeX1 + diff);
-                                    double_list.Add(y1 + shapeY1 - MmToInches(2.5));
-                                    double_list.Add(x1 + shapeX1 + diff);
-                                    double_list.Add(y1 + shapeY2 + MmToInches(2.5));
-                                    double_list.Add(x1 + shapeX1 + MmToInches(2.5) + diff);
-                                    double_list.Add(y1 + shapeY2 + MmToInches(5));
-                                    double_list.Add(x1 + shapeX2 - MmToInches(2.5) + diff);
-                                    double_list.Add(y1 + shapeY2 + MmToInches(5));
-                                    double_list.Add(x1 + shapeX2 + diff);
-                                    double_list.Add(y1 + shapeY2 + MmToInches(2.5));
-                                    double_list.Add(x1 + shapeX2 + diff);
-                                    double_list.Add(y1 + shapeY1 - MmToInches(2.5));
-                                    double_list.Add(x1 + shapeX2 - MmToInches(2.5) + diff);
-                                    double_list.Add(y1 + shapeY1 - MmToInches(5));
-                                    double_list.Add(x1 + shapeX1 + MmToInches(2.5) + diff);
-                                    double_list.Add(y1 + shapeY1 - MmToInches(5));
-                                    double_list.Add(x1 + shapeX1 + diff);
-                                    double_list.Add(y1 + shapeY1 - MmToInches(2.5));
+                                    List<double> xyList = new List<double>();
+                                    xyList.Add(x1 + shapeX1 + diff);
+                                    xyList.Add(y1 + shapeY1 - MmToInches(2.5));
+                                    xyList.Add(x1 + shapeX1 + diff);
+                                    xyList.Add(y1 + shapeY2 + MmToInches(2.5));
+                                    xyList.Add(x1 + shapeX1 + MmToInches(2.5) + diff);
+                                    xyList.Add(y1 + shapeY2 + MmToInches(5));
+                                    xyList.Add(x1 + shapeX2 - MmToInches(2.5) + diff);
+                                    xyList.Add(y1 + shapeY2 + MmToInches(5));
+                                    xyList.Add(x1 + shapeX2 + diff);
+                                    xyList.Add(y1 + shapeY2 + MmToInches(2.5));
+                                    xyList.Add(x1 + shapeX2 + diff);
+                                    xyList.Add(y1 + shapeY1 - MmToInches(2.5));
+                                    xyList.Add(x1 + shapeX2 - MmToInches(2.5) + diff);
+                                    xyList.Add(y1 + shapeY1 - MmToInches(5));
+                                    xyList.Add(x1 + shapeX1 + MmToInches(2.5) + diff);
+                                    xyList.Add(y1 + shapeY1 - MmToInches(5));
+                                    xyList.Add(x1 + shapeX1 + diff);
+                                    xyList.Add(y1 + shapeY1 - MmToInches(2.5));
 
-                                    Array xyArray = double_list.ToArray();
+                                    Array xyArray = xyList.ToArray();
                                     Microsoft.Office.Interop.Visio.Shape newShape = visio.ActivePage.DrawPolyline(ref xyArray, 0);
                                     newShape.get_CellsSRC((short)Microsoft.Office.Interop.Visio.VisSectionIndices.visSectionCharacter, (short)Microsoft.Office.Interop.Visio.VisRowIndices.visRowCharacter, (short)Microsoft.Office.Interop.Visio.VisCellIndices.visCharacterColor).FormulaU = "RGB(0,0,0)";
                                     newShape.get_CellsU("Fillforegnd").FormulaU = "RGB(255, 255, 255)"; ;
@@ -124,7 +124,7 @@ namespace CYROTRO.Masks
             {
                 if (shape.Text != avi.Model && shape.Text != avi.Manufacturer && shape.Text != avi.Sysname && shape.Text != "" && shape.Text != avi.Power + " W")
                 {
-                    string diameter = shape.get_CellsSRC((short)Microsoft.Office.Interop.Visio.VisSectionIndices.visSectionParagraph, (short)Microsoft.Office.Interop.Visio.VisRowIndices.visRowParagraph, (short)Microsoft.Office.Interop.Visio.VisCellIndices.visHorzAlign).FormulaU;
+                    string horzAlign = shape.get_CellsSRC((short)Microsoft.Office.Interop.Visio.VisSectionIndices.visSectionParagraph, (short)Microsoft.Office.Interop.Visio.VisRowIndices.visRowParagraph, (short)Microsoft.Office.Interop.Visio.VisCellIndices.visHorzAlign).FormulaU;
                     double width = shape.get_Cells("Width").ResultIU;
                     double locPinX = shape.get_Cells("LocPinX").ResultIU;
                     string charSize = shape.get_Cells("Char.Size").FormulaU;
