@@ -381,7 +381,6 @@ namespace CYROTRO.Drawing
             v1.get_CellsSRC((short)VisSectionIndices.visSectionCharacter, (short)VisRowIndices.visRowCharacter,
                 (short)VisCellIndices.visCharacterColor).FormulaU = @"RGB(0,0,0)";
             v1.get_CellsU("Fillforegnd").FormulaU = @"RGB(255, 255, 255)";
-            var m = v1.get_CellsU(@"Geometry1.NoLine");
             v1.get_CellsU(@"Geometry1.NoLine").FormulaU = @"TRUE";
             v1.get_CellsU(@"Char.Size").FormulaU = "7 pt";
             v1.get_CellsU(@"Linecolor").FormulaU = @"RGB(255,255,255)";
