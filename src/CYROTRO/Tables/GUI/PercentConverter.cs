@@ -16,26 +16,26 @@ namespace CYROTRO.Tables.GUI
                 return 0;
             else
             {
-                var a = value.ToString();
-                double adoubleinvert;
-                int aIntInvert = 0;
+                var text = value.ToString();
+                double size;
+                int wholeSize = 0;
                 try
                 {
-                    adoubleinvert = System.Convert.ToDouble(a);
-                    aIntInvert = System.Convert.ToInt32(adoubleinvert);
+                    size = System.Convert.ToDouble(text);
+                    wholeSize = System.Convert.ToInt32(size);
                 }
                 catch (OverflowException)
                 {
-                    return System.Convert.ToDouble(a) * 0.8;
+                    return System.Convert.ToDouble(text) * 0.8;
                 }
                 catch
                 {
-                    a = a.Replace(".", ",");
-                    adoubleinvert = System.Convert.ToDouble(a);
-                    aIntInvert = System.Convert.ToInt32(adoubleinvert);
+                    text = text.Replace(".", ",");
+                    size = System.Convert.ToDouble(text);
+                    wholeSize = System.Convert.ToInt32(size);
                 }
-                int newa = (int)(aIntInvert * 0.8);
-                return newa;
+                int scaledSize = (int)(wholeSize * 0.8);
+                return scaledSize;
             }
         }
 
@@ -45,8 +45,8 @@ namespace CYROTRO.Tables.GUI
         /// <param name="value">Variable from main screen</param>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int newa = (int)(System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture) / 0.8);
-            return newa;
+            int fullSize = (int)(System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture) / 0.8);
+            return fullSize;
         }
     }
 }
