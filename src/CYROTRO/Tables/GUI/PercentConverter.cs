@@ -34,8 +34,7 @@ namespace CYROTRO.Tables.GUI
                     size = System.Convert.ToDouble(text);
                     wholeSize = System.Convert.ToInt32(size);
                 }
-                int scaledSize = (int)(wholeSize * 0.8);
-                return scaledSize;
+                return (int)(wholeSize * 0.8);
             }
         }
 
@@ -45,8 +44,7 @@ namespace CYROTRO.Tables.GUI
         /// <param name="value">Variable from main screen</param>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int fullSize = (int)(System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture) / 0.8);
-            return fullSize;
+            return (int)(System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture) / 0.8);
         }
     }
 }
