@@ -778,7 +778,7 @@ namespace CYROTRO.GUI
 
         /// <summary>
         /// Returns, in millimetres, the width of the first child whose bounding box is at least 32
-        /// mm wide, or 0 when none is. InchesToMM(32) is 32 / 25.4 ≈ 1.25984 in, and both sides are
+        /// mm wide, or 0 when none is. MmToInches(32) is 32 / 25.4 ≈ 1.25984 in, and both sides are
         /// rounded to five decimals before comparing. A 1.5 in child gives 1.5 × 25.4 = 38.1.
         /// </summary>
         private double GetDeviceWidth(Microsoft.Office.Interop.Visio.Shape shape)
@@ -787,7 +787,7 @@ namespace CYROTRO.GUI
             foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
             {
                 double iTop, iRight, iBottom, iLeft;
-                double inchFour = InchesToMM(32);
+                double inchFour = MmToInches(32);
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
                 if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(inchFour, 5))
                 {
@@ -809,7 +809,7 @@ namespace CYROTRO.GUI
             foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
             {
                 double iTop, iRight, iBottom, iLeft;
-                double inchFour = InchesToMM(8);
+                double inchFour = MmToInches(8);
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
                 if (Math.Round(iTop, 5) == Math.Round(iBottom, 5))
                 {
@@ -834,7 +834,7 @@ namespace CYROTRO.GUI
             double iTop, iRight, iBottom, iLeft;
             foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
             {
-                double inchFour = InchesToMM(32);
+                double inchFour = MmToInches(32);
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
                 if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(inchFour, 5))
                 {
@@ -856,7 +856,7 @@ namespace CYROTRO.GUI
             double iTop, iRight, iBottom, iLeft;
             foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
             {
-                double inchFour = InchesToMM(32);
+                double inchFour = MmToInches(32);
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
                 if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(inchFour, 5))
                 {
@@ -905,7 +905,7 @@ namespace CYROTRO.GUI
                 double iLeft, iTop, iRight, iBottom;
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
                 var screenshot = iRight - iLeft;
-                var x = InchesToMM(6);
+                var x = MmToInches(6);
                 if (iTop != iBottom || Math.Round(screenshot, 5) != Math.Round(x, 5))
                 {
                     continue;
@@ -1020,7 +1020,7 @@ namespace CYROTRO.GUI
                                     // converted back, so it is compared as, for example, 38 / 25.4
                                     // = 1.49606 in against the child's width rounded to five
                                     // decimals.
-                                    if (Math.Round(InchesToMM(blockWidth), 5) == Math.Round(iright - ileft, 5))
+                                    if (Math.Round(MmToInches(blockWidth), 5) == Math.Round(iright - ileft, 5))
                                     {
                                         deviceObjects.Add(inner);
                                         GetConnectors(shape, shape.Shapes, avi, app, out var leftconns, out var rightconns, out var leftsideCoordinates, out var rightsideCoordinates);
@@ -1083,7 +1083,7 @@ namespace CYROTRO.GUI
                                         // note 'A' becomes 'PP1|||A'. Since aci.Item is avi, the
                                         // export row and the option lookups below use the combined
                                         // name.
-                                        if (Math.Round(InchesToMM(panelWidth), 5) == Math.Round(iright - ileft, 5))
+                                        if (Math.Round(MmToInches(panelWidth), 5) == Math.Round(iright - ileft, 5))
                                         {
                                             if (deviceObjects.Count == 0) avi.Sysname = avi.Sysname + @"|||" + avi.Note;
                                             deviceObjects.Add(inner);
@@ -1104,7 +1104,7 @@ namespace CYROTRO.GUI
                                     }
                                     else
                                     {
-                                        if (Math.Round(InchesToMM(panelWidth), 5) == Math.Round(iright - ileft, 5))
+                                        if (Math.Round(MmToInches(panelWidth), 5) == Math.Round(iright - ileft, 5))
                                         {
                                             if (deviceObjects.Count == 0) avi.Sysname = avi.Sysname + @"|||" + avi.Note;
                                             deviceObjects.Add(inner);
@@ -1637,7 +1637,7 @@ namespace CYROTRO.GUI
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        private double InchesToMM(double value)
+        private double MmToInches(double value)
         {
             // Divides by 25.4, so the argument is in millimetres and the result in inches: 32
             // gives about 1.25984.
