@@ -198,7 +198,7 @@ namespace AddSpace
             return t_Visio;
         }
 
-        private double InchesToMM(double value)
+        private double MmToInches(double value)
         {
             return value / 25.4;
         }
@@ -238,7 +238,7 @@ namespace AddSpace
                             out sbw2x, out sbw2y);
 
                         double width = sbw2x - sbw1x;
-                        double frameWidth = InchesToMM(Settings.Default.BlockWidth);
+                        double frameWidth = MmToInches(Settings.Default.BlockWidth);
 
                         if (Math.Round(width, 5) == Math.Round(frameWidth, 5))
                         {
