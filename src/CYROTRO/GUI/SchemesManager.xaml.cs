@@ -389,7 +389,7 @@ namespace CYROTRO.GUI
         /// </summary>
         private void DeleteDevice_Click(object sender, RoutedEventArgs e)
         {
-            System.Collections.IList items = (System.Collections.IList)EquipmentDatagrid.SelectedItems;
+            System.Collections.IList items = EquipmentDatagrid.SelectedItems;
             List<string> deviceSysnames = new List<string>();
             var devices = AvicadItemsViewModel.GalririoItemsMethods.GetDevices(_app.ActivePage);
             var shapes = new List<Microsoft.Office.Interop.Visio.Shape>();
@@ -491,7 +491,7 @@ namespace CYROTRO.GUI
         /// </summary>
         private void DeleteCables_Click(object sender, RoutedEventArgs e)
         {
-            System.Collections.IList items = (System.Collections.IList)CableListDatagrid.SelectedItems;
+            System.Collections.IList items = CableListDatagrid.SelectedItems;
             List<string> cableNumbers = new List<string>();
             foreach (var item in items)
             {
@@ -759,7 +759,7 @@ namespace CYROTRO.GUI
         {
             this.Hide();
 
-            System.Collections.IList items = (System.Collections.IList)EquipmentDatagrid.SelectedItems;
+            System.Collections.IList items = EquipmentDatagrid.SelectedItems;
             List<GalririoItem> list = new List<GalririoItem>();
             foreach (GalririoItem item in items)
             {

@@ -66,7 +66,7 @@ namespace CYROTRO.GUI
             }
 
             app.ActiveWindow.DeselectAll();
-            InsLabel.Background = (Brush) Brushes.GreenYellow;
+            InsLabel.Background = Brushes.GreenYellow;
         }
 
         private void SubmitOutsBTN_Click(object sender, RoutedEventArgs e)
@@ -88,7 +88,7 @@ namespace CYROTRO.GUI
             }
 
             app.ActiveWindow.DeselectAll();
-            OutsLabel.Background = (Brush) Brushes.GreenYellow;
+            OutsLabel.Background = Brushes.GreenYellow;
         }
 
         private void ClearBTN_Click(object sender, RoutedEventArgs e)
@@ -96,8 +96,8 @@ namespace CYROTRO.GUI
             listIns.Clear();
             listOuts.Clear();
 
-            InsLabel.Background = (Brush) Brushes.Yellow;
-            OutsLabel.Background = (Brush) Brushes.Yellow;
+            InsLabel.Background = Brushes.Yellow;
+            OutsLabel.Background = Brushes.Yellow;
 
 
             foreach (var shape in _selectedShapes)
@@ -134,8 +134,8 @@ namespace CYROTRO.GUI
                 listIns.Clear();
                 listOuts.Clear();
 
-                InsLabel.Background = (Brush) Brushes.Yellow;
-                OutsLabel.Background = (Brush) Brushes.Yellow;
+                InsLabel.Background = Brushes.Yellow;
+                OutsLabel.Background = Brushes.Yellow;
 
 
                 foreach (var shape in _selectedShapes)
