@@ -292,13 +292,11 @@ namespace CYROTRO.GUI
                     {
                         if (shape.Data2.Split('|').ElementAt(0) == avi.Sysname)
                         {
-                            string tempString = shape.Data2.Replace(avi.Sysname, item.Sysname);
-                            shape.Data2 = tempString;
+                            shape.Data2 = shape.Data2.Replace(avi.Sysname, item.Sysname);
                         }
                         if (shape.Data3.Split('|').ElementAt(0) == avi.Sysname)
                         {
-                            string tempString = shape.Data3.Replace(avi.Sysname, item.Sysname);
-                            shape.Data3 = tempString;
+                            shape.Data3 = shape.Data3.Replace(avi.Sysname, item.Sysname);
                         }
                     }
                     // Connector shapes carry the full cable record in Data1. The record is parsed,
@@ -841,8 +839,7 @@ namespace CYROTRO.GUI
                     points.Add(new GalririoPoint(iLeft, iTop));
                 }
             }
-            var p = points.OrderByDescending(x => x.Y).ElementAt(0);
-            return p;
+            return points.OrderByDescending(x => x.Y).ElementAt(0);
         }
 
         /// <summary>
@@ -863,8 +860,7 @@ namespace CYROTRO.GUI
                     points.Add(new GalririoPoint(iLeft, iTop));
                 }
             }
-            var p = Math.Round(Math.Abs(points.OrderByDescending(x => x.Y).ElementAt(0).Y - points.OrderByDescending(x => x.Y).ElementAt(1).Y) * 25.4);
-            return p;
+            return Math.Round(Math.Abs(points.OrderByDescending(x => x.Y).ElementAt(0).Y - points.OrderByDescending(x => x.Y).ElementAt(1).Y) * 25.4);
         }
 
         /// <summary>
@@ -1002,7 +998,6 @@ namespace CYROTRO.GUI
                         {
                             double ileft, itop, iright, ibottom;
                             inner.BoundingBox(1, out ileft, out itop, out iright, out ibottom);
-                            var innerShape = inner;
                             // For devices, the child whose width equals the block width is taken
                             // as the body outline. Connectors, their distances from the top line
                             // and the block height are computed when that child is found; if
@@ -1117,7 +1112,7 @@ namespace CYROTRO.GUI
                             // appearance, and only when it is one of GetLayers' names. A child
                             // without layers throws here; the per-child catch absorbs it after the
                             // type branches have already run.
-                            Microsoft.Office.Interop.Visio.Layer innerLayer = innerShape.Layer[1];
+                            Microsoft.Office.Interop.Visio.Layer innerLayer = inner.Layer[1];
                             if (!laye.Contains(innerLayer.Name))
                             {
                                 if (layers.Contains(innerLayer.Name))
@@ -1346,7 +1341,6 @@ namespace CYROTRO.GUI
                         {
                             System.Array pointsArray;
                             path.Points(0.0, out pointsArray);
-                            var oppa = pointsArray;
                             // Fewer than 20 values means at most nine points; a closed path of
                             // five points (10 values) gives rows 00, 02, 04, 06 and 08.
                             if (pointsArray.Length > 0 && (pointsArray.Length < 20))
@@ -1852,36 +1846,29 @@ namespace CYROTRO.GUI
                             {
                                 if (shape.Data2.Split('|').ElementAt(0) == _oldSysname)
                                 {
-                                    string tempString = shape.Data2.Replace(_oldSysname, avi.Sysname);
-                                    shape.Data2 = tempString;
+                                    shape.Data2 = shape.Data2.Replace(_oldSysname, avi.Sysname);
                                 }
                                 if (shape.Data3.Split('|').ElementAt(0) == _oldSysname)
                                 {
-                                    string tempString = shape.Data3.Replace(_oldSysname, avi.Sysname);
-                                    shape.Data3 = tempString;
+                                    shape.Data3 = shape.Data3.Replace(_oldSysname, avi.Sysname);
                                 }
                                 if (shape.Data2.Split('|').ElementAt(4).Contains(_oldSysname + ", "))
                                 {
-                                    string tempString = shape.Data2.Replace(_oldSysname + ", ", avi.Sysname + ", ");
-                                    shape.Data2 = tempString;
+                                    shape.Data2 = shape.Data2.Replace(_oldSysname + ", ", avi.Sysname + ", ");
                                 }
                                 if (shape.Data3.Split('|').ElementAt(4).Contains(_oldSysname + ", "))
                                 {
-                                    string tempString = shape.Data3.Replace(_oldSysname + ", ", avi.Sysname + ", ");
-                                    shape.Data3 = tempString;
+                                    shape.Data3 = shape.Data3.Replace(_oldSysname + ", ", avi.Sysname + ", ");
                                 }
                                 if (avitype == "Rack")
                                 {
-                                    List<string> data2 = shape.Data2.Split('|').ToList();
                                     if (shape.Data2.Split('|').ElementAt(4).Contains(_oldSysname + ", "))
                                     {
-                                        string tempString = shape.Data2.Replace(_oldSysname + ", ", avi.Sysname + ", ");
-                                        shape.Data2 = tempString;
+                                        shape.Data2 = shape.Data2.Replace(_oldSysname + ", ", avi.Sysname + ", ");
                                     }
                                     if (shape.Data3.Split('|').ElementAt(4).Contains(_oldSysname + ", "))
                                     {
-                                        string tempString = shape.Data3.Replace(_oldSysname + ", ", avi.Sysname + ", ");
-                                        shape.Data3 = tempString;
+                                        shape.Data3 = shape.Data3.Replace(_oldSysname + ", ", avi.Sysname + ", ");
                                     }
                                 }
                             }
@@ -1929,8 +1916,7 @@ namespace CYROTRO.GUI
                                 {
                                     if (inner.Data1 == _oldSysname)
                                     {
-                                        string tempstring = inner.Text.Replace(_oldSysname, avi.Sysname);
-                                        inner.Text = tempstring;
+                                        inner.Text = inner.Text.Replace(_oldSysname, avi.Sysname);
                                         inner.Data1 = avi.Sysname;
                                     }
                                 }
@@ -1959,8 +1945,7 @@ namespace CYROTRO.GUI
                                 {
                                     if (shape.Data1.Contains(_oldSysname + ", "))
                                     {
-                                        string tempstring = shape.Data1.Replace(_oldSysname + ", ", avi.Sysname + ", ");
-                                        shape.Data1 = tempstring;
+                                        shape.Data1 = shape.Data1.Replace(_oldSysname + ", ", avi.Sysname + ", ");
                                     }
                                 }
                             }
@@ -2267,8 +2252,7 @@ namespace CYROTRO.GUI
             GalririoItem avio = (GalririoItem)EquipmentDatagrid.SelectedItem;
             if (avio == null) return;
             string old = avio.Sysname;
-            string newS = avio.Sysname;
-            string chop = Regex.Replace(newS, @"\d{1}$", "");
+            string chop = Regex.Replace(old, @"\d{1}$", "");
             string type = avio.Type;
             EnterSysname es = new EnterSysname(chop, _app.ActivePage);
             if (es.ShowDialog() == true)
@@ -2417,35 +2401,29 @@ namespace CYROTRO.GUI
                             {
                                 if (shape.Data2.Split('|').ElementAt(0) == old)
                                 {
-                                    string tempString = shape.Data2.Replace(old, avi.Sysname);
-                                    shape.Data2 = tempString;
+                                    shape.Data2 = shape.Data2.Replace(old, avi.Sysname);
                                 }
                                 if (shape.Data3.Split('|').ElementAt(0) == old)
                                 {
-                                    string tempString = shape.Data3.Replace(old, avi.Sysname);
-                                    shape.Data3 = tempString;
+                                    shape.Data3 = shape.Data3.Replace(old, avi.Sysname);
                                 }
                                 if (shape.Data2.Split('|').ElementAt(4).Contains(old + ", "))
                                 {
-                                    string tempString = shape.Data2.Replace(old + ", ", avi.Sysname + ", ");
-                                    shape.Data2 = tempString;
+                                    shape.Data2 = shape.Data2.Replace(old + ", ", avi.Sysname + ", ");
                                 }
                                 if (shape.Data3.Split('|').ElementAt(4).Contains(old + ", "))
                                 {
-                                    string tempString = shape.Data3.Replace(old + ", ", avi.Sysname + ", ");
-                                    shape.Data3 = tempString;
+                                    shape.Data3 = shape.Data3.Replace(old + ", ", avi.Sysname + ", ");
                                 }
                                 if (type == "Rack")
                                 {
                                     if (shape.Data2.Split('|').ElementAt(4).Contains(old + ", "))
                                     {
-                                        string tempString = shape.Data2.Replace(old + ", ", avi.Sysname + ", ");
-                                        shape.Data2 = tempString;
+                                        shape.Data2 = shape.Data2.Replace(old + ", ", avi.Sysname + ", ");
                                     }
                                     if (shape.Data3.Split('|').ElementAt(4).Contains(old + ", "))
                                     {
-                                        string tempString = shape.Data3.Replace(old + ", ", avi.Sysname + ", ");
-                                        shape.Data3 = tempString;
+                                        shape.Data3 = shape.Data3.Replace(old + ", ", avi.Sysname + ", ");
                                     }
                                 }
                             }
@@ -2487,8 +2465,7 @@ namespace CYROTRO.GUI
                                 {
                                     if (inner.Data1 == old)
                                     {
-                                        string tempstring = inner.Text.Replace(old, avi.Sysname);
-                                        inner.Text = tempstring;
+                                        inner.Text = inner.Text.Replace(old, avi.Sysname);
                                         inner.Data1 = avi.Sysname;
                                     }
                                 }
@@ -2515,8 +2492,7 @@ namespace CYROTRO.GUI
                                 {
                                     if (shape.Data1.Contains(old + ", "))
                                     {
-                                        string tempstring = shape.Data1.Replace(old + ", ", avi.Sysname + ", ");
-                                        shape.Data1 = tempstring;
+                                        shape.Data1 = shape.Data1.Replace(old + ", ", avi.Sysname + ", ");
                                     }
                                 }
                             }
