@@ -199,8 +199,8 @@ namespace CYROTRO.GUI
                 // refused when DSP2 already exists on the active page.
                 if (avi.Sysname != item.Sysname)
                 {
-                    var avcaditems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_app.ActivePage);
-                    var sysnameList = avcaditems.Select(x => x.Sysname.ToUpper()).ToList();
+                    var galririoItems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_app.ActivePage);
+                    var sysnameList = galririoItems.Select(x => x.Sysname.ToUpper()).ToList();
                     if (sysnameList.Contains(item.Sysname.ToUpper()))
                     {
                         MessageBox.Show(this, "This sysname already exists", "Information");
@@ -735,14 +735,14 @@ namespace CYROTRO.GUI
         private void DrawProjectAttributeTable_Click(object sender, RoutedEventArgs e)
         {
             this.Hide();
-            var pais = new List<string>();
+            var sysnames = new List<string>();
             foreach (ProjectAttributeItem pai in ProjectAttributesDataGrid.SelectedItems)
             {
-                pais.Add(pai.Sysname);
+                sysnames.Add(pai.Sysname);
             }
             var dbPath = ProjectAttributesMethods.GetActiveFilePath();
 
-            AttributesToExport ate = new AttributesToExport(dbPath, pais);
+            AttributesToExport ate = new AttributesToExport(dbPath, sysnames);
             ate.Show();
 
             this.Close();
@@ -785,9 +785,9 @@ namespace CYROTRO.GUI
             foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
             {
                 double iTop, iRight, iBottom, iLeft;
-                double inchFour = MmToInches(32);
+                double minWidth = MmToInches(32);
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
-                if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(inchFour, 5))
+                if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(minWidth, 5))
                 {
                     BlockWidth = Math.Abs(iLeft - iRight) * 25.4;
                     break;
@@ -807,11 +807,11 @@ namespace CYROTRO.GUI
             foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
             {
                 double iTop, iRight, iBottom, iLeft;
-                double inchFour = MmToInches(8);
+                double minWidth = MmToInches(8);
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
                 if (Math.Round(iTop, 5) == Math.Round(iBottom, 5))
                 {
-                    if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(inchFour, 5))
+                    if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(minWidth, 5))
                     {
                         BlockWidth = Math.Abs(iLeft - iRight) * 25.4;
                         break;
@@ -832,9 +832,9 @@ namespace CYROTRO.GUI
             double iTop, iRight, iBottom, iLeft;
             foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
             {
-                double inchFour = MmToInches(32);
+                double minWidth = MmToInches(32);
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
-                if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(inchFour, 5))
+                if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(minWidth, 5))
                 {
                     points.Add(new GalririoPoint(iLeft, iTop));
                 }
@@ -853,9 +853,9 @@ namespace CYROTRO.GUI
             double iTop, iRight, iBottom, iLeft;
             foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
             {
-                double inchFour = MmToInches(32);
+                double minWidth = MmToInches(32);
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
-                if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(inchFour, 5))
+                if (Math.Round(Math.Abs(iLeft - iRight), 5) >= Math.Round(minWidth, 5))
                 {
                     points.Add(new GalririoPoint(iLeft, iTop));
                 }
@@ -900,9 +900,9 @@ namespace CYROTRO.GUI
             {
                 double iLeft, iTop, iRight, iBottom;
                 inner.BoundingBox(1, out iLeft, out iTop, out iRight, out iBottom);
-                var screenshot = iRight - iLeft;
-                var x = MmToInches(6);
-                if (iTop != iBottom || Math.Round(screenshot, 5) != Math.Round(x, 5))
+                var innerWidth = iRight - iLeft;
+                var stubWidth = MmToInches(6);
+                if (iTop != iBottom || Math.Round(innerWidth, 5) != Math.Round(stubWidth, 5))
                 {
                     continue;
                 }
@@ -915,7 +915,7 @@ namespace CYROTRO.GUI
                         // same kind of value GetTopLine returns, so the caller's distance
                         // subtraction compares like with like.
                         var connectorPoint = new GalririoPoint(pinX + iLeft, pinY + iTop);
-                        var IsNormal = StaticGeometry.IsNormalPosition(shape, connectorPoint, app);
+                        var isNormal = StaticGeometry.IsNormalPosition(shape, connectorPoint, app);
                         string layerName = "";
                         try
                         {
@@ -927,7 +927,7 @@ namespace CYROTRO.GUI
                         {
                             layerName = "";
                         }
-                        if (IsNormal)
+                        if (isNormal)
                         {
                             connectorPoint = new GalririoPoint(pinX + iRight, iTop);
                             // The k-th stub is named layer:1_text[k+1](text[k]\ and k then moves
@@ -988,7 +988,7 @@ namespace CYROTRO.GUI
 
                     #region Layers
                     var layers = GetLayers();
-                    var laye = new List<string>();
+                    var filters = new List<string>();
                     var deviceObjects = new List<Microsoft.Office.Interop.Visio.Shape>();
                     double blockWidth = 0;
                     double panelWidth = 0;
@@ -1113,11 +1113,11 @@ namespace CYROTRO.GUI
                             // without layers throws here; the per-child catch absorbs it after the
                             // type branches have already run.
                             Microsoft.Office.Interop.Visio.Layer innerLayer = inner.Layer[1];
-                            if (!laye.Contains(innerLayer.Name))
+                            if (!filters.Contains(innerLayer.Name))
                             {
                                 if (layers.Contains(innerLayer.Name))
                                 {
-                                    laye.Add(innerLayer.Name);
+                                    filters.Add(innerLayer.Name);
                                 }
                             }
                         }
@@ -1128,19 +1128,19 @@ namespace CYROTRO.GUI
                     aci.BlockWidth = blockWidth;
                     aci.PanelWidth = panelWidth;
 
-                    aci.Filters = laye;
+                    aci.Filters = filters;
 
                     #region Transform Size and Location RU
                     // Position comes from the first qualifying child and the outer shape's bounds:
                     // X = (outerpinX + innerpinX) × 25.4 + 16 and Y = (outerpinY + innerheight) ×
                     // 25.4. For outerpinX 2 and innerpinX 0.1, X = 2.1 × 25.4 + 16 = 69.34.
-                    var innerShape1 = deviceObjects.ElementAt(0);
+                    var deviceObject = deviceObjects.ElementAt(0);
                     double innerpinX, innerpinY, innerwidth, innerheight;
-                    innerShape1.BoundingBox(1, out innerpinX, out innerpinY, out innerwidth, out innerheight);
+                    deviceObject.BoundingBox(1, out innerpinX, out innerpinY, out innerwidth, out innerheight);
                     double outerpinX, outerpinY, outerwidth, outerheight;
                     shape.BoundingBox(1, out outerpinX, out outerpinY, out outerwidth, out outerheight);
                     double newEnd1X, newEnd1Y;
-                    innerShape1.XYToPage(innerwidth, innerpinY, out newEnd1X, out newEnd1Y);
+                    deviceObject.XYToPage(innerwidth, innerpinY, out newEnd1X, out newEnd1Y);
                     aci.X = ((outerpinX + innerpinX) * 25.4) + 16;
                     aci.Y = (outerpinY + innerheight) * 25.4;
                     // Chassis rows have (outerheight − outerpinY) × 25.4 subtracted from their Y.
@@ -1239,10 +1239,10 @@ namespace CYROTRO.GUI
                         var yBegin = shape.get_CellsU("BeginY").ResultIU;
 
                         short sectionCount = shape.GeometryCount;
-                        // tempx and tempy hold the negated X1 and Y1 values, so later points are
+                        // xOffset and yOffset hold the negated X1 and Y1 values, so later points are
                         // measured relative to the first point.
-                        double tempx = 0;
-                        double tempy = 0;
+                        double xOffset = 0;
+                        double yOffset = 0;
                         for (short section = 0; section < sectionCount; section++)
                         {
                             short rowCount = shape.get_RowCount((short)(section + 10));
@@ -1271,8 +1271,8 @@ namespace CYROTRO.GUI
                                     aiTemp.IP = "";
                                     tempOb.Item = aiTemp;
                                     tempOb.Filters = new List<string>();
-                                    Regex x = new Regex(@"(.+)(.)([X])(\d+)");
-                                    MatchCollection matchesx = x.Matches(iterator.Name);
+                                    Regex xCellPattern = new Regex(@"(.+)(.)([X])(\d+)");
+                                    MatchCollection matchesx = xCellPattern.Matches(iterator.Name);
                                     if (matchesx.Count > 0)
                                     {
 
@@ -1285,9 +1285,9 @@ namespace CYROTRO.GUI
                                         var tempX = GetDouble(tempString.Split(' ')[0], 0);
                                         if (iterator.Name.Contains("X1"))
                                         {
-                                            tempx = 0 - tempX;
+                                            xOffset = 0 - tempX;
                                         }
-                                        tempX = tempX + tempx;
+                                        tempX = tempX + xOffset;
                                         if (tempString.Contains("in"))
                                         {
                                             tempX = tempX * 25.4;
@@ -1295,17 +1295,17 @@ namespace CYROTRO.GUI
                                         tempOb.X = tempX + (xBegin * 25.4);
                                         xWritten = true;
                                     }
-                                    Regex y = new Regex(@"(.+)(.)([Y])(\d+)");
-                                    MatchCollection matchesy = y.Matches(iterator.Name);
+                                    Regex yCellPattern = new Regex(@"(.+)(.)([Y])(\d+)");
+                                    MatchCollection matchesy = yCellPattern.Matches(iterator.Name);
                                     if (matchesy.Count > 0)
                                     {
                                         var tempString = iterator.FormulaU;
                                         var tempY = GetDouble(tempString.Split(' ')[0], 0);
                                         if (iterator.Name.Contains("Y1"))
                                         {
-                                            tempy = 0 - tempY;
+                                            yOffset = 0 - tempY;
                                         }
-                                        tempY = tempY + tempy;
+                                        tempY = tempY + yOffset;
                                         if (tempString.Contains("in"))
                                         {
                                             tempY = tempY * 25.4;
@@ -1414,26 +1414,26 @@ namespace CYROTRO.GUI
                         var topOrBottom = shape.Data3.Split(new string[] { "|||" }, StringSplitOptions.None).ElementAt(0);
                         var descriptionText = shape.Data3.Split(new string[] { "|||" }, StringSplitOptions.None).ElementAt(1);
                         List<Microsoft.Office.Interop.Visio.Shape> innerShapes = new List<Microsoft.Office.Interop.Visio.Shape>();
-                        var listOfCoordinates = new List<GalririoPoint>();
+                        var firstCorners = new List<GalririoPoint>();
                         double wtop, wright, wbottom, wleft;
                         shape.BoundingBox(1, out wleft, out wtop, out wright, out wbottom);
-                        List<GalririoPoint> listOfCoordinates1 = new List<GalririoPoint>();
+                        List<GalririoPoint> oppositeCorners = new List<GalririoPoint>();
                         foreach (Microsoft.Office.Interop.Visio.Shape inner in shape.Shapes)
                         {
                             double top, right, bottom, left;
                             inner.BoundingBox(1, out left, out top, out right, out bottom);
-                            listOfCoordinates.Add(new GalririoPoint((wleft + left) * 25.4, (wtop + top) * 25.4));
-                            listOfCoordinates1.Add(new GalririoPoint((wleft + right) * 25.4, (wtop + bottom) * 25.4));
+                            firstCorners.Add(new GalririoPoint((wleft + left) * 25.4, (wtop + top) * 25.4));
+                            oppositeCorners.Add(new GalririoPoint((wleft + right) * 25.4, (wtop + bottom) * 25.4));
                         }
                         if (topOrBottom == "OUT")
                         {
-                            tempOb.X = listOfCoordinates.OrderBy(x => x.X).ElementAt(0).X;
-                            tempOb.Y = listOfCoordinates.OrderBy(x => x.X).ElementAt(0).Y;
+                            tempOb.X = firstCorners.OrderBy(x => x.X).ElementAt(0).X;
+                            tempOb.Y = firstCorners.OrderBy(x => x.X).ElementAt(0).Y;
                         }
                         else
                         {
-                            tempOb.X = listOfCoordinates1.OrderByDescending(x => x.X).ElementAt(0).X;
-                            tempOb.Y = listOfCoordinates1.OrderByDescending(x => x.X).ElementAt(0).Y;
+                            tempOb.X = oppositeCorners.OrderByDescending(x => x.X).ElementAt(0).X;
+                            tempOb.Y = oppositeCorners.OrderByDescending(x => x.X).ElementAt(0).Y;
                         }
 
                         string description = "";
@@ -1443,18 +1443,18 @@ namespace CYROTRO.GUI
                         // 'sysname description' of the connector there, and the search stops.
                         // Shapes where GetDeviceInfo or the test throws are passed over; if none
                         // contains the point, the Note stays empty.
-                        foreach (Microsoft.Office.Interop.Visio.Shape shape1 in shapes)
+                        foreach (Microsoft.Office.Interop.Visio.Shape pageShape in shapes)
                         {
                             double wtop1, wright1, wbottom1, wleft1;
-                            shape1.BoundingBox(1, out wleft1, out wtop1, out wright1, out wbottom1);
+                            pageShape.BoundingBox(1, out wleft1, out wtop1, out wright1, out wbottom1);
                             GalririoPoint connectorPoint = new GalririoPoint(tempOb.X / 25.4, tempOb.Y / 25.4);
                             try
                             {
-                                var avi = AvicadItemsViewModel.GalririoItemsMethods.GetDeviceInfo(shape1);
-                                if (StaticGeometry.IsPointInsideExtends3d(connectorPoint, shape1))
+                                var avi = AvicadItemsViewModel.GalririoItemsMethods.GetDeviceInfo(pageShape);
+                                if (StaticGeometry.IsPointInsideExtends3d(connectorPoint, pageShape))
                                 {
-                                    shape1.XYFromPage(connectorPoint.X, connectorPoint.Y, out double locconX, out double locconY);
-                                    var ci = StaticGeometry.GetConnectorInfo(avi, shape1, new GalririoPoint(locconX, locconY), app);
+                                    pageShape.XYFromPage(connectorPoint.X, connectorPoint.Y, out double locconX, out double locconY);
+                                    var ci = StaticGeometry.GetConnectorInfo(avi, pageShape, new GalririoPoint(locconX, locconY), app);
                                     description = ci.Sysname + " " + ci.Description;
                                     break;
                                 }
@@ -1682,30 +1682,30 @@ namespace CYROTRO.GUI
         private void EquipmentDatagrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
             if (e.EditAction == DataGridEditAction.Cancel) return;
-            var textblock = e.EditingElement as TextBox;
+            var textBox = e.EditingElement as TextBox;
             var column = e.Column;
             GalririoItem avio = (GalririoItem)EquipmentDatagrid.SelectedItem;
             string avitype = avio.Type;
             if (column.Header.ToString().Equals("Sysname"))
             {
-                if (textblock.Text != _oldSysname)
+                if (textBox.Text != _oldSysname)
                 {
-                    var avcaditems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_app.ActivePage);
-                    var sysnameList = avcaditems.Select(x => x.Sysname.ToUpper()).ToList();
+                    var galririoItems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_app.ActivePage);
+                    var sysnameList = galririoItems.Select(x => x.Sysname.ToUpper()).ToList();
                     // A clash with any existing sysname on the active page, compared
                     // case-insensitively, puts the old text back into the editor and stops before
                     // anything is written.
-                    if (sysnameList.Contains(textblock.Text.ToUpper()))
+                    if (sysnameList.Contains(textBox.Text.ToUpper()))
                     {
                         MessageBox.Show(this, "This sysname already exists", "Information");
-                        textblock.Text = _oldSysname;
+                        textBox.Text = _oldSysname;
                         return;
                     }
                     // avi and avio are the same object, so setting Sysname here changes the grid
                     // row at once.
                     var avi = avio;
                     avi.Type = avio.Type;
-                    avi.Sysname = textblock.Text;
+                    avi.Sysname = textBox.Text;
                     var devices = AvicadItemsViewModel.GalririoItemsMethods.GetDevices(_app.ActivePage);
                     foreach (var device in devices)
                     {
@@ -1921,7 +1921,7 @@ namespace CYROTRO.GUI
                                     }
                                 }
                                 List<string> data1 = shape.Data1.Split(new string[] { "||" }, StringSplitOptions.None).ToList();
-                                List<string> data11 = new List<string>();
+                                List<string> newData1 = new List<string>();
                                 foreach (var item in data1)
                                 {
                                     string tempstring = item;
@@ -1933,9 +1933,9 @@ namespace CYROTRO.GUI
                                     {
                                         tempstring = item.Replace(_oldSysname + ", ", avi.Sysname + ", ");
                                     }
-                                    data11.Add(tempstring);
+                                    newData1.Add(tempstring);
                                 }
-                                shape.Data1 = string.Join("||", data11);
+                                shape.Data1 = string.Join("||", newData1);
                             }
                             // For racks, any remaining 'old, ' in the label record is replaced
                             // wherever it sits.
@@ -1970,11 +1970,11 @@ namespace CYROTRO.GUI
             // shape whose stored sysname is _oldSysname; cables and other pages are not touched.
             if (column.Header.ToString().Equals("Location"))
             {
-                if (textblock.Text != _oldLocation)
+                if (textBox.Text != _oldLocation)
                 {
                     var avi = avio;
                     avi.Type = avio.Type;
-                    avi.Location = textblock.Text;
+                    avi.Location = textBox.Text;
                     var devices = AvicadItemsViewModel.GalririoItemsMethods.GetDevices(_app.ActivePage);
                     foreach (var device in devices)
                     {
@@ -2013,11 +2013,11 @@ namespace CYROTRO.GUI
             // matching active-page shapes.
             if (column.Header.ToString().Equals("IP"))
             {
-                if (textblock.Text != _oldIP)
+                if (textBox.Text != _oldIP)
                 {
                     var avi = avio;
                     avi.Type = avio.Type;
-                    avi.IP = textblock.Text;
+                    avi.IP = textBox.Text;
                     var devices = AvicadItemsViewModel.GalririoItemsMethods.GetDevices(_app.ActivePage);
                     foreach (var device in devices)
                     {
@@ -2252,29 +2252,29 @@ namespace CYROTRO.GUI
             GalririoItem avio = (GalririoItem)EquipmentDatagrid.SelectedItem;
             if (avio == null) return;
             string old = avio.Sysname;
-            string chop = Regex.Replace(old, @"\d{1}$", "");
+            string defaultSysname = Regex.Replace(old, @"\d{1}$", "");
             string type = avio.Type;
-            EnterSysname es = new EnterSysname(chop, _app.ActivePage);
-            if (es.ShowDialog() == true)
+            EnterSysname dialog = new EnterSysname(defaultSysname, _app.ActivePage);
+            if (dialog.ShowDialog() == true)
             {
-                var newSS = es.GetSysname();
-                if (newSS != old)
+                var newSysname = dialog.GetSysname();
+                if (newSysname != old)
                 {
-                    var avcaditems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_app.ActivePage);
-                    var sysnameList = avcaditems.Select(x => x.Sysname.ToUpper()).ToList();
+                    var galririoItems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_app.ActivePage);
+                    var sysnameList = galririoItems.Select(x => x.Sysname.ToUpper()).ToList();
                     // A clash on the active page, compared case-insensitively, ends the rename
                     // before anything is written.
-                    if (sysnameList.Contains(newSS.ToUpper()))
+                    if (sysnameList.Contains(newSysname.ToUpper()))
                     {
                         MessageBox.Show(this, "This sysname already exists", "Information");
-                        newSS = old;
+                        newSysname = old;
                         return;
                     }
                     // avi is the grid row itself, so the new name shows in the grid before the
                     // drawing is updated.
                     var avi = avio;
                     avi.Type = avio.Type;
-                    avi.Sysname = newSS;
+                    avi.Sysname = newSysname;
                     var devices = AvicadItemsViewModel.GalririoItemsMethods.GetDevices(_app.ActivePage);
                     foreach (var device in devices)
                     {
@@ -2470,7 +2470,7 @@ namespace CYROTRO.GUI
                                     }
                                 }
                                 List<string> data1 = shape.Data1.Split(new string[] { "||" }, StringSplitOptions.None).ToList();
-                                List<string> data11 = new List<string>();
+                                List<string> newData1 = new List<string>();
                                 foreach (var item in data1)
                                 {
                                     string tempstring = item;
@@ -2482,9 +2482,9 @@ namespace CYROTRO.GUI
                                     {
                                         tempstring = item.Replace(old + ", ", avi.Sysname + ", ");
                                     }
-                                    data11.Add(tempstring);
+                                    newData1.Add(tempstring);
                                 }
-                                shape.Data1 = string.Join("||", data11);
+                                shape.Data1 = string.Join("||", newData1);
                             }
                             if (type == "Rack")
                             {
