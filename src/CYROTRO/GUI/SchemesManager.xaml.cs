@@ -890,8 +890,8 @@ namespace CYROTRO.GUI
                     descriptionObjects.Add(inner);
             }
 
-            double pinX, pinY, width, height;
-            shape.BoundingBox(1, out pinX, out pinY, out width, out height);
+            double outerLeft, outerBottom, outerRight, outerTop;
+            shape.BoundingBox(1, out outerLeft, out outerBottom, out outerRight, out outerTop);
 
             var descriptionRows = descriptionObjects.Select(x => x.Text);
 
@@ -911,10 +911,10 @@ namespace CYROTRO.GUI
                     try
                     {
                         // The side test uses a point offset by both outer bounds, but the stored
-                        // coordinates add only the outer pinX. Y stays the child's own iTop, the
+                        // coordinates add only the outer left. Y stays the child's own iTop, the
                         // same kind of value GetTopLine returns, so the caller's distance
                         // subtraction compares like with like.
-                        var connectorPoint = new GalririoPoint(pinX + iLeft, pinY + iTop);
+                        var connectorPoint = new GalririoPoint(outerLeft + iLeft, outerBottom + iTop);
                         var isNormal = StaticGeometry.IsNormalPosition(shape, connectorPoint, app);
                         string layerName = "";
                         try
@@ -929,7 +929,7 @@ namespace CYROTRO.GUI
                         }
                         if (isNormal)
                         {
-                            connectorPoint = new GalririoPoint(pinX + iRight, iTop);
+                            connectorPoint = new GalririoPoint(outerLeft + iRight, iTop);
                             // The k-th stub is named layer:1_text[k+1](text[k]\ and k then moves
                             // on by two. With texts HDMI, In 1, SDI, In 2 and two stubs on layer
                             // VideoD, the names are 'VideoD:1_In 1(HDMI\' and 'VideoD:1_In
@@ -941,7 +941,7 @@ namespace CYROTRO.GUI
                         }
                         else
                         {
-                            connectorPoint = new GalririoPoint(pinX + iLeft, iTop);
+                            connectorPoint = new GalririoPoint(outerLeft + iLeft, iTop);
                             var foundConn = layerName + ":" + "1" + "_" + descriptionRows.ElementAt((k + 1)) + "(" + descriptionRows.ElementAt((k)) + @"\";
                             leftSideConns.Add(foundConn);
                             leftSideCoordinates.Add(connectorPoint);
@@ -1132,21 +1132,21 @@ namespace CYROTRO.GUI
 
                     #region Transform Size and Location RU
                     // Position comes from the first qualifying child and the outer shape's bounds:
-                    // X = (outerpinX + innerpinX) × 25.4 + 16 and Y = (outerpinY + innerheight) ×
-                    // 25.4. For outerpinX 2 and innerpinX 0.1, X = 2.1 × 25.4 + 16 = 69.34.
+                    // X = (outerLeft + innerLeft) × 25.4 + 16 and Y = (outerBottom + innerTop) ×
+                    // 25.4. For outerLeft 2 and innerLeft 0.1, X = 2.1 × 25.4 + 16 = 69.34.
                     var deviceObject = deviceObjects.ElementAt(0);
-                    double innerpinX, innerpinY, innerwidth, innerheight;
-                    deviceObject.BoundingBox(1, out innerpinX, out innerpinY, out innerwidth, out innerheight);
-                    double outerpinX, outerpinY, outerwidth, outerheight;
-                    shape.BoundingBox(1, out outerpinX, out outerpinY, out outerwidth, out outerheight);
+                    double innerLeft, innerBottom, innerRight, innerTop;
+                    deviceObject.BoundingBox(1, out innerLeft, out innerBottom, out innerRight, out innerTop);
+                    double outerLeft, outerBottom, outerRight, outerTop;
+                    shape.BoundingBox(1, out outerLeft, out outerBottom, out outerRight, out outerTop);
                     double newEnd1X, newEnd1Y;
-                    deviceObject.XYToPage(innerwidth, innerpinY, out newEnd1X, out newEnd1Y);
-                    aci.X = ((outerpinX + innerpinX) * 25.4) + 16;
-                    aci.Y = (outerpinY + innerheight) * 25.4;
-                    // Chassis rows have (outerheight − outerpinY) × 25.4 subtracted from their Y.
+                    deviceObject.XYToPage(innerRight, innerBottom, out newEnd1X, out newEnd1Y);
+                    aci.X = ((outerLeft + innerLeft) * 25.4) + 16;
+                    aci.Y = (outerBottom + innerTop) * 25.4;
+                    // Chassis rows have (outerTop − outerBottom) × 25.4 subtracted from their Y.
                     if (avi.Type == "Chassis")
                     {
-                        aci.Y = aci.Y - ((outerheight - outerpinY) * 25.4);
+                        aci.Y = aci.Y - ((outerTop - outerBottom) * 25.4);
                     }
                     #endregion
 
