@@ -92,9 +92,9 @@ namespace CYROTRO.GUI
                         selectedShapes.ElementAt(0).BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out deviceXPoint1, out deviceYPoint1, out deviceXPoint2, out deviceYPoint2);
                         shapesBlockIns.Add(selectedShapes.ElementAt(0));
                         GalririoPoint deviceIns = new GalririoPoint(xPoint1 + deviceXPoint1, yPoint1 + deviceYPoint1);                        
-                        bool isN = StaticGeometry.IsNormalPosition(selectedShapes.ElementAt(0), deviceIns, visioApp);
-                        boolIns.Add(isN);
-                        if (isN)
+                        bool isNormal = StaticGeometry.IsNormalPosition(selectedShapes.ElementAt(0), deviceIns, visioApp);
+                        boolIns.Add(isNormal);
+                        if (isNormal)
                         {
                             deviceIns = new GalririoPoint(xPoint2, yPoint1);
                         }
@@ -111,9 +111,9 @@ namespace CYROTRO.GUI
                         {
                             layerName = "";
                         }                        
-                        ConnectorInfo ninfo = StaticGeometry.GetConnectorInfo(ralvazoDeviceAttributes, selectedShapes.ElementAt(0), deviceIns, visioApp, layerName);
-                        ninfo.Page = selectedShapes.ElementAt(0).ContainingPage;
-                        listIns.Add(ninfo);
+                        ConnectorInfo connectorInfo = StaticGeometry.GetConnectorInfo(ralvazoDeviceAttributes, selectedShapes.ElementAt(0), deviceIns, visioApp, layerName);
+                        connectorInfo.Page = selectedShapes.ElementAt(0).ContainingPage;
+                        listIns.Add(connectorInfo);
                         shape.CellsU["Linecolor"].FormulaU = "RGB(0, 255, 40)";
                         _selectedShapes.Add(shape);
                         shapesIns.Add(shape);
@@ -162,9 +162,9 @@ namespace CYROTRO.GUI
                         selectedShapes.ElementAt(0).BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out deviceXPoint1, out deviceYPoint1, out deviceXPoint2, out deviceYPoint2);
                         shapesBlockOuts.Add(selectedShapes.ElementAt(0));
                         GalririoPoint deviceOuts = new GalririoPoint(xPoint1 + deviceXPoint1, yPoint1 + deviceYPoint1);
-                        bool isN = StaticGeometry.IsNormalPosition(selectedShapes.ElementAt(0), deviceOuts, visioApp);
-                        boolOuts.Add(isN);
-                        if (isN)
+                        bool isNormal = StaticGeometry.IsNormalPosition(selectedShapes.ElementAt(0), deviceOuts, visioApp);
+                        boolOuts.Add(isNormal);
+                        if (isNormal)
                         {
                             deviceOuts = new GalririoPoint(xPoint2, yPoint1);
                         }
@@ -181,10 +181,10 @@ namespace CYROTRO.GUI
                         {
                             layerName = "";
                         }
-                        ConnectorInfo ninfo = StaticGeometry.GetConnectorInfo(ralvazoDeviceAttributes, selectedShapes.ElementAt(0), deviceOuts, visioApp, layerName);
-                        ninfo.Page = selectedShapes.ElementAt(0).ContainingPage;
+                        ConnectorInfo connectorInfo = StaticGeometry.GetConnectorInfo(ralvazoDeviceAttributes, selectedShapes.ElementAt(0), deviceOuts, visioApp, layerName);
+                        connectorInfo.Page = selectedShapes.ElementAt(0).ContainingPage;
                         shape.CellsU["Linecolor"].FormulaU = "RGB(255, 20, 255)";
-                        listOuts.Add(ninfo);
+                        listOuts.Add(connectorInfo);
                         _selectedShapes.Add(shape);
                         shapesOuts.Add(shape);
                     }
@@ -320,12 +320,12 @@ namespace CYROTRO.GUI
                     y2 = shapesOuts.ElementAt(i).CellsU["BeginY"].ResultIU;
                 }
 
-                double blockx1, blocky1, blockx2, blockx2ib;
-                shapesBlockOuts.ElementAt(i).BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out blockx1, out blocky1, out blockx2, out blockx2ib);
-                double blockx1i, blockyi, blockx2i, blockx2ibi;
-                shapesBlockIns.ElementAt(i).BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out blockx1i, out blockyi, out blockx2i, out blockx2ibi);
-                GalririoPoint bl = new GalririoPoint(blockx1 + x2, blocky1 + y2);
-                GalririoPoint bli = new GalririoPoint(blockx1i + x1, blockyi + y1);
+                double outBlockLeft, outBlockBottom, outBlockRight, outBlockTop;
+                shapesBlockOuts.ElementAt(i).BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out outBlockLeft, out outBlockBottom, out outBlockRight, out outBlockTop);
+                double inBlockLeft, inBlockBottom, inBlockRight, inBlockTop;
+                shapesBlockIns.ElementAt(i).BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out inBlockLeft, out inBlockBottom, out inBlockRight, out inBlockTop);
+                GalririoPoint outPoint = new GalririoPoint(outBlockLeft + x2, outBlockBottom + y2);
+                GalririoPoint inPoint = new GalririoPoint(inBlockLeft + x1, inBlockBottom + y1);
                 
                 
                 String name = _prefix + (Convert.ToInt32(_number) + faCounter).ToString("D2") + _suffix;
@@ -346,37 +346,37 @@ namespace CYROTRO.GUI
                 {
                     String inOut = boolIns.ElementAt(i) ? "OUT" : "IN";
                     String outIn = boolOuts.ElementAt(i) ? "OUT" : "IN";
-                    bool inin = boolIns.ElementAt(i);
-                    bool inin2 = !boolOuts.ElementAt(i);
-                    Feather fea = new Feather(document, bli, inin, listIns.ElementAt(i), listOuts.ElementAt(i), inOut, name);
-                    Feather fea2 = new Feather(document, bl, inin2, listIns.ElementAt(i), listOuts.ElementAt(i), outIn, name);
+                    bool inSide = boolIns.ElementAt(i);
+                    bool outSide = !boolOuts.ElementAt(i);
+                    Feather fea = new Feather(document, inPoint, inSide, listIns.ElementAt(i), listOuts.ElementAt(i), inOut, name);
+                    Feather fea2 = new Feather(document, outPoint, outSide, listIns.ElementAt(i), listOuts.ElementAt(i), outIn, name);
                 }
                 if (_type == "Arrows")
                 {
                     String inOut = boolIns.ElementAt(i) ? "OUT" : "IN";
                     String outIn = boolOuts.ElementAt(i) ? "OUT" : "IN";
-                    bool inin = boolIns.ElementAt(i);
-                    bool inin2 = !boolOuts.ElementAt(i);
-                    Arrow ar1 = new Arrow(document, bli, inin, listIns.ElementAt(i), listOuts.ElementAt(i), inOut, name);
-                    Arrow ar2 = new Arrow(document, bl, inin2, listIns.ElementAt(i), listOuts.ElementAt(i), outIn, name);
+                    bool inSide = boolIns.ElementAt(i);
+                    bool outSide = !boolOuts.ElementAt(i);
+                    Arrow ar1 = new Arrow(document, inPoint, inSide, listIns.ElementAt(i), listOuts.ElementAt(i), inOut, name);
+                    Arrow ar2 = new Arrow(document, outPoint, outSide, listIns.ElementAt(i), listOuts.ElementAt(i), outIn, name);
                 }
                 if (_type == "Rectangles")
                 {
                     String inOut = boolIns.ElementAt(i) ? "OUT" : "IN";
                     String outIn = boolOuts.ElementAt(i) ? "OUT" : "IN";
-                    bool inin = boolIns.ElementAt(i);
-                    bool inin2 = !boolOuts.ElementAt(i);
-                    Rectangle rect = new Rectangle(document, bli, inin, listIns.ElementAt(i), listOuts.ElementAt(i), inOut, name);
-                    Rectangle rect2 = new Rectangle(document, bl, inin2, listIns.ElementAt(i), listOuts.ElementAt(i), outIn, name);
+                    bool inSide = boolIns.ElementAt(i);
+                    bool outSide = !boolOuts.ElementAt(i);
+                    Rectangle rect = new Rectangle(document, inPoint, inSide, listIns.ElementAt(i), listOuts.ElementAt(i), inOut, name);
+                    Rectangle rect2 = new Rectangle(document, outPoint, outSide, listIns.ElementAt(i), listOuts.ElementAt(i), outIn, name);
                 }
                 if (_type == "Hexagons")
                 {
                     String inOut = boolIns.ElementAt(i) ? "OUT" : "IN";
                     String outIn = boolOuts.ElementAt(i) ? "OUT" : "IN";
-                    bool inin = boolIns.ElementAt(i);
-                    bool inin2 = !boolOuts.ElementAt(i);
-                    Hexagon hex = new Hexagon(document, bli, inin, listIns.ElementAt(i), listOuts.ElementAt(i), inOut, name);
-                    Hexagon hex2 = new Hexagon(document, bl, inin2, listIns.ElementAt(i), listOuts.ElementAt(i), outIn, name);
+                    bool inSide = boolIns.ElementAt(i);
+                    bool outSide = !boolOuts.ElementAt(i);
+                    Hexagon hex = new Hexagon(document, inPoint, inSide, listIns.ElementAt(i), listOuts.ElementAt(i), inOut, name);
+                    Hexagon hex2 = new Hexagon(document, outPoint, outSide, listIns.ElementAt(i), listOuts.ElementAt(i), outIn, name);
                 }
                 foreach (Shape shape in _selectedShapes)
                 {
