@@ -113,23 +113,23 @@ namespace CYROTRO.GUI
             if (listIns.Count > 0 && listOuts.Count > 0)
             {
                 var selectedIn = listIns.ElementAt(0);
-                selectedIn.BoundingBox(1, out var x3, out var y3, out var x4, out var y4);
+                selectedIn.BoundingBox(1, out var inLeft, out var inBottom, out var inRight, out var inTop);
 
 
-                var selectedBlockSecond = selectedIn.ContainingShape;
-                selectedBlockSecond.BoundingBox(1, out var blockx1, out var blocky1, out var blockx2, out var blocky2);
+                var inBlock = selectedIn.ContainingShape;
+                inBlock.BoundingBox(1, out var inBlockLeft, out var inBlockBottom, out var inBlockRight, out var inBlockTop);
 
                 var selectedOut = listOuts.ElementAt(0);
-                selectedOut.BoundingBox(1, out var x7, out var y7, out var x8, out var y8);
+                selectedOut.BoundingBox(1, out var outLeft, out var outBottom, out var outRight, out var outTop);
 
-                var selectedBlockFirst = selectedOut.ContainingShape;
-                selectedBlockFirst.BoundingBox(1, out var blockx3, out var blocky3, out var blockx4, out var blocky4);
+                var outBlock = selectedOut.ContainingShape;
+                outBlock.BoundingBox(1, out var outBlockLeft, out var outBlockBottom, out var outBlockRight, out var outBlockTop);
 
 
                 var app = m_getVisio();
-                var distanceY =  (y3 + y4) / 2 + blocky1 - ((y7 + y8) / 2 + blocky3);
-                var pinY = selectedBlockFirst.Cells["PinY"].ResultIU;
-                selectedBlockFirst.Cells["PinY"].ResultIUForce = distanceY + pinY;
+                var distanceY =  (inBottom + inTop) / 2 + inBlockBottom - ((outBottom + outTop) / 2 + outBlockBottom);
+                var pinY = outBlock.Cells["PinY"].ResultIU;
+                outBlock.Cells["PinY"].ResultIUForce = distanceY + pinY;
 
                 listIns.Clear();
                 listOuts.Clear();
