@@ -72,23 +72,23 @@ namespace AddSpace
         /// <summary>
         /// Обновляем блок
         /// </summary>
-        public void RefreshBlock(string sss, List<string> ls, string ii)//flags - AddSpaceWpf
+        public void RefreshBlock(string connectors, List<string> connectorList, string side)//flags - AddSpaceWpf
         {
-            if (ii == "IN")
+            if (side == "IN")
             {
-                _dv.INs = sss;
+                _dv.INs = connectors;
             }
             else
             {
-                _dv.OUTs = sss;
+                _dv.OUTs = connectors;
             }
            
             //рисуем блок
             CanvasClass.CanvasDrawAddSpace(_dv, BlockCanvas_AddSpace, _typeOfSignal);
-            if (ii == "IN")
+            if (side == "IN")
             {
                 BlockCanvas_AddSpace_Left.Children.Clear();
-                for (int i = 0; i <= ls.Count(); i++)
+                for (int i = 0; i <= connectorList.Count(); i++)
                 {
                     UC_AddS_BTN uc = new UC_AddS_BTN(_dv, _lsc, i, _rsc);
                     BlockCanvas_AddSpace_Left.Children.Add(uc);
@@ -99,7 +99,7 @@ namespace AddSpace
             {
                 BlockCanvasAddSpaceRight.Children.Clear();
 
-                for (int i = 0; i <= ls.Count(); i++)
+                for (int i = 0; i <= connectorList.Count(); i++)
                 {
                     UcAddsBtnRight uc = new UcAddsBtnRight(_dv, _rsc, i, _lsc);
                     BlockCanvasAddSpaceRight.Children.Add(uc);
@@ -114,17 +114,17 @@ namespace AddSpace
 
             if (_connectorsRegex.IsMatch(connectors))
             {
-                var test = _connectorsRegex.Matches(connectors);
+                var matches = _connectorsRegex.Matches(connectors);
 
-                foreach (Match t in test)
+                foreach (Match match in matches)
                 {
-                    var cons = _connectorsRegex.Match(t.Value);
+                    var connectorMatch = _connectorsRegex.Match(match.Value);
                     Connector connector = new Connector();
 
-                    connector.Layer = cons.Groups[2].Value;
-                    connector.Quantity = cons.Groups[4].Value;
-                    connector.ConnectorInfo = cons.Groups[6].Value;
-                    connector.Description = cons.Groups[10].Value;
+                    connector.Layer = connectorMatch.Groups[2].Value;
+                    connector.Quantity = connectorMatch.Groups[4].Value;
+                    connector.ConnectorInfo = connectorMatch.Groups[6].Value;
+                    connector.Description = connectorMatch.Groups[10].Value;
 
                     if (filterType == "Full")
                     {
@@ -151,17 +151,17 @@ namespace AddSpace
         }
         private void AddSpaceRotate_Click(object sender, RoutedEventArgs e)
         {
-            string mm = _dv.INs;
-            string nn = _dv.OUTs;
+            string ins = _dv.INs;
+            string outs = _dv.OUTs;
 
-            _dv.INs = nn;
-            _dv.OUTs = mm;
+            _dv.INs = outs;
+            _dv.OUTs = ins;
 
-            List<string> mmm = _lsc;
-            List<string> nnn = _rsc;
+            List<string> leftConnectors = _lsc;
+            List<string> rightConnectors = _rsc;
 
-            _lsc = nnn;
-            _rsc = mmm;
+            _lsc = rightConnectors;
+            _rsc = leftConnectors;
 
             CanvasClass.CanvasDrawAddSpace(_dv, BlockCanvas_AddSpace, _typeOfSignal);
 
@@ -232,12 +232,12 @@ namespace AddSpace
 
                     foreach (Shape s in frameShapes)
                     {
-                        double sbw1x, sbw1y, sbw2x, sbw2y;
+                        double left, bottom, right, top;
 
-                        s.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out sbw1x, out sbw1y,
-                            out sbw2x, out sbw2y);
+                        s.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out left, out bottom,
+                            out right, out top);
 
-                        double width = sbw2x - sbw1x;
+                        double width = right - left;
                         double frameWidth = MmToInches(Settings.Default.BlockWidth);
 
                         if (Math.Round(width, 5) == Math.Round(frameWidth, 5))
@@ -246,15 +246,15 @@ namespace AddSpace
                         }
                     }
 
-                    double asbw1x, asbw1y, asbw2x, asbw2y;
+                    double mainLeft, mainBottom, mainRight, mainTop;
 
-                    mainShape.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out asbw1x, out asbw1y,
-                        out asbw2x, out asbw2y);
+                    mainShape.BoundingBox((short)VisBoundingBoxArgs.visBBoxUprightWH, out mainLeft, out mainBottom,
+                        out mainRight, out mainTop);
 
                     frame.Delete();
 
                     DrawDevice device = new DrawDevice(_dv, new List<string>(), true, _hos, _sos,
-                        origX + asbw1x, origY + asbw2y, sysname);
+                        origX + mainLeft, origY + mainTop, sysname);
                 }
             }
             catch (Exception es)

@@ -70,21 +70,21 @@ namespace AddSpace {
                 _ls.RemoveAt(num);
                 _ls.Insert(num + 1, text);
             }
-            string text2 = null;
+            string connectors = null;
             for (int i = 0; i < _ls.Count; i++) {
-                text2 += _ls.ElementAt(i);
+                connectors += _ls.ElementAt(i);
             }
-            if (text2 != null) {
-                text2 = text2.Substring(0, text2.Length - 1);
+            if (connectors != null) {
+                connectors = connectors.Substring(0, connectors.Length - 1);
             } else {
-                text2 = "No";
+                connectors = "No";
             }
-            DV.INs = text2;
+            DV.INs = connectors;
             Grid grid = (Grid)root.Parent;
             ScrollViewer scroll = (ScrollViewer)grid.Parent;
             StackPanel inputs = (StackPanel)scroll.Parent;
             AddSpaceWpf addsWpf = (AddSpaceWpf)inputs.Parent;
-            addsWpf.RefreshBlock(text2, _ls, "IN");
+            addsWpf.RefreshBlock(connectors, _ls, "IN");
         }
 
         private void AddsBtnLtoR_Click(object sender, RoutedEventArgs e) {

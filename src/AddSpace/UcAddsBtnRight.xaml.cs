@@ -73,17 +73,17 @@ namespace AddSpace
         }
         private void UpdateRightSide(string command)
         {
-            Canvas c = (Canvas)this.Parent;
+            Canvas panel = (Canvas)this.Parent;
             int i = ((Canvas)this.Parent).Children.IndexOf(this);// index of child in parent
             Device dv = DV;
 
-            string test = null;
+            string connector = null;
 
             if (command == "Add")//add
             {
-                test = "AudioA:1_SPACE(SPACE\\";
+                connector = "AudioA:1_SPACE(SPACE\\";
 
-                rs.Insert(i, test);
+                rs.Insert(i, connector);
             }
             else if (command == "Remove")//remove
             {
@@ -91,74 +91,74 @@ namespace AddSpace
             }
             else if (command == "Up")//up
             {
-                test = rs.ElementAt(i);
+                connector = rs.ElementAt(i);
                 rs.RemoveAt(i);
-                rs.Insert(i - 1, test);
+                rs.Insert(i - 1, connector);
             }
             else if (command == "Down")//Down
             {
-                test = rs.ElementAt(i);
+                connector = rs.ElementAt(i);
                 rs.RemoveAt(i);
-                rs.Insert(i + 1, test);
+                rs.Insert(i + 1, connector);
             }
 
-            string sss = null;// variable to refresh right tab
+            string connectors = null;// variable to refresh right tab
             for (int j = 0; j < rs.Count(); j++)
             {
-                sss += rs.ElementAt(j);
+                connectors += rs.ElementAt(j);
             }
 
-            if (sss != null)
+            if (connectors != null)
             {
-                sss = sss.Substring(0, sss.Length - 1);
+                connectors = connectors.Substring(0, connectors.Length - 1);
             }
             else
             {
-                sss = "No";
+                connectors = "No";
             }
-            dv.OUTs = sss;
+            dv.OUTs = connectors;
 
-            Grid a1 = (Grid)c.Parent;
-            ScrollViewer lc = (ScrollViewer)a1.Parent;
-            StackPanel sp4 = (StackPanel)lc.Parent;
-            AddSpaceWpf asw = (AddSpaceWpf)sp4.Parent;
+            Grid grid = (Grid)panel.Parent;
+            ScrollViewer scroll = (ScrollViewer)grid.Parent;
+            StackPanel stack = (StackPanel)scroll.Parent;
+            AddSpaceWpf addsWpf = (AddSpaceWpf)stack.Parent;
 
-            asw.RefreshBlock(sss, rs, "OUT");
+            addsWpf.RefreshBlock(connectors, rs, "OUT");
         }
 
         private void AddsRghtBtnRtoL_Click(object sender, RoutedEventArgs e)
         {
-            Canvas c = (Canvas)this.Parent;
+            Canvas panel = (Canvas)this.Parent;
             int i = ((Canvas)this.Parent).Children.IndexOf(this);// index of child in parent
             Device dv = DV;
 
-            string test = rs.ElementAt(i);
+            string connector = rs.ElementAt(i);
 
             UpdateRightSide("Remove");
 
-            ls.Add(test);
+            ls.Add(connector);
 
-            string sss = null;// variable to refresh right tab
+            string connectors = null;// variable to refresh right tab
             for (int j = 0; j < ls.Count(); j++)
             {
-                sss += ls.ElementAt(j);
+                connectors += ls.ElementAt(j);
             }
 
-            if (sss != null)
+            if (connectors != null)
             {
-                sss = sss.Substring(0, sss.Length - 1);
+                connectors = connectors.Substring(0, connectors.Length - 1);
             }
             else
             {
-                sss = "No";
+                connectors = "No";
             }
 
-            Grid a1 = (Grid)c.Parent;
-            ScrollViewer lc = (ScrollViewer)a1.Parent;
-            StackPanel sp4 = (StackPanel)lc.Parent;
-            AddSpaceWpf asw = (AddSpaceWpf)sp4.Parent;
+            Grid grid = (Grid)panel.Parent;
+            ScrollViewer scroll = (ScrollViewer)grid.Parent;
+            StackPanel stack = (StackPanel)scroll.Parent;
+            AddSpaceWpf addsWpf = (AddSpaceWpf)stack.Parent;
 
-            asw.RefreshBlock(sss, ls, "IN");
+            addsWpf.RefreshBlock(connectors, ls, "IN");
         }
     }
 }
