@@ -23,28 +23,28 @@ namespace CYROTRO.Attributes.GUI
             ManufacturerLabel.Content = Manufacturer + " " + Model;
 
             SQLite.SQLiteMethods.RunQuery("Data Source=" + addressOfBases + "\\GalririoParameters.sqlite3", @"CREATE TABLE IF NOT EXISTS Devices ( id INTEGER PRIMARY KEY AUTOINCREMENT, sysname STRING, manufacturer STRING, model STRING, value STRING, parameter INTEGER, FOREIGN KEY(parameter) REFERENCES Parameters(id))");
-            List<Attributes.Classes.ProjectAttribute> Parameters = SQLite.SQLiteMethods.ReturnProjectAttributes("Data Source=" + addressOfBases + "\\GalririoParameters.sqlite3", String.Format("SELECT * FROM Devices WHERE sysname='{0}'", EscapeSql(Sysname)));
+            List<Attributes.Classes.ProjectAttribute> storedValues = SQLite.SQLiteMethods.ReturnProjectAttributes("Data Source=" + addressOfBases + "\\GalririoParameters.sqlite3", String.Format("SELECT * FROM Devices WHERE sysname='{0}'", EscapeSql(Sysname)));
 
-            List<string> ParametersTypes = SQLite.SQLiteMethods.ReturnList("Data Source=" + addressOfBases + "\\GalririoParameters.sqlite3", @"SELECT * FROM Parameters", "parameter");
-            int t = 0;
-            foreach (string item in ParametersTypes)
+            List<string> parameterNames = SQLite.SQLiteMethods.ReturnList("Data Source=" + addressOfBases + "\\GalririoParameters.sqlite3", @"SELECT * FROM Parameters", "parameter");
+            int rowIndex = 0;
+            foreach (string parameter in parameterNames)
             {
                 MainCanvas.Height += 30;
-                Value parsm = new Value(item, FindValue(item, Parameters));
-                MainCanvas.Children.Add(parsm);
-                Canvas.SetLeft(parsm, 20);
-                Canvas.SetTop(parsm, t * 30);
-                t += 1;
+                Value row = new Value(parameter, FindValue(parameter, storedValues));
+                MainCanvas.Children.Add(row);
+                Canvas.SetLeft(row, 20);
+                Canvas.SetTop(row, rowIndex * 30);
+                rowIndex += 1;
             }
         }
 
         private void SubmitBTN_Click(object sender, RoutedEventArgs e)
         {
-            for (int f = 0; f < MainCanvas.Children.Count; f++)
+            for (int i = 0; i < MainCanvas.Children.Count; i++)
             {
-                Value tb = (Value)MainCanvas.Children[f];
-                string parameter = tb.ParameterTextBlock.Text;
-                string value = tb.ValueTextBox.Text;
+                Value row = (Value)MainCanvas.Children[i];
+                string parameter = row.ParameterTextBlock.Text;
+                string value = row.ValueTextBox.Text;
                 if (System.IO.File.Exists(addressOfBases + "\\GalririoParameters.sqlite3"))
                 {
                     string parameterID = SQLite.SQLiteMethods.ReturnValue("Data Source=" + addressOfBases + "\\GalririoParameters.sqlite3", String.Format("SELECT ID FROM Parameters WHERE parameter='{0}'", EscapeSql(parameter)));
@@ -69,21 +69,21 @@ namespace CYROTRO.Attributes.GUI
 
         private string FindValue(string parameter, List<Attributes.Classes.ProjectAttribute> parameters)
         {
-            string v = "0";
-            Attributes.Classes.ProjectAttribute pa = null;
+            string value = "0";
+            Attributes.Classes.ProjectAttribute attribute = null;
             if (parameters.Count > 0)
             {
                 List<Attributes.Classes.ProjectAttribute> searchList = parameters.Where(x => x.ParameterForeign == parameter).ToList();
                 if (searchList.Count > 0)
                 {
-                    pa = searchList.First();
+                    attribute = searchList.First();
                 }
             }
-            if (pa != null)
+            if (attribute != null)
             {
-                v = pa.Value;
+                value = attribute.Value;
             }
-            return v;
+            return value;
         }
 
         private static string EscapeSql(string text)
