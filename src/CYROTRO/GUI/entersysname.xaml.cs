@@ -12,12 +12,12 @@ namespace CYROTRO.GUI
     public partial class EnterSysname : System.Windows.Window
     {
         private string _sysname;
-        private Page _p;
-        public EnterSysname(string defaultSysname, Page p)
+        private Page _page;
+        public EnterSysname(string defaultSysname, Page page)
         {
             InitializeComponent();
             SysnameTextBox.Text = defaultSysname;
-            _p = p;
+            _page = page;
         }
 
         private void CancelBTN_Click(object sender, RoutedEventArgs e)
@@ -29,9 +29,9 @@ namespace CYROTRO.GUI
         {
             if (CheckDuplicatesCheckBox.IsChecked == true)
             {
-                var list = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_p);
-                List<string> duplicates = list.Select(x => x.Sysname.ToUpper()).ToList();
-                if (duplicates.Contains(SysnameTextBox.Text.ToUpper()))
+                var galririoItems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_page);
+                List<string> sysnames = galririoItems.Select(x => x.Sysname.ToUpper()).ToList();
+                if (sysnames.Contains(SysnameTextBox.Text.ToUpper()))
                 {
                     Hide();
                     MessageBox.Show(this, "This sysname already exists", "Information");
@@ -65,16 +65,16 @@ namespace CYROTRO.GUI
 
         private void GetFirstAvailableBtn_Click(object sender, RoutedEventArgs e)
         {
-            List<string> list = new List<string>();
-            var galririoItems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_p);
-            list.AddRange(galririoItems.Select(x => x.Sysname.ToUpper()).ToList());
+            List<string> sysnames = new List<string>();
+            var galririoItems = AvicadItemsViewModel.GalririoItemsMethods.GetGalririoItems(_page);
+            sysnames.AddRange(galririoItems.Select(x => x.Sysname.ToUpper()).ToList());
             string prefix = SysnameTextBox.Text;
-            int num = list
+            int highestNumber = sysnames
                 .Where(s => s.StartsWith(prefix.ToUpper()))
                 .Select(s => s.Substring(prefix.Length, s.Length - prefix.Length))
                 .Where(m => int.TryParse(m, out _))
                 .Select(m => int.Parse(m)).DefaultIfEmpty().Max();
-            SysnameTextBox.Text += (num + 1).ToString();
+            SysnameTextBox.Text += (highestNumber + 1).ToString();
         }
     }
 }
