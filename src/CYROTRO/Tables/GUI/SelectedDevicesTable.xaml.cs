@@ -124,7 +124,7 @@ namespace CYROTRO.Tables.GUI
         {
             List<GalririoItemHeader> headersToExport = _headers.Where(x => x.HeaderUsage).ToList();
             List<Additional.GalririoItem> itemsToExport = (List<Additional.GalririoItem>)SelectedItemsDataGrid.ItemsSource;
-            bool exportHeaders3 = (bool)ExportColumnNamesCheckBox.IsChecked;
+            bool exportHeaders = (bool)ExportColumnNamesCheckBox.IsChecked;
             List<Additional.GalririoItem> newList = new List<Additional.GalririoItem>();
             if (SumCheckBox.IsChecked == false) newList = itemsToExport;
             else
@@ -251,7 +251,7 @@ namespace CYROTRO.Tables.GUI
                 _headers = _headers.OrderBy(x => x.HeaderPosition).ToList();
                 List<GalririoItemHeader> headersToExport = _headers.Where(x => x.HeaderUsage).ToList();
                 List<Additional.GalririoItem> itemsToExport = (List<Additional.GalririoItem>)SelectedItemsDataGrid.ItemsSource;
-                bool exportHeaders3 = (bool)ExportColumnNamesCheckBox.IsChecked;
+                bool exportHeaders = (bool)ExportColumnNamesCheckBox.IsChecked;
                 List<Additional.GalririoItem> newList = new List<Additional.GalririoItem>();
                 if (SumCheckBox.IsChecked == false) newList = itemsToExport;
                 else
@@ -269,7 +269,7 @@ namespace CYROTRO.Tables.GUI
                     }).OrderBy(x => string.IsNullOrEmpty(x.Model)).ToList();
                     newList = new List<Additional.GalririoItem>(newGalririoItems);
                 }
-                Table.DrawTable(headersToExport, exportHeaders3, newList, visio);
+                Table.DrawTable(headersToExport, exportHeaders, newList, visio);
             }
         }
     }
