@@ -76,14 +76,14 @@ namespace CYROTRO
         public static ObservableCollection<Kit> GetKits()
         {
             ObservableCollection<Kit> kits = new ObservableCollection<Kit>();
-            List<Kit> devicesList = ReturnKits(m_ConnectionString, "SELECT * FROM Kits");
-            foreach (Kit dev in devicesList)
+            List<Kit> storedKits = ReturnKits(m_ConnectionString, "SELECT * FROM Kits");
+            foreach (Kit stored in storedKits)
             {
-                Kit de = new Kit();
-                de.ID = dev.ID;
-                de.KitTitle = dev.KitTitle;
-                de.KitVersion = dev.KitVersion;
-                kits.Add(de);
+                Kit kit = new Kit();
+                kit.ID = stored.ID;
+                kit.KitTitle = stored.KitTitle;
+                kit.KitVersion = stored.KitVersion;
+                kits.Add(kit);
             }
             return kits;
         }
@@ -104,11 +104,11 @@ namespace CYROTRO
                         {
                             while (r.Read())
                             {
-                                Kit device = new Kit();
-                                device.ID = r["id"].ToString();
-                                device.KitTitle = r["kit_title"].ToString();
-                                device.KitVersion = r["kit_version"].ToString();
-                                kits.Add(device);
+                                Kit kit = new Kit();
+                                kit.ID = r["id"].ToString();
+                                kit.KitTitle = r["kit_title"].ToString();
+                                kit.KitVersion = r["kit_version"].ToString();
+                                kits.Add(kit);
                             }
                         }
                         conn.Close();
@@ -125,7 +125,7 @@ namespace CYROTRO
 
         public static List<KitDevice> ReturnKitsDevices(string connection, string command)
         {
-            List<KitDevice> kits = new List<KitDevice>();
+            List<KitDevice> kitDevices = new List<KitDevice>();
             try
             {
                 using (SQLiteConnection conn = new SQLiteConnection(connection))
@@ -145,37 +145,37 @@ namespace CYROTRO
                                 device.Manufacturer = r["manufacturer"].ToString();
                                 device.Model = r["model"].ToString();
                                 device.Quantity = r["quantity"].ToString();
-                                kits.Add(device);
+                                kitDevices.Add(device);
                             }
                         }
                         conn.Close();
                     }
                 }
-                return kits;
+                return kitDevices;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                return kits;
+                return kitDevices;
             }
         }
 
         private void KitsComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             devices.Clear();
-            Kit k = (Kit)KitsComboBox.SelectedItem;
-            string id = k.ID;
-            List<KitDevice> kits = ReturnKitsDevices(m_ConnectionString, $"SELECT * FROM KitsDevices WHERE kit_id='{EscapeSql(id)}'");
-            foreach(KitDevice kk in kits)
+            Kit kit = (Kit)KitsComboBox.SelectedItem;
+            string id = kit.ID;
+            List<KitDevice> kitDevices = ReturnKitsDevices(m_ConnectionString, $"SELECT * FROM KitsDevices WHERE kit_id='{EscapeSql(id)}'");
+            foreach(KitDevice kitDevice in kitDevices)
             {
-                string sqlCommand = $"SELECT COUNT(1) FROM Full_Table WHERE Manufacturer = '{EscapeSql(kk.Manufacturer)}' AND Model='{EscapeSql(kk.Model)}'";
-                string QueryResponse = SQLiteMethods.GetInfoSQLite(kk.Manufacturer, sqlCommand);
-                if (QueryResponse == "0" || QueryResponse == "")
+                string sqlCommand = $"SELECT COUNT(1) FROM Full_Table WHERE Manufacturer = '{EscapeSql(kitDevice.Manufacturer)}' AND Model='{EscapeSql(kitDevice.Model)}'";
+                string queryResponse = SQLiteMethods.GetInfoSQLite(kitDevice.Manufacturer, sqlCommand);
+                if (queryResponse == "0" || queryResponse == "")
                 {
-                    kk.State = "Not In Database";
+                    kitDevice.State = "Not In Database";
                 }
             }
-            KitDevicesDataGrid.ItemsSource = kits;
+            KitDevicesDataGrid.ItemsSource = kitDevices;
         }
 
         private static string EscapeSql(string value)
@@ -256,8 +256,8 @@ namespace CYROTRO
                         }
                     }
                     DataGridRow row = (DataGridRow)KitDevicesDataGrid.ItemContainerGenerator.ContainerFromIndex(selectedIndex);
-                    DataGridRowEventArgs ee = new DataGridRowEventArgs(row);
-                    KitDevicesDataGrid_LoadingRow(KitDevicesDataGrid, ee);
+                    DataGridRowEventArgs rowArgs = new DataGridRowEventArgs(row);
+                    KitDevicesDataGrid_LoadingRow(KitDevicesDataGrid, rowArgs);
                 }
             }
         }
@@ -332,11 +332,11 @@ namespace CYROTRO
 
         private void KitDevicesDataGrid_LoadingRow(object sender, DataGridRowEventArgs e)
         {
-            KitDevice v = e.Row.Item as KitDevice;
-            int ee = e.Row.GetIndex();
-            if (v != null)
+            KitDevice kitDevice = e.Row.Item as KitDevice;
+            int rowIndex = e.Row.GetIndex();
+            if (kitDevice != null)
             {
-                if (v.State == "Not In Database")
+                if (kitDevice.State == "Not In Database")
                 {
                     e.Row.Background = new SolidColorBrush(Colors.Red);
                     return;
@@ -344,11 +344,11 @@ namespace CYROTRO
                 try
                 {
 
-                    if (Convert.ToInt32(v.Quantity) == devices[ee])
+                    if (Convert.ToInt32(kitDevice.Quantity) == devices[rowIndex])
                     {
                         e.Row.Background = new SolidColorBrush(Colors.LightGreen);
                     }
-                    else if (Convert.ToInt32(v.Quantity) < devices[ee])
+                    else if (Convert.ToInt32(kitDevice.Quantity) < devices[rowIndex])
                     {
                         e.Row.Background = new SolidColorBrush(Colors.LightYellow);
                     }
