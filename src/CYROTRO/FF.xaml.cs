@@ -37,8 +37,8 @@ namespace CYROTRO
             foreach (var frame in frames)
             {
 
-                GalririoItem Frame_Info = AvicadItemsViewModel.GalririoItemsMethods.GetFrameInfo(frame);
-                if (Frame_Info.Type.Equals("Chassis") && !modelsName.Contains(Frame_Info.Sysname)) { modelsName.Add(Frame_Info.Sysname); chassis.Add(Frame_Info); }
+                GalririoItem frameInfo = AvicadItemsViewModel.GalririoItemsMethods.GetFrameInfo(frame);
+                if (frameInfo.Type.Equals("Chassis") && !modelsName.Contains(frameInfo.Sysname)) { modelsName.Add(frameInfo.Sysname); chassis.Add(frameInfo); }
             }
             List<string> FramesList = modelsName.OrderBy(x => x).ToList();
             return FramesList;
@@ -54,13 +54,13 @@ namespace CYROTRO
         private void Add_Click(object sender, RoutedEventArgs e)
         {
             string selected_frame = ListOfFrames_Listbox.SelectedItem.ToString();
-            GalririoItem selected_frame_avcaditem = chassis.FirstOrDefault(x => x.Sysname == selected_frame);
-            if (selected_frame_avcaditem != null)
+            GalririoItem selected_chassis = chassis.FirstOrDefault(x => x.Sysname == selected_frame);
+            if (selected_chassis != null)
             {
                 short CardRow = Convert.ToInt16(CB_Row.SelectedItem);
                 short CardSlot = Convert.ToInt16(CB_Slot.SelectedItem);
                 this.Hide();
-                DrawCardInChassis spec = new DrawCardInChassis(selected_frame_avcaditem, m_getVisio(), CardRow, CardSlot);
+                DrawCardInChassis spec = new DrawCardInChassis(selected_chassis, m_getVisio(), CardRow, CardSlot);
                 this.Show();
             }
         }
