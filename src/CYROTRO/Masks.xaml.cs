@@ -40,7 +40,7 @@ namespace CYROTRO
                 sizetype = "Double";
             }
             // Arguments go in the order shape, connector flag, then size.
-            Masks.MasksClass Classmasks = new Masks.MasksClass(maskshape, connectorboxes, sizetype);
+            Masks.MasksClass masks = new Masks.MasksClass(maskshape, connectorboxes, sizetype);
         }
     }
 }

@@ -332,9 +332,9 @@ namespace CYROTRO.GUI
                 (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
                  Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
             {
-                Microsoft.Office.Interop.Visio.Application temp = m_getVisio();
-                var doc = temp.ActiveDocument;
-                Microsoft.Office.Interop.Visio.Document stencil = temp.Documents.OpenEx("BASIC_M.VSS",
+                Microsoft.Office.Interop.Visio.Application visioApp = m_getVisio();
+                var doc = visioApp.ActiveDocument;
+                Microsoft.Office.Interop.Visio.Document stencil = visioApp.Documents.OpenEx("BASIC_M.VSS",
                     (short)(Microsoft.Office.Interop.Visio.VisOpenSaveArgs.visOpenRO |
                             Microsoft.Office.Interop.Visio.VisOpenSaveArgs.visOpenDocked));
                 Microsoft.Office.Interop.Visio.Master master = stencil.Masters["Rectangle"];
