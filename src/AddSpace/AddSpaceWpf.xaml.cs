@@ -225,10 +225,7 @@ namespace AddSpace
 
                     Shapes frameShapes = frame.Shapes;
 
-                    double maxWidth = 0;
                     Shape mainShape = null;
-
-                    int count = 0;
 
                     foreach (Shape s in frameShapes)
                     {

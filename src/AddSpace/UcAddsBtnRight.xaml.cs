@@ -75,7 +75,6 @@ namespace AddSpace
         {
             Canvas panel = (Canvas)this.Parent;
             int i = ((Canvas)this.Parent).Children.IndexOf(this);// index of child in parent
-            Device dv = DV;
 
             string connector = null;
 
@@ -116,7 +115,7 @@ namespace AddSpace
             {
                 connectors = "No";
             }
-            dv.OUTs = connectors;
+            DV.OUTs = connectors;
 
             Grid grid = (Grid)panel.Parent;
             ScrollViewer scroll = (ScrollViewer)grid.Parent;
@@ -130,7 +129,6 @@ namespace AddSpace
         {
             Canvas panel = (Canvas)this.Parent;
             int i = ((Canvas)this.Parent).Children.IndexOf(this);// index of child in parent
-            Device dv = DV;
 
             string connector = rs.ElementAt(i);
 

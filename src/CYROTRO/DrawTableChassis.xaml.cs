@@ -47,15 +47,14 @@ namespace CYROTRO
                 GalririoItem frameInfo = AvicadItemsViewModel.GalririoItemsMethods.GetFrameInfo(frame);
                 if (frameInfo.Type.Equals("Chassis") && !modelsName.Contains(frameInfo.Sysname)) { modelsName.Add(frameInfo.Sysname); chassis.Add(frameInfo); }
             }
-            List<string> FramesList = modelsName.OrderBy(x => x).ToList();
-            return FramesList;
+            return modelsName.OrderBy(x => x).ToList();
         }
 
-        public string getSelectedFrame() { var sel = ListOfFrames_Listbox.SelectedItem.ToString(); return sel; }
-        public string getFrameModel() { var sel = ListOfFrames_Listbox.SelectedItem.ToString(); string frame_name = ""; return frame_name; }
-        public int getSelectedFrameSlots() { var sel = ListOfFrames_Listbox.SelectedItem.ToString(); int frame_name = 0; return frame_name; }
-        public int getSelectedFrameRows() { var sel = ListOfFrames_Listbox.SelectedItem.ToString(); int frame_name = 0; return frame_name; }
-        public string getSelectedFrameSA() { var sel = ListOfFrames_Listbox.SelectedItem.ToString(); string frame_name = ""; return frame_name; }
+        public string getSelectedFrame() { return ListOfFrames_Listbox.SelectedItem.ToString(); }
+        public string getFrameModel() { var sel = ListOfFrames_Listbox.SelectedItem.ToString(); return ""; }
+        public int getSelectedFrameSlots() { var sel = ListOfFrames_Listbox.SelectedItem.ToString(); return 0; }
+        public int getSelectedFrameRows() { var sel = ListOfFrames_Listbox.SelectedItem.ToString(); return 0; }
+        public string getSelectedFrameSA() { var sel = ListOfFrames_Listbox.SelectedItem.ToString(); return ""; }
         public int getSelectedSlot() { return Convert.ToInt32(CB_Slot.Text); }
         public int getSelectedRow() { return Convert.ToInt32(CB_Row.Text); }
         private void Add_Click(object sender, RoutedEventArgs e)

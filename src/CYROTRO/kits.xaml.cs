@@ -238,8 +238,6 @@ namespace CYROTRO
 
                     _dv = SQLiteMethods.GetDeviceInfo(selectedDevice.Manufacturer, "Full_Table", selectedDevice.Manufacturer, selectedDevice.Model);
 
-                    List<HardOption> hardOptions = new List<HardOption>();
-                    List<SoftOption> softOptions = new List<SoftOption>();
                     GetSelectedTypes();
                     DrawDevice drawDevice = new DrawDevice(_dv, _typeOfSignal, false, new List<string>(), new List<string>(), "");
                     if (drawDevice.GetResult())

@@ -54,10 +54,6 @@ namespace CYROTRO.GUI
             var selection = app.ActiveWindow.Selection;
             selection.IterationMode = (int) VisSelectMode.visSelModeSkipSuper;
 
-            var avi = new GalririoItem();
-
-            var list = new List<Shape>();
-
             foreach (Shape shape in selection)
             {
                 listIns.Add(shape);
@@ -76,9 +72,6 @@ namespace CYROTRO.GUI
 
             var selection = app.ActiveWindow.Selection;
             selection.IterationMode = (int) VisSelectMode.visSelModeSkipSuper;
-
-            var avi = new GalririoItem();
-            var list = new List<Shape>();
 
             foreach (Shape shape in selection)
             {

@@ -245,8 +245,6 @@ namespace CYROTRO.GUI
                         if (DragDrop.DoDragDrop(sourceElement, dataObject, DragDropEffects.Copy) == DragDropEffects.None) return;
                         Device _dev = SQLiteMethods.GetDeviceInfo(_avi.Manufacturer, "Full_Table", _avi.Manufacturer, _avi.Model);
                         _dev.Sysname = _avi.Sysname;
-                        List<HardOption> harOps = new List<HardOption>();
-                        List<SoftOption> softOps = new List<SoftOption>();
                         DrawDevice dd = new DrawDevice(_dev, listIns, listOuts, _options);
                         foreach (Shape shape in _selectedShapes)
                         {
